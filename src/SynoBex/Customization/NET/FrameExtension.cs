@@ -1,0 +1,229 @@
+using dSPACE.Common.BusData.Model.Interfaces;
+using dSPACE.Common.BusData.Importer;
+using System;
+using System.Linq;
+using System.Collections.Generic;
+
+namespace SynoBex
+{
+    public static class FrameExtension
+    {
+
+        /// <summary>
+        /// Ermittlung eines eindeutigen Frame-Namens. Existiert im Frame-Cluster mehrmals die Frame-Nachricht, wird der Frame-Name mit eine HEX-Wert ergänzt.
+        /// </summary>
+        /// <param name="frame">frame</param>
+        /// <param name="frameTriggering">frameTriggering</param>
+        /// <returns></returns>
+        public static string GetUniqueFrameName(this IFrame frame, ICANFrameTriggering frameTriggering)
+        {
+            string frameName = frame.ShortName;
+            if (frame.ShortName_isSet)
+            {                
+                if (!frame.FrameTriggerings.Where(f => f.ID != frameTriggering.ID && f.Channel == frameTriggering.Channel).Any())
+                {
+                    if (frame.FrameTriggerings != null && frame.FrameTriggerings[0] != null)
+                    {
+                        IChannel channel = frame.FrameTriggerings[0].Channel;
+                        if (channel != null)
+                        {
+                            if (channel.FrameTriggerings.Where(ft => ft.Frame.ShortName == frame.ShortName && ft.Frame.ID != frame.ID).Any())
+                            {
+                                frameName = string.Join("_", frame.ShortName, frameTriggering.ExtendedAddressing_isSet ? frameTriggering.Identifier.ToString("X8") + "X" : frameTriggering.Identifier.ToString("X4"));
+                            }    
+                        }                              
+                    }
+                }
+                else
+                {
+                    frameName = string.Join("_", new[] { frame.ShortName, (frameTriggering.ExtendedAddressing_isSet && frameTriggering.ExtendedAddressing) ? frameTriggering.Identifier.ToString("X8") + "X" : frameTriggering.Identifier.ToString("X4") });
+                }                
+            }
+            return frameName;
+        }
+
+        /// <summary>
+        /// Ermittlung eines eindeutigen Pseudo-Frame-Namens
+        /// </summary>
+        /// <param name="frames">frames</param>
+        /// <param name="pseudoMessageName">pseudoMessageName</param>
+        /// <param name="usedFrameTriggering">usedFrameTriggering</param>
+        /// <param name="usedheaderId">usedheaderId</param>
+        /// <param name="containerIpdu">containerIpdu</param>
+        /// <param name="containedIpdu">containedIpdu</param>
+        /// <param name="channel">channel</param>
+        /// <param name="cntR_messageIdentifier">cntR_messageIdentifier</param>
+        /// <param name="cntD_messageIdentifer">cntD_messageIdentifer</param>
+        /// <param name="containedsData">Liste von ContainedData Strukturen</param>
+        /// <returns>String mit gültigen Attributen</returns>
+        internal static string GetUniquePseudoFrameName(IList<IFrame> frames, string pseudoMessageName, IFrameTriggering usedFrameTriggering, long usedheaderId, IContainerIPDU containerIpdu, IIPDU containedIpdu, IChannel channel, long cntR_messageIdentifier, long cntD_messageIdentifer, List<MMDataGenerator.ContainedDataStruct> containedsData )
+        {            
+            string result = pseudoMessageName;
+            bool containedIpduIsContainerIpdu = false;
+                      
+            var containedInContainerIpdus = channel.IPDUTriggerings.Where(x => x.ContainerIPDUs != null).SelectMany(x => x.ContainerIPDUs);
+
+            containedIpduIsContainerIpdu = containedInContainerIpdus.Any(tmpContainerIPdu => tmpContainerIPdu.IPDUTriggerings.Where(x => x.IPDU != containedIpdu).Any(tmpContainedIpduTriggering => tmpContainedIpduTriggering.IPDU.ShortName == containedIpdu.ShortName));
+
+            if (!containedIpduIsContainerIpdu)
+            {
+                foreach (IContainerIPDU containedContainerIPdu in containedInContainerIpdus.Where(cntR => cntR != containerIpdu))
+                {
+                    foreach (IIPDUTriggering containedIPduTrigger in containedContainerIPdu.ContainedPDUTriggerings)
+                    {
+                        if (containedIPduTrigger.IPDU.ShortName == pseudoMessageName)
+                        {
+                            containedIpduIsContainerIpdu = true;
+                        }
+                    }
+                }
+            }
+
+            if (!containedIpduIsContainerIpdu)
+            {
+                foreach (IFrame frame in frames)
+                {
+                    foreach (IFrameTriggering frameTriggering in frame.FrameTriggerings.Where(f => f.Channel == channel))
+                    {
+                        IIPDUInstance instance = null;
+                        
+                        if (frame.IPDUInstances.Count > 0)
+                        {
+                            if (frameTriggering.IPDUTriggerings.Count > 0)
+                            {
+                                if (frameTriggering.IPDUTriggerings.FirstOrDefault().IPDU != null)
+                                {
+                                    string ipduId = frameTriggering.IPDUTriggerings.FirstOrDefault().IPDU.ID;
+                                    var instances = frame.IPDUInstances.Where(instance => instance.IPDU.ID == ipduId);
+                                    if (instances.Count() > 0)
+                                    {
+                                        instance = instances.FirstOrDefault();
+                                    }
+                                    else
+                                    {
+                                        instance = frame.IPDUInstances.FirstOrDefault();
+                                    }
+                                }
+                                else
+                                {
+                                    instance = frame.IPDUInstances.FirstOrDefault();
+                                }
+                            }
+                            else
+                            {
+                                instance = frame.IPDUInstances.FirstOrDefault();
+                            }
+                        }
+                        if (instance != null)
+                        {
+                            if (instance.IPDU is IContainerIPDU)
+                            {
+                                IContainerIPDU tmp1 = (IContainerIPDU)instance.IPDU;
+                                foreach (var IPDUTriggering in tmp1.ContainedPDUTriggerings)
+                                {
+                                    IIPDU tmp2 = IPDUTriggering.IPDU;
+                                    if (frameTriggering != usedFrameTriggering || tmp1 != containerIpdu || tmp2 != containedIpdu)
+                                    {
+                                        string sName = string.Empty;
+                                        if (IPDUTriggering.IPDU is ISecuredIPDU)
+                                        {
+                                            ISecuredIPDU secPdu = (ISecuredIPDU)IPDUTriggering.IPDU;                                            
+                                            if (!secPdu.UseAsCryptographicIPdu_isSet || !secPdu.UseAsCryptographicIPdu)
+                                            {
+                                                sName = secPdu.Payload.IPDU.ShortName;
+                                            }
+                                            else
+                                            {
+                                                sName = secPdu.ShortName;
+                                            }
+                                               
+                                        }
+                                        else
+                                        {
+                                            sName = tmp2.ShortName;
+                                        }
+
+                                        if (sName == pseudoMessageName)
+                                        {
+                                            containedIpduIsContainerIpdu = true;
+                                        }
+                                    }
+                                }
+                            }
+                            else if (instance.IPDU is ISecuredIPDU)
+                            {
+                                ISecuredIPDU tmp1 = (ISecuredIPDU)instance.IPDU;                                
+                                if (!tmp1.UseAsCryptographicIPdu_isSet || !tmp1.UseAsCryptographicIPdu)
+                                {
+                                    if (tmp1.Payload != null)
+                                    {
+                                        IIPDU tmp2 = tmp1.Payload.IPDU;
+                                        if (tmp2 is IContainerIPDU)
+                                        {
+                                            IContainerIPDU tmp1b = (IContainerIPDU)tmp2;
+                                            foreach (var IPDUTriggering in tmp1b.ContainedPDUTriggerings)
+                                            {
+                                                IIPDU tmp2b = IPDUTriggering.IPDU;
+                                                if (frameTriggering != usedFrameTriggering || tmp1b != containerIpdu || tmp2b != containedIpdu)
+                                                {
+                                                    string sName = string.Empty;
+                                                    if (IPDUTriggering.IPDU is ISecuredIPDU)
+                                                    {
+                                                        sName = ((ISecuredIPDU)IPDUTriggering.IPDU).Payload.IPDU.ShortName;
+                                                    }
+                                                    else
+                                                    {
+                                                        sName = tmp2b.ShortName;
+                                                    }
+
+                                                    if (sName == pseudoMessageName)
+                                                    {
+                                                        containedIpduIsContainerIpdu = true;
+                                                    }
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    } 
+                }
+            }
+
+            // Entweder der Frame-Bezeichner des message zu testende message wird verwendet oder
+            // Es gibt einen Frame in dem der selbe Cnt_?-Frame (Identifier) mit anderem Pdu konfiguriert ist
+            if (!containedIpduIsContainerIpdu && channel.FrameTriggerings.Any(frameTriggering => frameTriggering.Frame.ShortName == MMDataGenerator.MESSAGENAME_CNTD_PREFIX + pseudoMessageName))
+
+            {
+                containedIpduIsContainerIpdu = true;
+            }
+            
+            if (containedIpduIsContainerIpdu)
+            {
+                EContainerIPDUHeaderType evtHeaderType = EContainerIPDUHeaderType.Short;
+                
+                if (containerIpdu.HeaderType_isSet)
+                {                    
+                    long messageIdentifer = cntR_messageIdentifier & 0x1FFFFFFF;
+
+                    string f_id_ = ((ICANFrameTriggering)usedFrameTriggering).ExtendedAddressing_isSet ? messageIdentifer.ToString("X8") + "X" : messageIdentifer.ToString("X4");
+                    
+                    // Für Cnt-Rx- und Cnt-Tx-Message ist im CBDIs containedIpdu.HeaderIdLongHeader = containedIpdu.HeaderIdShortHeader == 0 deshalb muss der SNT-Tx-Identifier verwendet werden
+                    result = string.Join("_", new[] { pseudoMessageName, f_id_, cntD_messageIdentifer.ToString("X8") });
+                }
+                else
+                {
+                    if (containedIpdu.HeaderIdLongHeader_isSet && !containedIpdu.HeaderIdShortHeader_isSet)
+                    {
+                        evtHeaderType = EContainerIPDUHeaderType.Long;
+                    }
+
+                    result = string.Join("_", new[] { pseudoMessageName, evtHeaderType == EContainerIPDUHeaderType.Long ? containedIpdu.HeaderIdLongHeader.ToString("X8") : containedIpdu.HeaderIdShortHeader.ToString("X6") });
+                }
+            }
+
+            return result;
+        }
+    }
+}
