@@ -173,10 +173,10 @@ namespace SynoBex
 
             foreach (ICompuMethod method in compuMethods)
             {
-                if (method.InterpretedCategory == ECompuMethodCategory.COMPU_METHOD_CATEGORY_TEXT_TABLE ||
-                    method.InterpretedCategory == ECompuMethodCategory.COMPU_METHOD_CATEGORY_SCALE_LINEAR_AND_TEXT_TABLE ||
-                    method.InterpretedCategory == ECompuMethodCategory.COMPU_METHOD_CATEGORY_BITFIELD_TEXT_TABLE ||
-                    method.InterpretedCategory == ECompuMethodCategory.COMPU_METHOD_CATEGORY_SCALE_RATIONAL_AND_TEXT_TABLE)
+                if (method.InterpretedCategory == ECompuMethodCategory.TEXTTABLE ||
+                    method.InterpretedCategory == ECompuMethodCategory.SCALE_LINEAR_AND_TEXTTABLE ||
+                    method.InterpretedCategory == ECompuMethodCategory.BITFIELD_TEXTTABLE ||
+                    method.InterpretedCategory == ECompuMethodCategory.SCALE_RATIONAL_AND_TEXTTABLE)
                 {
                     if (method.CompuScales != null && method.CompuScales.Count > 0)
                     {

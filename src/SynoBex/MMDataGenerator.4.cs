@@ -780,7 +780,7 @@ namespace SynoBex
                 {
                     EBusFileFormat fileType = busData.GetBusFileFormat();
                     string version = busData.GetBusFileVersion();
-                    string support = busData.GetFileSupportInfo();
+                    string support = busData.GetFileSupportInfo().ToString();
 
                     file.AddElement(new StringAttribute("Name", sourceFileName));
                     file.AddElement(new StringAttribute("Format", fileType.ToString()));

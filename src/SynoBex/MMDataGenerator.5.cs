@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using System.Collections;
-using dSPACE.Common.BusData.Exceptions;
 using SynoBex.MStructure;
 
 namespace SynoBex

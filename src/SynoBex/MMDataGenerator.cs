@@ -1,11 +1,8 @@
 using System.Security.Cryptography;
 using dSPACE.Common.BusData.Model.Interfaces;
-using dSPACE.Common.BusData.Model.Ar4;
-using dSPACE.Common.BusData.Model;
 using dSPACE.Common.BusData.Importer;
 using SynoBex.MStructure;
 using SynoBex.Properties;
-using SynoBex.ECUConfigParser;
 
 namespace SynoBex
 {

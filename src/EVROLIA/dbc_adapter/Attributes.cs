@@ -17,6 +17,7 @@ namespace SynoBex
         GenMsgUpdateNum       ,
         VFrameFormat          ,
         GenSigStartValue      ,
+        GenSigCycleTime       ,
         GenSigErrorValue      ,
         CANFD_BRS             ,
         ContainerTimeout   ,

@@ -11,6 +11,9 @@ namespace SynoBex
         INT = 2,
         STRING = 3,
         HEX = 4,
-        ENUM = 5  
+        ENUM = 5,
+        T_double = FLOAT,
+        T_int = INT,
+        T_string = STRING
     }
 }

@@ -1,7 +1,6 @@
 using dSPACE.Common.BusData.Model.Interfaces;
 using System.Collections.Generic;
 using SynoBex.MStructure;
-using dSPACE.Common.BusData.Importer.Interfaces.MessageOutput;
 using SynoBex.Properties;
 using System;
 using System.Linq;

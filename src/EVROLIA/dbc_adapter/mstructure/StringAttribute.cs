@@ -19,6 +19,13 @@ namespace SynoBex.MStructure
             this.value = value;
         }
 
+        /**
+        * @param name name of the attribute; a value never set prints as ''
+        */
+        public StringAttribute(string name) : base(name)
+        {
+        }
+
         protected override string GetValueString()
         {
             if(value!=null)

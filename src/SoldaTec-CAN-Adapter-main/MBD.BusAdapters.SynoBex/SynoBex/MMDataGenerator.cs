@@ -171,7 +171,7 @@ namespace SynoBex
                         {
                             if (securedIpdu.UseAsCryptographicIPdu_isSet && securedIpdu.UseAsCryptographicIPdu)
                             {
-                                ProcessCryptographicIpdu(messageElement, ref containedName, securedIpdu, containedMessage, containedHeaderId, messageName, messageIdentifier, usedFrameTriggering, channelMetaInfo, signalsInFrame, ipduInstance, singleMessageReceiver, opMap, false, containerSecuredIpdu);
+                                ProcessCryptographicIpdu(messageElement, ref containedName, securedIpdu, containedMessage, containedHeaderId, messageName, messageIdentifier, usedFrameTriggering, channelMetaInfo, signalsInFrame, ipduInstance, singleMessageReceiver, opMap, false, containerSecuredIpdu, containerIpdu);
                             }
                             else
                             {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SynoBex.MStructure;
 using SynoBex.Properties;
-using dSPACE.Common.BusData.Importer.Grouping;
 
 namespace SynoBex
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using dSPACE.Common.BusData;
 using dSPACE.Common.BusData.Model.Interfaces;
-using dSPACE.Common.BusData.Model;
 using SynoBex.MStructure;
 using SynoBex.Properties;
 

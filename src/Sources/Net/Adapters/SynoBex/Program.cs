@@ -15,6 +15,17 @@ using dSPACE.Common.MessageResourceHandler;
 
 namespace SynoBex
 {
+    /// <summary>
+    /// Exit codes of the program; the value is the process exit code.
+    /// </summary>
+    enum ExceptionalExitCodes
+    {
+        Success = 0,
+        SomethingWentWrong = 1,
+        SomeEchuAssignmentsAreMissing = 2,
+        ArtificialException = 3
+    }
+
     class Program
     {
         static int Main(string[] args)
@@ -83,6 +94,7 @@ namespace SynoBex
                                 {
                                     // create hash of source file
                                     Console.WriteLine(GetHashFromFile(sourceFile));
+                                    returnValue = (int)ExceptionalExitCodes.Success;
                                 }
                                 else if (action.Equals("-check") || action.Equals("-c"))
                                 {

@@ -1,0 +1,2 @@
+%--BUSDATA_SIZE--
+end

@@ -1,0 +1,35 @@
+// Stand-in for dSPACE's bus data importer helper (dSPACE.Common.BusData.Importer.Helper), not the real library.
+using System.Text.RegularExpressions;
+using System.Xml;
+using dSPACE.Common.BusData.Importer.Interfaces;
+
+namespace dSPACE.Common.BusData.Importer.Helper
+{
+    public static class BusDataImporterHelper
+    {
+        /// <summary>Format, version and support of a bus data file, read from its root element only.</summary>
+        public static IBusDataFileInformation GetFileInfo(string path)
+        {
+            try
+            {
+                using XmlReader reader = XmlReader.Create(path, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore });
+                reader.MoveToContent();
+                if (reader.LocalName == "AUTOSAR" && reader.NamespaceURI == ArxmlImporter.Ar.NamespaceName)
+                {
+                    Match version = Regex.Match(reader.GetAttribute("schemaLocation", "http://www.w3.org/2001/XMLSchema-instance") ?? string.Empty, @"AUTOSAR_(\d+)-(\d+)-(\d+)\.xsd");
+                    return new FileInformation(EBusFileFormat.AUTOSAR, version.Success ? $"{version.Groups[1]}.{version.Groups[2]}.{version.Groups[3]}" : string.Empty, EFileSupportInfo.Supported);
+                }
+                if (reader.LocalName == "FIBEX")
+                {
+                    return new FileInformation(EBusFileFormat.FIBEX, reader.GetAttribute("VERSION") ?? string.Empty, EFileSupportInfo.NotSupported);
+                }
+            }
+            catch (XmlException)
+            {
+            }
+            return new FileInformation(EBusFileFormat.Undefined, string.Empty, EFileSupportInfo.Undefined);
+        }
+
+        private record FileInformation(EBusFileFormat FileFormat, string FileVersion, EFileSupportInfo FileSupportInfo) : IBusDataFileInformation;
+    }
+}
