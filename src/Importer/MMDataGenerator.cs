@@ -53,7 +53,7 @@ namespace SynoBex
                                     channelMetaInfo.AddSignalError(signalData.messageId, signalData.signalName,
                                                                    String.Format(ErrorMessages.
                                                                         SignalStartValueDefaultSet,
-                                                                                    signalData.signalName),
+                                                                                    signalData.signalName, getValue),
                                                                    ErrorSeverity.Warning);
                                 }
                             }
@@ -67,7 +67,7 @@ namespace SynoBex
                             channelMetaInfo.AddSignalError(signalData.messageId, signalData.signalName,
                                                            String.Format(
                                                                 ErrorMessages.SignalStartValueDefaultSet,
-                                                                            signalData.signalName),
+                                                                            signalData.signalName, getValue),
                                                            ErrorSeverity.Warning);
                         }
                     }
@@ -90,7 +90,7 @@ namespace SynoBex
                     channelMetaInfo.AddSignalError(signalData.messageId, ((INamedElement)signalData.signal).ShortName,
                                                    String.Format(
                                                         ErrorMessages.SignalStartValueDefaultSet,
-                                                                    ((INamedElement)signalData.signal).ShortName),
+                                                                    ((INamedElement)signalData.signal).ShortName, 0),
                                                    ErrorSeverity.Warning);
                 }
 
