@@ -132,6 +132,7 @@ namespace dSPACE.Common.BusData.Importer
         private ImportFailedException Failure(int messageId, params string[] parameters)
         {
             MessageEventArguments arguments = Message(EMessageSeverity.Error, messageId, parameters);
+            ImportMessage?.Invoke(this, arguments);
             return new ImportFailedException(arguments, $"Import failed (message {messageId}): {string.Join(", ", parameters)}");
         }
 

@@ -1,0 +1,74 @@
+using Xunit;
+
+namespace SynoBex.Tests
+{
+    public class GetTests
+    {
+        [Fact]
+        public void GetWritesNodesMessagesSignalsAttributesAndValueTables()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+
+            int exitCode = runner.Run("-get", ProgramRunner.DataFile("can.arxml"), runner.PathOf("Bus.m"), "1");
+
+            Assert.Equal((int)ExceptionalExitCodes.Success, exitCode);
+            string aux = runner.Read("Bus_AUX.m");
+            Assert.Contains("EVROLIAData.can.BusName = 'Body';", aux);
+            Assert.Contains("EVROLIAData.can.BusSpeed = 500000;", aux);
+            Assert.Contains("EVROLIAData.can.Node(3).NodeName = 'Brake';", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).ID = 291;", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).MsgSendNodes = {'Engine'};", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).MsgReceiveNodes = {'Gateway'};", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(1).Scale = 0.25;", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(1).Offset = -500;", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(1).MaxValue = 15883.75;", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(1).Unit = '1/min';", aux);
+            Assert.Contains("EVROLIAData.can.SignalData.ValueNamePairs(3).Name = 'Reverse';", aux);
+            Assert.Contains("EVROLIAData.can.SignalData.ValueNamePairs(3).Value = 15;", aux);
+            Assert.Contains("DefaultValString = 'cyclic';", aux);
+            Assert.Contains("Message(3).Error(1).Desc = 'Receiving ECUs of message 'DiagFd' are missing,';", aux);
+            string main = runner.Read("Bus.m");
+            Assert.StartsWith("function [EVROLIAData, busDataSize] = Bus(OPTS)", main);
+            Assert.Contains("run('" + runner.PathOf("Bus_AUX.m") + "');", main);
+            Assert.Contains("busDataSize(1).FrameCount = 3;", main);
+            Assert.EndsWith("end" + Environment.NewLine, main);
+        }
+
+        [Fact]
+        public void IdentifiersCarryTheExtendedCanFdAndBitRateSwitchBits()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+
+            runner.Run("-get", ProgramRunner.DataFile("can.arxml"), runner.PathOf("Bus.m"), "1");
+
+            string aux = runner.Read("Bus_AUX.m");
+            Assert.Contains("EVROLIAData.can.Message(2).ID = " + (0x80000000 + 74565) + ";", aux);
+            Assert.Contains("EVROLIAData.can.Message(3).ID = " + (0x40000000 + 0x20000000 + 1792) + ";", aux);
+            Assert.Contains("DefaultValString = 'ExtendedCAN';", aux);
+            Assert.Contains("DefaultValString = 'StandardCAN_FD';", aux);
+        }
+
+        [Fact]
+        public void StartBitsKeepTheLsbOfIntelAndTheMsbOfMotorolaSignals()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+
+            runner.Run("-get", ProgramRunner.DataFile("can.arxml"), runner.PathOf("Bus.m"), "1");
+
+            string aux = runner.Read("Bus_AUX.m");
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(1).LayoutType = 0;", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(1).StartBit = 0;", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(2).LayoutType = 1;", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(2).StartBit = 23;", aux);
+            Assert.Contains("EVROLIAData.can.Message(2).Signals.Sign = -1;", aux);
+        }
+
+        [Fact]
+        public void ClusterPastTheFileGivesSomethingWentWrong()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+
+            Assert.Equal((int)ExceptionalExitCodes.SomethingWentWrong, runner.Run("-get", ProgramRunner.DataFile("can.arxml"), runner.PathOf("Bus.m"), "3"));
+        }
+    }
+}
