@@ -645,8 +645,7 @@ namespace dSPACE.Common.BusData.Importer
 
         private static void AddSegmentPositions(DataSegment segment, XElement part)
         {
-            foreach (XElement position in part.Ancestors(Ar + "MULTIPLEXED-I-PDU").First().Descendants(Ar + "SEGMENT-POSITION")
-                .Where(p => p.Element(Ar + "SEGMENT-LENGTH") != null && p.Ancestors().Any(a => a == part || a.Name == Ar + (part.Name.LocalName + "S") && part.Parent == a)))
+            foreach (XElement position in part.Descendants(Ar + "SEGMENT-POSITION").Where(p => p.Element(Ar + "SEGMENT-LENGTH") != null))
             {
                 DataSegmentPosition segmentPosition = new DataSegmentPosition { BitLength = Long(position, "SEGMENT-LENGTH") ?? 0 };
                 if (Layout(position, "SEGMENT-POSITION", "SEGMENT-BYTE-ORDER") is LayoutStruct layout)
