@@ -452,7 +452,8 @@ namespace dSPACE.Common.BusData.Importer
             {
                 AddTimings(triggering, timing);
             }
-            foreach (XElement domain in element.Document.Descendants(Ar + "GLOBAL-TIME-DOMAIN").Where(d => d.Descendants(Ar + "GLOBAL-TIME-PDU-TRIGGERING-REF").Any(r => r.Value.Trim() == triggering.ID)))
+            foreach (XElement domain in element.Document.Descendants().Where(d => (d.Name == Ar + "GLOBAL-TIME-DOMAIN" || d.Name == Ar + "CAN-TSYN-GLOBAL-TIME-DOMAIN")
+                && d.Descendants().Any(r => r.Name.LocalName.EndsWith("PDU-TRIGGERING-REF") && r.Value.Trim() == triggering.ID)))
             {
                 triggering.GlobalTimeDomains.Add(GetGlobalTimeDomain(domain));
             }
