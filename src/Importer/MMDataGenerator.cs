@@ -506,7 +506,7 @@ namespace SynoBex
                     else
                     {
                         channelMetaInfo.AddFrameError(contMessageIdentifier,
-                            string.Format(ErrorMessages.UnsupportedUseSecuredPduHeader, securedIpdu.UseSecuredPduHeader),
+                            string.Format(ErrorMessages.UnsupportedUseSecuredPduHeader, securedIpdu.ShortName, securedIpdu.UseSecuredPduHeader),
                             ErrorSeverity.Error);
                     }
                 }

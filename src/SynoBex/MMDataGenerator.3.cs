@@ -203,7 +203,7 @@ namespace SynoBex
                     #region ********** StandardIPDU ***********************
                     if (securedIpdu.UseSecuredPduHeader_isSet)
                     {
-                        channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU), ErrorSeverity.Warning);
+                        channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU, securedIpdu.ShortName), ErrorSeverity.Warning);
                     }
                     IStandardIPDU cipdu = (IStandardIPDU)containedIpdu;
                     //containedIpdu: standard ipdu
@@ -225,7 +225,7 @@ namespace SynoBex
                     #region ############ Multiplexed IPDU ##################
                     if (securedIpdu.UseSecuredPduHeader_isSet)
                     {
-                        channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU), ErrorSeverity.Warning);
+                        channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU, securedIpdu.ShortName), ErrorSeverity.Warning);
                     }
                     //Put all signals in one struct and add security signals
                     IMultiplexedIPDU cmplxIpdu = (IMultiplexedIPDU)containedIpdu;
@@ -269,7 +269,7 @@ namespace SynoBex
                         {
                             if (securedIpdu.UseSecuredPduHeader_isSet)
                             {
-                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU), ErrorSeverity.Warning);
+                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU, securedIpdu.ShortName), ErrorSeverity.Warning);
                             }
 
                             //remaining size for secoc signals should be byte aligned
@@ -314,13 +314,13 @@ namespace SynoBex
 
                                 if (securedIPDUHeaderLength == 0)
                                 {
-                                    channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER), ErrorSeverity.Warning);
+                                    channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER, cIpdu.ShortName), ErrorSeverity.Warning);
                                     return null;
                                 }
                             }
                             else
                             {
-                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER), ErrorSeverity.Warning);
+                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER, cIpdu.ShortName), ErrorSeverity.Warning);
                             }
 
                             secondStructStartBit += securedIPDUHeaderLength;
@@ -331,7 +331,7 @@ namespace SynoBex
 
                             if (secondStructStartBit > maxDLCValue)
                             {
-                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.RequiredFrameLengthExceedsMaxDLC, secondStructStartBit, maxDLCValue), ErrorSeverity.Error);
+                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.RequiredFrameLengthExceedsMaxDLC, messageName, secondStructStartBit, maxDLCValue, secondStructStartBit - maxDLCValue), ErrorSeverity.Error);
                                 return null;
                             }
 
@@ -347,7 +347,7 @@ namespace SynoBex
                                         break;
                                     }
                                 }
-                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.FrameHoldingSecuredDynamicContainerTooSmall, messageElement.PayloadLength), ErrorSeverity.Warning);
+                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.FrameHoldingSecuredDynamicContainerTooSmall, securedIpdu.ShortName, cIpdu.ShortName), ErrorSeverity.Warning);
                             }
 
                             if (!Enum.IsDefined(typeof(CANFD_DLCs), (CANFD_DLCs)(int)messageElement.PayloadLength))
@@ -361,7 +361,7 @@ namespace SynoBex
                                         break;
                                     }
                                 }
-                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.NotAllowedCANFDDLCValue, messageElement.PayloadLength), ErrorSeverity.Warning);
+                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.NotAllowedCANFDDLCValue, messageElement.PayloadLength, messageIdentifier, messageElement.PayloadLength), ErrorSeverity.Warning);
                             }
 
                             //remaining size for secoc signals should be byte aligned

@@ -36,7 +36,7 @@ namespace SynoBex
                     {
                         channelMetaInfo.AddFrameError(
                             messageIdentifier,
-                            String.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU), ErrorSeverity.Warning);
+                            String.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU, securedIpdu.ShortName), ErrorSeverity.Warning);
                     }
 
                     // E2E Protection data for Standard IPDU
@@ -69,7 +69,7 @@ namespace SynoBex
                     {
                         channelMetaInfo.AddFrameError(
                             messageIdentifier,
-                            String.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU), ErrorSeverity.Warning);
+                            String.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU, securedIpdu.ShortName), ErrorSeverity.Warning);
                     }
                     IMultiplexedIPDU referencedMultiplexedIpdu = (IMultiplexedIPDU)referencedIpdu;
 
@@ -120,7 +120,7 @@ namespace SynoBex
                             {
                                 channelMetaInfo.AddFrameError(
                                    messageIdentifier,
-                                   String.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU), ErrorSeverity.Warning);
+                                   String.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU, securedIpdu.ShortName), ErrorSeverity.Warning);
                             }
 
                             if (processAuthInfo)
@@ -139,7 +139,7 @@ namespace SynoBex
                                 {
                                     channelMetaInfo.AddFrameError(
                                        messageIdentifier,
-                                       String.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER), ErrorSeverity.Warning);
+                                       String.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER, referencedContainerIpdu.ShortName), ErrorSeverity.Warning);
                                     return null;
                                 }
                             }
@@ -149,13 +149,13 @@ namespace SynoBex
                                 {
                                     channelMetaInfo.AddFrameError(
                                        messageIdentifier,
-                                       String.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER), ErrorSeverity.Error);
+                                       String.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER, referencedContainerIpdu.ShortName), ErrorSeverity.Error);
                                 }
                                 else
                                 {
                                     channelMetaInfo.AddFrameError(
                                        messageIdentifier,
-                                       String.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER), ErrorSeverity.Warning);
+                                       String.Format(ErrorMessages.SecuringDynamicContainer_NO_HEADER, referencedContainerIpdu.ShortName), ErrorSeverity.Warning);
                                 }
                                 
                                 return null;
@@ -748,7 +748,7 @@ namespace SynoBex
             {
                 if (!string.IsNullOrEmpty(messageName))
                 {
-                    channelMetaInfo.AddGlobalError(String.Format(ErrorMessages.IncorrectCanId, messageName), ErrorSeverity.Warning);
+                    channelMetaInfo.AddGlobalError(String.Format(ErrorMessages.IncorrectCanId, identifier, canFrameTriggering.ExtendedAddressing, messageName), ErrorSeverity.Warning);
                 }
                 canIdFound = false;
             }
@@ -756,7 +756,7 @@ namespace SynoBex
             {
                 if (!string.IsNullOrEmpty(messageName))
                 {
-                    channelMetaInfo.AddGlobalError(String.Format(ErrorMessages.IncorrectCanId, messageName), ErrorSeverity.Warning);
+                    channelMetaInfo.AddGlobalError(String.Format(ErrorMessages.IncorrectCanId, identifier, canFrameTriggering.ExtendedAddressing, messageName), ErrorSeverity.Warning);
                 }
                 canIdFound = false;
             }

@@ -179,7 +179,7 @@ namespace SynoBex
                 }
                 signalsAlreadyInFrame.Add(newSignalName);
 
-                metaInfo.AddFrameError(string.Format(Properties.ErrorMessages.RenamedSignalNameInFrame, signalName, newSignalName), ErrorSeverity.Warning);
+                metaInfo.AddFrameError(string.Format(Properties.ErrorMessages.RenamedSignalNameInFrame, signalName, "frame", newSignalName), ErrorSeverity.Warning);
                 return newSignalName;
             }
             else

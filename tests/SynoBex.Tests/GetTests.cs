@@ -64,6 +64,30 @@ namespace SynoBex.Tests
         }
 
         [Fact]
+        public void FrameWithoutIdentifierIsLeftOutAndReported()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+            string file = runner.Variant("can.arxml", ("<IDENTIFIER>1792</IDENTIFIER>", string.Empty));
+
+            Assert.Equal((int)ExceptionalExitCodes.Success, runner.Run("-get", file, runner.PathOf("Bus.m"), "1"));
+
+            string aux = runner.Read("Bus_AUX.m");
+            Assert.DoesNotContain("Name = 'DiagFd';", aux);
+            Assert.Contains("Error(1).Desc = 'Incorrect CAN Id 0 defined. The extended flag is False in frame DiagFd.';", aux);
+        }
+
+        [Fact]
+        public void SignalReachingPastItsPduIsReportedByTheEnabledCheck()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+            string file = runner.Variant("can.arxml", ("<PACKING-BYTE-ORDER>MOST-SIGNIFICANT-BYTE-FIRST</PACKING-BYTE-ORDER><START-POSITION>23</START-POSITION>", "<PACKING-BYTE-ORDER>MOST-SIGNIFICANT-BYTE-LAST</PACKING-BYTE-ORDER><START-POSITION>62</START-POSITION>"));
+
+            runner.Run("-get", file, runner.PathOf("Bus.m"), "1");
+
+            Assert.Contains("ErrorData.Error(1).Desc = 'The signal Gear reaches past the length of its PDU EngineDataPdu.';", runner.Read("Bus_AUX.m"));
+        }
+
+        [Fact]
         public void ClusterPastTheFileGivesSomethingWentWrong()
         {
             using ProgramRunner runner = new ProgramRunner();

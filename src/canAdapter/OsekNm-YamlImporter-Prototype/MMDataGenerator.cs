@@ -98,7 +98,7 @@ namespace SynoBex
         {
             if (MuxSwitchChecker.EndiannessOfSegmentsIsEqual(multiplexedIpdu) == false)
             {
-                channelMetaInfo.AddFrameError(messageIdentifier, String.Format(ErrorMessages.MuxPdu_Endianness_NotEqual, multiplexedIpdu.ShortName), ErrorSeverity.Warning);
+                channelMetaInfo.AddFrameError(messageIdentifier, String.Format(ErrorMessages.MuxPdu_Endianness_NotEqual, multiplexedIpdu.ShortName, messageName), ErrorSeverity.Warning);
                 return;
             }
             bool valid = true;

@@ -298,7 +298,7 @@ namespace SynoBex
                                 int normalizedStartPos = normalizeIPDUStartBitPosition(startBitPosition, ipduInstance.Layout.IsStartBitLsb, ipduInstance.Layout.Endianness, (int)ipduInstance.IPDU.PayloadLength);
                                 if (normalizedStartPos < 0)
                                 {
-                                    channelMetaInfo.AddFrameError(messageIdentifier, string.Format(System.Globalization.CultureInfo.InvariantCulture, Properties.ErrorMessages.WrongEndianessStartBitPosition, ipduInstance.ShortName), ErrorSeverity.Error);
+                                    channelMetaInfo.AddFrameError(messageIdentifier, string.Format(System.Globalization.CultureInfo.InvariantCulture, Properties.ErrorMessages.WrongEndianessStartBitPosition, ipduInstance.ShortName, startBitPosition, normalizedStartPos, uniqueFrameName), ErrorSeverity.Error);
                                     skipIpdu = true;
                                 }
                             }
@@ -434,7 +434,7 @@ namespace SynoBex
                                     {
                                         channelMetaInfo.AddFrameError(messageIdentifier,
                                             string.Format(CultureInfo.InvariantCulture,
-                                                ErrorMessages.RxAcceptContainedIPDUAcceptConfigure),
+                                                ErrorMessages.RxAcceptContainedIPDUAcceptConfigure, ipdu.ShortName),
                                                 ErrorSeverity.Warning);
                                     }
                                 }
@@ -489,7 +489,7 @@ namespace SynoBex
                                         channelMetaInfo.AddFrameError(messageIdentifier,
                                             string.Format(CultureInfo.InvariantCulture,
                                                 ErrorMessages.UnsupportedUseSecuredPduHeader,
-                                                ipdu.UseSecuredPduHeader), ErrorSeverity.Error);
+                                                ipdu.ShortName, ipdu.UseSecuredPduHeader), ErrorSeverity.Error);
                                     }
                                 }
                             }

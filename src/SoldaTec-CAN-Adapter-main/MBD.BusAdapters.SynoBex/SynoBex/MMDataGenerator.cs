@@ -180,7 +180,7 @@ namespace SynoBex
                         }
                         else
                         {
-                            channelMetaInfo.AddFrameError(containedHeaderId, string.Format(Properties.ErrorMessages.UnsupportedUseSecuredPduHeader, securedIpdu.UseSecuredPduHeader), ErrorSeverity.Error);
+                            channelMetaInfo.AddFrameError(containedHeaderId, string.Format(Properties.ErrorMessages.UnsupportedUseSecuredPduHeader, securedIpdu.ShortName, securedIpdu.UseSecuredPduHeader), ErrorSeverity.Error);
                         }
                     }
                 }

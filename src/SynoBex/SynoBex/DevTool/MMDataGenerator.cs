@@ -70,7 +70,7 @@ namespace SynoBex
                                     {
                                         // Generate WARNING
                                         channelMetaInfo.AddFrameError(String.Format(ErrorMessages.MultipleFrameTriggeringOnTheSameAuthIPDUOutPort,
-                                                                                        authenticIpdu.ShortName),
+                                                                                        authenticIpdu.ShortName, inPort.ID),
                                                                                         ErrorSeverity.Warning);
                                     }
                                     else if (inPort.ECUConnector.ID == authinPort.ECUConnector.ID && !tempResultOutPorts)
@@ -105,7 +105,7 @@ namespace SynoBex
                                         {                                           
                                             // Generate WARNING
                                             channelMetaInfo.AddFrameError(String.Format(ErrorMessages.MultipleFrameTriggeringOnTheSameAuthIPDUInPort,
-                                                                                        authenticIpdu.ShortName),
+                                                                                        authenticIpdu.ShortName, inPort.ID),
                                                                                         ErrorSeverity.Warning);
                                         }
                                         else if (inPort.ECUConnector.ID == authinPort.ECUConnector.ID && !tempResult)
@@ -123,7 +123,7 @@ namespace SynoBex
                                 if (!sameSenderPortsAndEcuConnector && !sameInputPortsAndEcuConnector)
                                 {
                                     channelMetaInfo.AddFrameError(String.Format(ErrorMessages.EcuConnectorsDoNotMatchForAuthenticAndCryptographicPDU,
-                                                                                            authenticIpdu.ShortName),
+                                                                                            authenticIpdu.ShortName, securedIpdu.ShortName),
                                                                                             ErrorSeverity.Error);
                                 }
                                 else
