@@ -265,14 +265,8 @@ namespace dSPACE.Common.BusData.Importer
 
         private CanCluster GetCluster(XElement element, bool full) => Named<CanCluster>(element, cluster =>
         {
-            if (Long(element, "BAUDRATE") is long speed)
-            {
-                cluster.Speed = speed;
-            }
-            if (Long(element, "CAN-FD-BAUDRATE") is long fdSpeed)
-            {
-                cluster.CanFdBaudrate = fdSpeed;
-            }
+            SetLong(element, "BAUDRATE", v => cluster.Speed = v);
+            SetLong(element, "CAN-FD-BAUDRATE", v => cluster.CanFdBaudrate = v);
             foreach (XElement channelElement in element.Descendants(Ar + "CAN-PHYSICAL-CHANNEL"))
             {
                 Channel channel = Named<Channel>(channelElement);
@@ -327,27 +321,18 @@ namespace dSPACE.Common.BusData.Importer
             port.IsInPort = Text(element, "COMMUNICATION-DIRECTION") == "IN";
             XElement connector = element.Ancestors(Ar + "CAN-COMMUNICATION-CONNECTOR").FirstOrDefault();
             port.ECUConnector = connector == null ? null : GetConnector(connector);
-            if (Long(element, "KEY-ID") is long keyId)
-            {
-                port.KeyId = (uint)keyId;
-            }
+            SetLong(element, "KEY-ID", v => port.KeyId = (uint)v);
             if (Bool(element, "RX-SECURITY-VERIFICATION") is bool verification)
             {
                 port.RxSecurityVerification = verification;
             }
-            if (Double(element, "TIMESTAMP-RX-ACCEPTANCE-WINDOW") is double window)
-            {
-                port.TimestampRxAcceptanceWindow = window;
-            }
+            SetDouble(element, "TIMESTAMP-RX-ACCEPTANCE-WINDOW", v => port.TimestampRxAcceptanceWindow = v);
         });
 
         private FrameTriggering GetFrameTriggering(XElement element, Channel channel) => Named<FrameTriggering>(element, triggering =>
         {
             triggering.Channel = channel;
-            if (Long(element, "IDENTIFIER") is long identifier)
-            {
-                triggering.Identifier = identifier;
-            }
+            SetLong(element, "IDENTIFIER", v => triggering.Identifier = v);
             if (Text(element, "CAN-ADDRESSING-MODE") is string addressing)
             {
                 triggering.ExtendedAddressing = addressing == "EXTENDED";
@@ -410,10 +395,7 @@ namespace dSPACE.Common.BusData.Importer
 
         private Frame GetFrame(XElement element) => Named<Frame>(element, frame =>
         {
-            if (Long(element, "FRAME-LENGTH") is long length)
-            {
-                frame.PayloadLength = length;
-            }
+            SetLong(element, "FRAME-LENGTH", v => frame.PayloadLength = v);
             foreach (XElement mapping in element.Descendants(Ar + "PDU-TO-FRAME-MAPPING"))
             {
                 XElement pduElement = Ref(mapping, "PDU-REF");
@@ -425,10 +407,7 @@ namespace dSPACE.Common.BusData.Importer
                 instance.Frame = frame;
                 instance.IPDU = GetPdu(pduElement);
                 instance.Layout = Layout(mapping, "START-POSITION", "PACKING-BYTE-ORDER") ?? default;
-                if (Long(mapping, "UPDATE-INDICATION-BIT-POSITION") is long updateBit)
-                {
-                    instance.UpdateBitPosition = updateBit;
-                }
+                SetLong(mapping, "UPDATE-INDICATION-BIT-POSITION", v => instance.UpdateBitPosition = v);
                 instance.IPDU.IPDUInstances.Add(instance);
                 frame.IPDUInstances.Add(instance);
             }
@@ -477,10 +456,7 @@ namespace dSPACE.Common.BusData.Importer
             foreach (XElement eventControlled in timing.Descendants(Ar + "EVENT-CONTROLLED-TIMING"))
             {
                 Timing eventTiming = new Timing();
-                if (Long(eventControlled, "NUMBER-OF-REPETITIONS") is long repetitions)
-                {
-                    eventTiming.NumberOfRepeats = (int)repetitions;
-                }
+                SetLong(eventControlled, "NUMBER-OF-REPETITIONS", v => eventTiming.NumberOfRepeats = (int)v);
                 if (timing.Element(Ar + "MINIMUM-DELAY") is XElement minimumDelay)
                 {
                     eventTiming.MinimumDelay = new TimeRangeStruct { Value = double.Parse(minimumDelay.Value.Trim(), CultureInfo.InvariantCulture) };
@@ -492,10 +468,7 @@ namespace dSPACE.Common.BusData.Importer
         private static TimeRangeStruct TimeRange(XElement element)
         {
             TimeRangeStruct range = new TimeRangeStruct();
-            if (Double(element, "VALUE") is double value)
-            {
-                range.Value = value;
-            }
+            SetDouble(element, "VALUE", v => range.Value = v);
             return range;
         }
 
@@ -520,10 +493,7 @@ namespace dSPACE.Common.BusData.Importer
             {
                 pdu.PayloadLength = length * 8;
             }
-            if (Long(element, "UNUSED-BIT-PATTERN") is long pattern)
-            {
-                pdu.UnusedBitPattern = (int)pattern;
-            }
+            SetLong(element, "UNUSED-BIT-PATTERN", v => pdu.UnusedBitPattern = (int)v);
             if (element.Element(Ar + "CONTAINED-I-PDU-PROPS") is XElement props)
             {
                 FillContainedProps(pdu, props);
@@ -540,30 +510,15 @@ namespace dSPACE.Common.BusData.Importer
 
         private static void FillContainedProps(IPdu pdu, XElement props)
         {
-            if (Long(props, "HEADER-ID-SHORT-HEADER") is long shortHeader)
-            {
-                pdu.HeaderIdShortHeader = shortHeader;
-            }
-            if (Long(props, "HEADER-ID-LONG-HEADER") is long longHeader)
-            {
-                pdu.HeaderIdLongHeader = longHeader;
-            }
-            if (Long(props, "OFFSET") is long offset)
-            {
-                pdu.Offset = (uint)offset;
-            }
-            if (Long(props, "UPDATE-INDICATION-BIT-POSITION") is long updateBit)
-            {
-                pdu.UpdateIndicationBitPosition = updateBit;
-            }
+            SetLong(props, "HEADER-ID-SHORT-HEADER", v => pdu.HeaderIdShortHeader = v);
+            SetLong(props, "HEADER-ID-LONG-HEADER", v => pdu.HeaderIdLongHeader = v);
+            SetLong(props, "OFFSET", v => pdu.Offset = (uint)v);
+            SetLong(props, "UPDATE-INDICATION-BIT-POSITION", v => pdu.UpdateIndicationBitPosition = v);
             if (Text(props, "COLLECTION-SEMANTICS") is string semantics)
             {
                 pdu.CollectionSemantics = semantics == "QUEUED" ? EContainedIPDUCollectionSemantics.QUEUED : EContainedIPDUCollectionSemantics.LAST_IS_BEST;
             }
-            if (Double(props, "TIMEOUT") is double timeout)
-            {
-                pdu.Timeout = timeout;
-            }
+            SetDouble(props, "TIMEOUT", v => pdu.Timeout = v);
             if (Text(props, "TRIGGER") is string trigger)
             {
                 pdu.Trigger = trigger == "NEVER" ? EPduCollectionTrigger.NEVER : EPduCollectionTrigger.ALWAYS;
@@ -589,10 +544,7 @@ namespace dSPACE.Common.BusData.Importer
                 {
                     instance.Layout = layout;
                 }
-                if (Long(mapping, "UPDATE-INDICATION-BIT-POSITION") is long updateBit)
-                {
-                    instance.UpdateBitPosition = updateBit;
-                }
+                SetLong(mapping, "UPDATE-INDICATION-BIT-POSITION", v => instance.UpdateBitPosition = v);
                 ((SignalBase)instance.Signal).SignalInstances.Add(instance);
                 pdu.SignalInstances.Add(instance);
             }
@@ -605,10 +557,7 @@ namespace dSPACE.Common.BusData.Importer
         private void FillMultiplexed(MultiplexedIPdu pdu, XElement element)
         {
             MuxSwitch muxSwitch = new MuxSwitch { MultiplexedIPDU = pdu };
-            if (Long(element, "SELECTOR-FIELD-LENGTH") is long selectorLength)
-            {
-                muxSwitch.BitLength = selectorLength;
-            }
+            SetLong(element, "SELECTOR-FIELD-LENGTH", v => muxSwitch.BitLength = v);
             if (Layout(element, "SELECTOR-FIELD-START-POSITION", "SELECTOR-FIELD-BYTE-ORDER") is LayoutStruct selectorLayout)
             {
                 muxSwitch.Layout = selectorLayout;
@@ -623,10 +572,7 @@ namespace dSPACE.Common.BusData.Importer
                     SwitchedIPduInstance switched = new SwitchedIPduInstance { DynamicDataSegment = segment };
                     XElement alternativePdu = Ref(alternative, "I-PDU-REF");
                     switched.IPDU = alternativePdu == null ? null : GetPdu(alternativePdu);
-                    if (Long(alternative, "SELECTOR-FIELD-CODE") is long code)
-                    {
-                        switched.SwitchCode = code;
-                    }
+                    SetLong(alternative, "SELECTOR-FIELD-CODE", v => switched.SwitchCode = v);
                     segment.SwitchedIPDUInstances.Add(switched);
                 }
                 pdu.DynamicDataSegment = segment;
@@ -668,18 +614,12 @@ namespace dSPACE.Common.BusData.Importer
                     _ => EContainerIPDUHeaderType.NONE,
                 };
             }
-            if (Double(element, "CONTAINER-TIMEOUT") is double timeout)
-            {
-                pdu.ContainerTimeout = timeout;
-            }
+            SetDouble(element, "CONTAINER-TIMEOUT", v => pdu.ContainerTimeout = v);
             if (Text(element, "CONTAINER-TRIGGER") is string trigger)
             {
                 pdu.ContainerTrigger = trigger == "FIRST-CONTAINED-TRIGGER" ? EContainerIPDUTrigger.FIRST_CONTAINED_TRIGGER : EContainerIPDUTrigger.DEFAULT_TRIGGER;
             }
-            if (Long(element, "THRESHOLD-SIZE") is long threshold)
-            {
-                pdu.ThresholdSize = threshold;
-            }
+            SetLong(element, "THRESHOLD-SIZE", v => pdu.ThresholdSize = v);
             if (Text(element, "RX-ACCEPT-CONTAINED-I-PDU") is string accept)
             {
                 pdu.RxAcceptContainedIPDU = accept == "ACCEPT-CONFIGURED" ? ERxAcceptContainedIPDU.Configure : ERxAcceptContainedIPDU.AcceptAll;
@@ -703,22 +643,13 @@ namespace dSPACE.Common.BusData.Importer
                 {
                     pdu.AuthAlgorithm = algorithm;
                 }
-                if (Long(authentication, "AUTH-INFO-TX-LENGTH") is long authLength)
-                {
-                    pdu.AuthInfoTxLength = (uint)authLength;
-                }
+                SetLong(authentication, "AUTH-INFO-TX-LENGTH", v => pdu.AuthInfoTxLength = (uint)v);
             }
             XElement freshness = Ref(element, "FRESHNESS-PROPS-REF");
             if (freshness != null)
             {
-                if (Long(freshness, "FRESHNESS-VALUE-LENGTH") is long freshnessLength)
-                {
-                    pdu.FreshnessValueLength = (uint)freshnessLength;
-                }
-                if (Long(freshness, "FRESHNESS-VALUE-TX-LENGTH") is long freshnessTxLength)
-                {
-                    pdu.FreshnessValueTxLength = (uint)freshnessTxLength;
-                }
+                SetLong(freshness, "FRESHNESS-VALUE-LENGTH", v => pdu.FreshnessValueLength = (uint)v);
+                SetLong(freshness, "FRESHNESS-VALUE-TX-LENGTH", v => pdu.FreshnessValueTxLength = (uint)v);
                 if (Bool(freshness, "USE-FRESHNESS-TIMESTAMP") is bool timestamp)
                 {
                     pdu.UseFreshnessTimestamp = timestamp;
@@ -726,22 +657,10 @@ namespace dSPACE.Common.BusData.Importer
             }
             if (element.Element(Ar + "SECURE-COMMUNICATION-PROPS") is XElement props)
             {
-                if (Long(props, "DATA-ID") is long dataId)
-                {
-                    pdu.DataId = (uint)dataId;
-                }
-                if (Long(props, "FRESHNESS-VALUE-ID") is long freshnessId)
-                {
-                    pdu.FreshnessValueId = (uint)freshnessId;
-                }
-                if (Long(props, "MESSAGE-LINK-LENGTH") is long linkLength)
-                {
-                    pdu.MessageLinkLength = (uint)linkLength;
-                }
-                if (Long(props, "MESSAGE-LINK-POSITION") is long linkPosition)
-                {
-                    pdu.MessageLinkPosition = (uint)linkPosition;
-                }
+                SetLong(props, "DATA-ID", v => pdu.DataId = (uint)v);
+                SetLong(props, "FRESHNESS-VALUE-ID", v => pdu.FreshnessValueId = (uint)v);
+                SetLong(props, "MESSAGE-LINK-LENGTH", v => pdu.MessageLinkLength = (uint)v);
+                SetLong(props, "MESSAGE-LINK-POSITION", v => pdu.MessageLinkPosition = (uint)v);
             }
             if (Bool(element, "USE-AS-CRYPTOGRAPHIC-I-PDU") is bool cryptographic)
             {
@@ -779,10 +698,7 @@ namespace dSPACE.Common.BusData.Importer
 
         private Signal GetSignal(XElement element) => Named<Signal>(element, signal =>
         {
-            if (Long(element, "LENGTH") is long length)
-            {
-                signal.BitLength = length;
-            }
+            SetLong(element, "LENGTH", v => signal.BitLength = v);
             if (element.Element(Ar + "INIT-VALUE") is XElement initValue && Text(initValue, "VALUE") is string value)
             {
                 signal.DefaultValue = value;
@@ -845,14 +761,8 @@ namespace dSPACE.Common.BusData.Importer
             foreach (XElement limits in dataConstr.Descendants(Ar + name))
             {
                 ScaleConstraint constraint = new ScaleConstraint { ConstraintType = type, ValidityType = EScaleConstraintValidityType.VALID };
-                if (Double(limits, "LOWER-LIMIT") is double lower)
-                {
-                    constraint.LowerLimit = lower;
-                }
-                if (Double(limits, "UPPER-LIMIT") is double upper)
-                {
-                    constraint.UpperLimit = upper;
-                }
+                SetDouble(limits, "LOWER-LIMIT", v => constraint.LowerLimit = v);
+                SetDouble(limits, "UPPER-LIMIT", v => constraint.UpperLimit = v);
                 constraints.Add(constraint);
             }
         }
@@ -894,10 +804,7 @@ namespace dSPACE.Common.BusData.Importer
                     {
                         scale.CompuConst_VT = vt;
                     }
-                    if (Double(constant, "V") is double v)
-                    {
-                        scale.CompuConst_V = v;
-                    }
+                    SetDouble(constant, "V", v => scale.CompuConst_V = v);
                 }
                 method.CompuScales.Add(scale);
             }
@@ -923,10 +830,7 @@ namespace dSPACE.Common.BusData.Importer
         private EndToEndProtectionISignalIPdu GetEndToEndProtection(XElement element, StandardIPdu pdu)
         {
             EndToEndProtectionISignalIPdu protectedPdu = new EndToEndProtectionISignalIPdu { ISignalIPdu = pdu };
-            if (Long(element, "DATA-OFFSET") is long dataOffset)
-            {
-                protectedPdu.DataOffset = dataOffset;
-            }
+            SetLong(element, "DATA-OFFSET", v => protectedPdu.DataOffset = v);
             XElement group = Ref(element, "I-SIGNAL-GROUP-REF");
             protectedPdu.ISignalGroup = group == null ? null : GetSignalGroup(group);
             XElement protectionElement = element.Ancestors(Ar + "END-TO-END-PROTECTION").First();
