@@ -39,6 +39,8 @@ namespace dSPACE.Common.BusData.Importer
         private readonly ImportConfiguration configuration = new();
         private Dictionary<string, XElement> index;
         private Dictionary<XElement, object> objects;
+        private List<XElement> globalTimeDomains;
+        private List<XElement> endToEndProtectedPdus;
 
         public ArxmlImporter(Model.Model model)
         {
@@ -112,6 +114,8 @@ namespace dSPACE.Common.BusData.Importer
             {
                 IndexElements(document.Root, string.Empty);
             }
+            globalTimeDomains = document.Descendants().Where(d => d.Name == Ar + "GLOBAL-TIME-DOMAIN" || d.Name == Ar + "CAN-TSYN-GLOBAL-TIME-DOMAIN").ToList();
+            endToEndProtectedPdus = document.Descendants(Ar + "END-TO-END-PROTECTION-I-SIGNAL-I-PDU").ToList();
             return document;
         }
 
@@ -431,8 +435,7 @@ namespace dSPACE.Common.BusData.Importer
             {
                 AddTimings(triggering, timing);
             }
-            foreach (XElement domain in element.Document.Descendants().Where(d => (d.Name == Ar + "GLOBAL-TIME-DOMAIN" || d.Name == Ar + "CAN-TSYN-GLOBAL-TIME-DOMAIN")
-                && d.Descendants().Any(r => r.Name.LocalName.EndsWith("PDU-TRIGGERING-REF") && r.Value.Trim() == triggering.ID)))
+            foreach (XElement domain in globalTimeDomains.Where(d => d.Descendants().Any(r => r.Name.LocalName.EndsWith("PDU-TRIGGERING-REF") && r.Value.Trim() == triggering.ID)))
             {
                 triggering.GlobalTimeDomains.Add(GetGlobalTimeDomain(domain));
             }
@@ -548,7 +551,7 @@ namespace dSPACE.Common.BusData.Importer
                 ((SignalBase)instance.Signal).SignalInstances.Add(instance);
                 pdu.SignalInstances.Add(instance);
             }
-            foreach (XElement protected_ in element.Document.Descendants(Ar + "END-TO-END-PROTECTION-I-SIGNAL-I-PDU").Where(p => p.Descendants(Ar + "I-SIGNAL-I-PDU-REF").Any(r => r.Value.Trim() == pdu.ID)))
+            foreach (XElement protected_ in endToEndProtectedPdus.Where(p => p.Descendants(Ar + "I-SIGNAL-I-PDU-REF").Any(r => r.Value.Trim() == pdu.ID)))
             {
                 pdu.EndToEndProtectionISignalIPDUs.Add(GetEndToEndProtection(protected_, pdu));
             }
