@@ -165,7 +165,7 @@ namespace dSPACE.Common.BusData.Importer
             ImportMessage?.Invoke(this, arguments);
         }
 
-        /// <summary>The element a reference below <paramref name="parent"/> points at; a reference that resolves to nothing is reported and skipped.</summary>
+        /// <summary>The element a reference element points at; a reference that resolves to nothing is reported and skipped.</summary>
         private XElement Resolve(XElement reference)
         {
             if (reference == null)
