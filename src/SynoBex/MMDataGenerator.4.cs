@@ -276,7 +276,7 @@ namespace SynoBex
             StringBuilder attributeTypes = new StringBuilder(String.Empty);
             StructureTypes structureType;
 
-            if (attributeInfo.attribute == Attributes.GenSigCycleTime)
+            if (attributeInfo.attribute == Attributes.GenMsgCycleTime)
             {
                 attributeTypes.Append(DataTypes.FLOAT.ToString());
                 structureType = StructureTypes.Message;
@@ -462,7 +462,7 @@ namespace SynoBex
             int intValue = 0;
             double doubleValue = 0;
 
-            if (attributeInfo.attribute == Attributes.GenSigCycleTime)
+            if (attributeInfo.attribute == Attributes.GenMsgCycleTime)
                 attributeType = DataTypes.FLOAT;
 
             else if (attributeInfo.attribute == Attributes.GenMsgCycleTimeActive)

@@ -43,17 +43,20 @@ namespace SynoBex.Tests
             string failed = runner.Read("Failed.m");
             Assert.Contains("VersionInformation.AvailableClusters = {};", failed);
             Assert.Contains("Desc = 'Schema validation failed: the element EXTRA is in the namespace urn:other", failed);
+            Assert.Equal((int)ExceptionalExitCodes.SomethingWentWrong, runner.Run("-get", file, runner.PathOf("Failed.m"), "1"));
 
             Environment.SetEnvironmentVariable("RTIMMSU_EVROLIA_DISABLE_SCHEMA_CHECK", "1");
             try
             {
                 Assert.Equal((int)ExceptionalExitCodes.Success, runner.Run("-check", file, runner.PathOf("Retried.m"), "1"));
+                Assert.Equal((int)ExceptionalExitCodes.Success, runner.Run("-get", file, runner.PathOf("Bus.m"), "1"));
             }
             finally
             {
                 Environment.SetEnvironmentVariable("RTIMMSU_EVROLIA_DISABLE_SCHEMA_CHECK", null);
             }
             Assert.Contains("VersionInformation.AvailableClusters = {'Body' 'Chassis' };", runner.Read("Retried.m"));
+            Assert.Contains("EVROLIAData.can.Clusters.ClusterList = {'Body', 'Chassis'};", runner.Read("Bus_AUX.m"));
         }
 
         [Fact]
@@ -62,7 +65,7 @@ namespace SynoBex.Tests
             using ProgramRunner runner = new ProgramRunner();
             File.WriteAllText(runner.PathOf("bus.xml"), "<?xml version=\"1.0\"?><FIBEX xmlns=\"http://www.asam.net/xml/fbx\" VERSION=\"3.1.0\"/>");
             File.WriteAllText(runner.PathOf("other.xml"), "<?xml version=\"1.0\"?><root/>");
-            File.WriteAllText(runner.PathOf("broken.arxml"), "<AUTOSAR xmlns=\"http://autosar.org/schema/r4.0\"><AR-PACKAGES>");
+            File.WriteAllText(runner.PathOf("broken.arxml"), "<AUTOSAR xmlns=\"http://autosar.org/schema/r4.0\"><AR-PACKAGES></AUTOSAR>");
 
             runner.Run("-check", runner.PathOf("bus.xml"), runner.PathOf("Fibex.m"));
             string fibex = runner.Read("Fibex.m");
@@ -76,6 +79,7 @@ namespace SynoBex.Tests
 
             Assert.Equal((int)ExceptionalExitCodes.SomethingWentWrong, runner.Run("-check", runner.PathOf("broken.arxml"), runner.PathOf("Broken.m")));
             Assert.Contains("is not well-formed XML", runner.Output);
+            Assert.Contains("XML: The ''AR-PACKAGES'' start tag", runner.Read("Broken.m"));
         }
     }
 }

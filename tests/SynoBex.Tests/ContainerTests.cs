@@ -41,7 +41,7 @@ namespace SynoBex.Tests
             runner.Run("-get", file, runner.PathOf("Cntr.m"), "1");
 
             string aux = runner.Read("Cntr_AUX.m");
-            Assert.Contains("Desc = 'The HeaderID 'Cntd_CtdB' of the referenced Signal I-PDU could not be resolved.", aux);
+            Assert.Contains("Desc = 'The HeaderID ''Cntd_CtdB'' of the referenced Signal I-PDU could not be resolved.", aux);
             Assert.DoesNotContain("Signals.Name = 'SigB';", aux);
         }
 

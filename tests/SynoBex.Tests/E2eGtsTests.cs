@@ -57,7 +57,7 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.ECUSlave(2).RxCrcValidated = 1;", aux);
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.ECUSlave(2).SequenceCounterJumpWidth = 5;", aux);
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.ECUSlave(2).TimeLeapPastThreshold = 1;", aux);
-            Assert.Contains("No settings for debounce time are available. Currently set to 3.", aux);
+            Assert.Contains("supports only debouncing time, not repeating time. No settings for debounce time are available. Currently set to 3.';", aux);
         }
     }
 }

@@ -26,7 +26,11 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.SignalData.ValueNamePairs(3).Name = 'Reverse';", aux);
             Assert.Contains("EVROLIAData.can.SignalData.ValueNamePairs(3).Value = 15;", aux);
             Assert.Contains("DefaultValString = 'cyclic';", aux);
-            Assert.Contains("Message(3).Error(1).Desc = 'Receiving ECUs of message 'DiagFd' are missing,';", aux);
+            Assert.Contains("Message(3).Error(1).Desc = 'Receiving ECUs of message ''DiagFd'' are missing,';", aux);
+            Assert.Contains("Signal(1).Error(2).Desc = 'Initial value for signal ''BrakePressure'' initialized to the signal''s default value 0.';", aux);
+            Assert.All(aux.Split(Environment.NewLine).Where(line => line.Contains("Desc = ")), line => Assert.Matches("^[^']*Desc = '([^']|'')*';$", line));
+            Assert.Contains("EVROLIAData.can.AttrDefine(4).AttrName = 'GenMsgCycleTime';", aux);
+            Assert.Contains("EVROLIAData.can.AttrDefault(4).Name = 'GenMsgCycleTime';", aux);
             string main = runner.Read("Bus.m");
             Assert.StartsWith("function [EVROLIAData, busDataSize] = Bus(OPTS)", main);
             Assert.Contains("run('" + runner.PathOf("Bus_AUX.m") + "');", main);

@@ -58,7 +58,7 @@ namespace SynoBex.Tests
             runner.Run("-get", file, runner.PathOf("Mux.m"), "1");
 
             string aux = runner.Read("Mux_AUX.m");
-            Assert.Contains("Desc = 'One ore more SwitchCodes of Multiplexed I-PDU 'MuxPdu' are missing,';", aux);
+            Assert.Contains("Desc = 'One ore more SwitchCodes of Multiplexed I-PDU ''MuxPdu'' are missing,';", aux);
             Assert.DoesNotContain("'Pressure'", aux.Substring(0, aux.IndexOf("ErrorData")));
         }
     }

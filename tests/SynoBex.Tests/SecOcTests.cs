@@ -59,7 +59,7 @@ namespace SynoBex.Tests
 
             string aux = runner.Read("Sec_AUX.m");
             Assert.Contains("EVROLIAData.can.Message(1).SecOCData.DataID = 65535;", aux);
-            Assert.Contains("Message(1).Error(1).Desc = 'Authentication transformer chain 1: Length of Secured I-PDU '70000' minimum length property out of range.", aux);
+            Assert.Contains("Message(1).Error(1).Desc = 'Authentication transformer chain 1: Length of Secured I-PDU ''70000'' minimum length property out of range.", aux);
             Assert.Contains("Message(1).Error(2).Desc = 'Authentication transformer chain 1: Length of Freshness Value and Authentication I-PDU is greater than length of Secured I-PDU", aux);
         }
     }

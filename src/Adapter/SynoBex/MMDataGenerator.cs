@@ -220,6 +220,11 @@ namespace SynoBex
 
             IModel model = BusDataImporterFactory.CreateEmptyDataModel();
             IImportControl ic = BusDataImporterFactory.CreateBusDataImporter(model, EProtocol.can);
+            if (Environment.GetEnvironmentVariable("RTIMMSU_EVROLIA_DISABLE_SCHEMA_CHECK") == "1")
+            {
+                // the schema check is deactivated: list the clusters without validation, as the import did
+                ((IBusDataImporter)ic).Configuration.IsValidationEnabled = false;
+            }
             ic.ImportClustersAndRelatedChannels(sourceFileName);
 
             ICollection<ICANCluster> modelCanClusters = model.GetCANClusters();

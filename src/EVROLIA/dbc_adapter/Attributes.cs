@@ -17,7 +17,6 @@ namespace SynoBex
         GenMsgUpdateNum       ,
         VFrameFormat          ,
         GenSigStartValue      ,
-        GenSigCycleTime       ,
         GenSigErrorValue      ,
         CANFD_BRS             ,
         ContainerTimeout   ,

@@ -91,7 +91,7 @@ namespace SynoBex
 
             ErrorObject errorObj = new()
             {
-                Description = text,
+                Description = ToMatlabString(text),
                 ErrorSeverity = errorSeverity
             };
             m_Frames.Last().Errors.Add(errorObj);
@@ -106,7 +106,7 @@ namespace SynoBex
 
             ErrorObject errorObj = new()
             {
-                Description = text,
+                Description = ToMatlabString(text),
                 ErrorSeverity = errorSeverity
             };
             m_Frames[frameIndex].Errors.Add(errorObj);
@@ -122,7 +122,7 @@ namespace SynoBex
             {
                 ErrorObject errorObj = new()
                 {
-                    Description = text,
+                    Description = ToMatlabString(text),
                     ErrorSeverity = serverity
                 };
                 frameMeta.Errors.Add(errorObj);
@@ -137,7 +137,7 @@ namespace SynoBex
 
             ErrorObject errorObj = new()
             {
-                Description = text,
+                Description = ToMatlabString(text),
                 ErrorSeverity = errorSeverity
             };
             m_Frames.Last().Signals.Last().Errors.Add(errorObj);
@@ -156,7 +156,7 @@ namespace SynoBex
                 {
                     ErrorObject errorObj = new()
                     {
-                        Description = text,
+                        Description = ToMatlabString(text),
                         ErrorSeverity = serverity
                     };
                     signalMeta.Errors.Add(errorObj);
@@ -173,7 +173,7 @@ namespace SynoBex
 
             ErrorObject errorObj = new()
             {
-                Description = text,
+                Description = ToMatlabString(text),
                 ErrorSeverity = errorSeverity
             };
             m_Nodes.Last().Errors.Add(errorObj);
@@ -186,7 +186,7 @@ namespace SynoBex
             }
             ErrorObject errorObj = new()
             {
-                Description = text,
+                Description = ToMatlabString(text),
                 ErrorSeverity = errorSeverity
             };
             m_GlobalErrors.Add(errorObj);
@@ -199,7 +199,7 @@ namespace SynoBex
             }
             ErrorObject errorObj = new ErrorObject()
             {
-                Description = text,
+                Description = ToMatlabString(text),
                 ErrorSeverity = errorSeverity
             };
             m_GlobalErrors.Insert(0, errorObj);
@@ -320,6 +320,14 @@ namespace SynoBex
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Returns the text as the content of a MATLAB string: single quotes doubled, line breaks written as spaces.
+        /// </summary>
+        private static string ToMatlabString(string text)
+        {
+            return text.Replace("'", "''").Replace("\r", string.Empty).Replace("\n", " ");
         }
     }
     internal class MetaObject
