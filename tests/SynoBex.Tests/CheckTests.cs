@@ -73,6 +73,9 @@ namespace SynoBex.Tests
             Assert.Contains("VersionInformation.FileVersion = '3.1.0';", fibex);
             Assert.Contains("VersionInformation.FileSupportInfo = 'NotSupported';", fibex);
 
+            runner.Run("-check", runner.Variant("can.arxml", ("AUTOSAR_4-3-0.xsd", "AUTOSAR_00049.xsd")), runner.PathOf("Numbered.m"));
+            Assert.Contains("VersionInformation.FileVersion = '00049';", runner.Read("Numbered.m"));
+
             Assert.Equal((int)ExceptionalExitCodes.SomethingWentWrong, runner.Run("-check", runner.PathOf("other.xml"), runner.PathOf("Other.m")));
             Assert.Contains("Please supply the following parameters:", runner.Output);
             Assert.False(File.Exists(runner.PathOf("Other.m")));

@@ -18,6 +18,8 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.Message(2).Name = 'Cntd_CtdA';", aux);
             Assert.Contains("EVROLIAData.can.Message(2).ID = " + (0x100000000 + 16) + ";", aux);
             Assert.Contains("EVROLIAData.can.Message(2).Signals.Name = 'SigA';", aux);
+            Assert.Contains("EVROLIAData.can.Message(3).Name = 'Cntd_CtdB';", aux);
+            Assert.Contains("EVROLIAData.can.Message(4).Name = 'Cntr_LongFrame';", aux);
             Assert.Contains("EVROLIAData.can.Message(5).Name = 'Cntd_CtdC';", aux);
             Assert.Contains("EVROLIAData.can.Message(6).Name = 'Cntr_StaticFrame';", aux);
             Assert.Contains("EVROLIAData.can.Message(8).Name = 'Cntd_CtdE';", aux);

@@ -15,6 +15,7 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.Message(1).E2EProtection.Name = 'E2EProtection';", aux);
             Assert.Contains("EVROLIAData.can.Message(1).E2EProtection.ProfileName = 'PROFILE_01';", aux);
             Assert.Contains("EVROLIAData.can.Message(1).E2EProtection.DataIDs = {100, 101};", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).E2EProtection.DataIDMode = 1;", aux);
             Assert.Contains("EVROLIAData.can.Message(1).E2EProtection.DataLength = 32;", aux);
             Assert.Contains("EVROLIAData.can.Message(1).E2EProtection.SyncCounterInit = 3;", aux);
             Assert.Contains("EVROLIAData.can.Message(2).Signals(1).Name = 'Type';", aux);
@@ -24,6 +25,7 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.SyncTxPeriod = 0.2;", aux);
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.DebounceTime = 0.03;", aux);
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.SyncDataIDList = {10, 11};", aux);
+            Assert.Contains("EVROLIAData.can.Message(2).GTSData.FupDataIDList = {20, 21};", aux);
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.FupTimeout = 0.7;", aux);
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.ECUSlave(1).Name = 'SlaveA';", aux);
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.ECUSlave(1).SequenceCounterJumpWidth = 2;", aux);

@@ -16,6 +16,7 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.Message(1).SecOCData.DataID = 42;", aux);
             Assert.Contains("EVROLIAData.can.Message(1).SecOCData.AuthInfoTxLength = 24;", aux);
             Assert.Contains("EVROLIAData.can.Message(1).SecOCData.FreshnessValueLength = 32;", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).SecOCData.FreshnessTimestampTimePeriodFactor = 10;", aux);
             Assert.Contains("EVROLIAData.can.Message(1).SecOCData.KeyID = 5;", aux);
             Assert.Contains("EVROLIAData.can.Message(1).SecOCData.TimestampRxAcceptanceWindow = 0.2;", aux);
             Assert.Contains("EVROLIAData.can.Message(1).SecOCData.KeyAsString = '0x1122';", aux);
@@ -23,7 +24,8 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.Message(3).SecOCData.AuthenticIpduMessageIdentifier = 770;", aux);
             Assert.Contains("EVROLIAData.can.Message(3).SecOCData.AuthenticIpduMessageName = 'AuthFrame';", aux);
             Assert.Contains("EVROLIAData.can.Message(4).Signals(1).Name = 'Signal_HdrContainer_Header';", aux);
-            Assert.Contains("EVROLIAData.can.Message(4).SecOCData.UseSecuredPduHeader = 2;", aux);
+            Assert.Contains("EVROLIAData.can.Message(4).SecOCData.UseSecuredPduHeader = 1;", aux);
+            Assert.Contains("EVROLIAData.can.Message(4).SecOCData.HeaderSgnName = 'Signal_HdrContainer_Header';", aux);
         }
 
         [Fact]
@@ -42,9 +44,9 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.Message(3).Signals(1).StartBit = 7;", aux);
             Assert.Contains("EVROLIAData.can.Message(3).Signals(2).StartBit = 15;", aux);
             Assert.Contains("EVROLIAData.can.Message(3).Signals(3).StartBit = 39;", aux);
-            // Secured header of 16 bit before a 256 bit container.
+            // Secured header of 8 bit before a 256 bit container.
             Assert.Contains("EVROLIAData.can.Message(4).Signals(1).StartBit = 7;", aux);
-            Assert.Contains("EVROLIAData.can.Message(4).Signals(2).StartBit = 279;", aux);
+            Assert.Contains("EVROLIAData.can.Message(4).Signals(2).StartBit = 271;", aux);
         }
 
         [Fact]

@@ -627,11 +627,22 @@ namespace dSPACE.Common.BusData.Importer
             {
                 pdu.RxAcceptContainedIPDU = accept == "ACCEPT-CONFIGURED" ? ERxAcceptContainedIPDU.Configure : ERxAcceptContainedIPDU.AcceptAll;
             }
-            foreach (XElement containedElement in Refs(element, "CONTAINED-PDU-TRIGGERING-REF"))
+            // a contained triggering may be named both in CONTAINED-PDU-TRIGGERING-REFS and in the props of CONTAINED-I-PDU-TRIGGERING-PROPSS
+            foreach (XElement containedElement in Refs(element, "CONTAINED-PDU-TRIGGERING-REF").Distinct())
             {
                 IPduTriggering contained = GetPduTriggering(containedElement);
                 contained.ContainerIPDUs.Add(pdu);
                 pdu.ContainedPDUTriggerings.Add(contained);
+            }
+            // props given at the container hold for a contained PDU that has no CONTAINED-I-PDU-PROPS of its own
+            foreach (XElement props in element.Elements(Ar + "CONTAINED-I-PDU-TRIGGERING-PROPSS").Elements(Ar + "CONTAINED-I-PDU-PROPS"))
+            {
+                XElement triggering = Ref(props, "CONTAINED-PDU-TRIGGERING-REF");
+                XElement containedPdu = triggering == null ? null : Ref(triggering, "I-PDU-REF");
+                if (containedPdu != null && containedPdu.Element(Ar + "CONTAINED-I-PDU-PROPS") == null)
+                {
+                    FillContainedProps(GetPdu(containedPdu), props);
+                }
             }
         }
 
@@ -651,6 +662,7 @@ namespace dSPACE.Common.BusData.Importer
             XElement freshness = Ref(element, "FRESHNESS-PROPS-REF");
             if (freshness != null)
             {
+                SetLong(freshness, "FRESHNESS-TIMESTAMP-TIME-PERIOD-FACTOR", v => pdu.FreshnessTimestampTimePeriodFactor = (uint)v);
                 SetLong(freshness, "FRESHNESS-VALUE-LENGTH", v => pdu.FreshnessValueLength = (uint)v);
                 SetLong(freshness, "FRESHNESS-VALUE-TX-LENGTH", v => pdu.FreshnessValueTxLength = (uint)v);
                 if (Bool(freshness, "USE-FRESHNESS-TIMESTAMP") is bool timestamp)
@@ -673,9 +685,9 @@ namespace dSPACE.Common.BusData.Importer
             {
                 pdu.UseSecuredPduHeader = header switch
                 {
-                    "SECURED-PDU-HEADER-08BIT" => ESecuredPduHeader.LENGTH_BIT_24_FID_BIT_8,
-                    "SECURED-PDU-HEADER-16BIT" => ESecuredPduHeader.LENGTH_BIT_16_FID_BIT_16,
-                    "SECURED-PDU-HEADER-32BIT" => ESecuredPduHeader.LENGTH_BIT_32_FID_BIT_32,
+                    "SECURED-PDU-HEADER-08-BIT" => ESecuredPduHeader.LENGTH_BIT_24_FID_BIT_8,
+                    "SECURED-PDU-HEADER-16-BIT" => ESecuredPduHeader.LENGTH_BIT_16_FID_BIT_16,
+                    "SECURED-PDU-HEADER-32-BIT" => ESecuredPduHeader.LENGTH_BIT_32_FID_BIT_32,
                     _ => ESecuredPduHeader.NONE,
                 };
             }
@@ -850,10 +862,7 @@ namespace dSPACE.Common.BusData.Importer
                     {
                         profile.DataIDs.Add(long.Parse(dataId.Value.Trim(), CultureInfo.InvariantCulture));
                     }
-                    if (Text(profileElement, "DATA-ID-MODE") is string mode)
-                    {
-                        profile.DataIDMode = Array.IndexOf(new[] { "ALL-16-BIT", "ALTERNATING-8-BIT", "LOWER-12-BIT", "LOWER-8-BIT" }, mode);
-                    }
+                    SetLong(profileElement, "DATA-ID-MODE", v => profile.DataIDMode = v);
                     SetLong(profileElement, "DATA-LENGTH", v => profile.DataLength = v);
                     SetLong(profileElement, "CRC-OFFSET", v => profile.CRCOffset = v);
                     SetLong(profileElement, "COUNTER-OFFSET", v => profile.CounterOffset = v);
@@ -887,11 +896,11 @@ namespace dSPACE.Common.BusData.Importer
             SetLong(element, "DOMAIN-ID", v => domain.DomainId = (uint)v);
             SetDouble(element, "SYNC-LOSS-TIMEOUT", v => domain.SyncLossTimeout = v);
             SetDouble(element, "DEBOUNCE-TIME", v => domain.DebounceTime = v);
-            foreach (XElement id in element.Descendants(Ar + "SYNC-DATA-ID-LIST").Elements())
+            foreach (XElement id in element.Descendants(Ar + "SYNC-DATA-ID-LIST"))
             {
                 domain.SyncDataIdList.Add(uint.Parse(id.Value.Trim(), CultureInfo.InvariantCulture));
             }
-            foreach (XElement id in element.Descendants(Ar + "FUP-DATA-ID-LIST").Elements())
+            foreach (XElement id in element.Descendants(Ar + "FUP-DATA-ID-LIST"))
             {
                 domain.FupDataIdList.Add(uint.Parse(id.Value.Trim(), CultureInfo.InvariantCulture));
             }

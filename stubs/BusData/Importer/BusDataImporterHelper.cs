@@ -16,8 +16,10 @@ namespace dSPACE.Common.BusData.Importer.Helper
                 reader.MoveToContent();
                 if (reader.LocalName == "AUTOSAR" && reader.NamespaceURI == ArxmlImporter.Ar.NamespaceName)
                 {
-                    Match version = Regex.Match(reader.GetAttribute("schemaLocation", "http://www.w3.org/2001/XMLSchema-instance") ?? string.Empty, @"AUTOSAR_(\d+)-(\d+)-(\d+)\.xsd");
-                    return new FileInformation(EBusFileFormat.AUTOSAR, version.Success ? $"{version.Groups[1]}.{version.Groups[2]}.{version.Groups[3]}" : string.Empty, EFileSupportInfo.Supported);
+                    // AUTOSAR_4-3-0.xsd names version 4.3.0; schemas since R4.3.1 are numbered, AUTOSAR_00049.xsd names 00049
+                    Match version = Regex.Match(reader.GetAttribute("schemaLocation", "http://www.w3.org/2001/XMLSchema-instance") ?? string.Empty, @"AUTOSAR_(?:(\d+)-(\d+)-(\d+)|(\d{5}))\.xsd");
+                    string fileVersion = version.Groups[4].Success ? version.Groups[4].Value : $"{version.Groups[1]}.{version.Groups[2]}.{version.Groups[3]}";
+                    return new FileInformation(EBusFileFormat.AUTOSAR, version.Success ? fileVersion : string.Empty, EFileSupportInfo.Supported);
                 }
                 if (reader.LocalName == "FIBEX")
                 {
