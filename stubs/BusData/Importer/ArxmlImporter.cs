@@ -634,12 +634,13 @@ namespace dSPACE.Common.BusData.Importer
                 contained.ContainerIPDUs.Add(pdu);
                 pdu.ContainedPDUTriggerings.Add(contained);
             }
-            // props given at the container hold for a contained PDU that has no CONTAINED-I-PDU-PROPS of its own
+            // props given at the container hold for a contained PDU that has no CONTAINED-I-PDU-PROPS of its own;
+            // the loop above resolved these references already and reported those it could not
             foreach (XElement props in element.Elements(Ar + "CONTAINED-I-PDU-TRIGGERING-PROPSS").Elements(Ar + "CONTAINED-I-PDU-PROPS"))
             {
-                XElement triggering = Ref(props, "CONTAINED-PDU-TRIGGERING-REF");
-                XElement containedPdu = triggering == null ? null : Ref(triggering, "I-PDU-REF");
-                if (containedPdu != null && containedPdu.Element(Ar + "CONTAINED-I-PDU-PROPS") == null)
+                if (index.GetValueOrDefault(Text(props, "CONTAINED-PDU-TRIGGERING-REF") ?? string.Empty) is XElement triggering
+                    && index.GetValueOrDefault(Text(triggering, "I-PDU-REF") ?? string.Empty) is XElement containedPdu
+                    && containedPdu.Element(Ar + "CONTAINED-I-PDU-PROPS") == null)
                 {
                     FillContainedProps(GetPdu(containedPdu), props);
                 }
