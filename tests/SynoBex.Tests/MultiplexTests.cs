@@ -60,6 +60,13 @@ namespace SynoBex.Tests
             string aux = runner.Read("Mux_AUX.m");
             Assert.Contains("Desc = 'One ore more SwitchCodes of Multiplexed I-PDU ''MuxPdu'' are missing,';", aux);
             Assert.DoesNotContain("'Pressure'", aux.Substring(0, aux.IndexOf("ErrorData")));
+
+            string unresolved = runner.Variant("mux.arxml",
+                (">/Net/ModeAPdu</I-PDU-REF><INITIAL", ">/Net/MissingA</I-PDU-REF><INITIAL"),
+                (">/Net/ModeBPdu</I-PDU-REF><INITIAL", ">/Net/MissingB</I-PDU-REF><INITIAL"));
+
+            Assert.Equal((int)ExceptionalExitCodes.Success, runner.Run("-get", unresolved, runner.PathOf("Unresolved.m"), "1"));
+            Assert.Contains("Desc = 'The reference /Net/MissingA (I-PDU-REF) could not be resolved and was skipped.';", runner.Read("Unresolved_AUX.m"));
         }
     }
 }

@@ -246,7 +246,7 @@ namespace SynoBex
                     var dynamicSegmentPositionWithHighestStartbit = multiplexedIpdu.DynamicDataSegment.DataSegmentPositions.First(x => x.Layout.StartBitPosition == highestStartBitDynamic);
                     var dynamicSegmentWithHighestStartbitEndPos = MuxSwitchChecker.NormalizeLayoutStartBitPositionInPdu(dynamicSegmentPositionWithHighestStartbit.Layout, clusterIsHighLowBitOrder, clusterBitCountingPolicy, out conversionState) + dynamicSegmentPositionWithHighestStartbit.BitLength - 1;
 
-                    if (multiplexedIpdu.DynamicDataSegment.SwitchedIPDUInstances.Count() > 0)
+                    if (multiplexedIpdu.DynamicDataSegment.SwitchedIPDUInstances.Any(x => x.IPDU != null))
                     {
                         var maxLength = multiplexedIpdu.DynamicDataSegment.SwitchedIPDUInstances.Where(x => x.IPDU != null)
                         .ToArray()[0].IPDU.PayloadLength - 1;
