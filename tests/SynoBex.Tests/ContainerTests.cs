@@ -24,7 +24,7 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.Message(6).Name = 'Cntr_StaticFrame';", aux);
             Assert.Contains("EVROLIAData.can.Message(8).Name = 'Cntd_CtdE';", aux);
             Assert.Contains("EVROLIAData.can.Message(8).ID = " + (0x100000000 + 4) + ";", aux);
-            foreach (string attribute in new[] { "ContainerTimeout", "ContainerIPduTrigger", "ContainerIPduHeaderType", "ContainerIPduThresholdSize", "dSPACEIsContainerIPdu", "dSPACEIsContainedIPdu", "ContainedIPduCollectionSemantics", "PduCollectionTrigger", "ContainedIPduOffset", "ContainerIPduHeaderByteOrder" })
+            foreach (string attribute in new[] { "ContainerTimeout", "ContainerIPduTrigger", "ContainerIPduHeaderType", "ContainerIPduThresholdSize", "dSPACEIsContainerIPdu", "dSPACEIsContainedIPdu", "ContainedIPduCollectionSemantics", "PduCollectionTrigger", "ContainedIPduOffset", "ContainerIPduHeaderByteOrder", "GenMsgUpdateTime", "GenMsgUpdateNum" })
             {
                 Assert.Contains("Name = '" + attribute + "';", aux);
                 Assert.Contains("AttrName = '" + attribute + "';", aux);
@@ -64,6 +64,15 @@ namespace SynoBex.Tests
             Assert.Equal(56, shortened.Length);
             Assert.Contains("EVROLIAData.can.Message(3).Name = '" + shortened + "';", aux);
             Assert.Contains("EVROLIAData.can.Message(3).DisplayName = 'Cntd_" + longName + "';", aux);
+
+            string standard = runner.Variant("container.arxml",
+                ("EXTENDED", "STANDARD"),
+                ("<IDENTIFIER>4096</IDENTIFIER>", "<IDENTIFIER>256</IDENTIFIER>"),
+                ("/CtdCTrig</CONTAINED-PDU-TRIGGERING-REF>", "/CtdCTrig</CONTAINED-PDU-TRIGGERING-REF><CONTAINED-PDU-TRIGGERING-REF DEST=\"PDU-TRIGGERING\">/Net/Body/BodyChannel/CtdATrig</CONTAINED-PDU-TRIGGERING-REF>"));
+
+            runner.Run("-get", standard, runner.PathOf("Standard.m"), "1");
+
+            Assert.Contains("EVROLIAData.can.Message(2).Name = 'Cntd_CtdA_0100_00000000';", runner.Read("Standard_AUX.m"));
         }
     }
 }

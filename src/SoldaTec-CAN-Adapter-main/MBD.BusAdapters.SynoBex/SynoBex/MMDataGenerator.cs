@@ -509,7 +509,7 @@ namespace SynoBex
                         message2.AddElement(new IntAttribute("Type", 2));
                         message2.AddElement(new IntAttribute("VarType", 2));
                         this.exported_ContainerIPdu_Attributes.Add(message2);
-                        createdAttributes.Add(new DefinedAttributeStruct(name1, Attributes.GenMsgUpdateTime));
+                        createdAttributes.Add(new DefinedAttributeStruct(name2, Attributes.GenMsgUpdateNum));
 
                         i++;
                     }

@@ -29,7 +29,7 @@ namespace SynoBex
                         {
                             if (channel.FrameTriggerings.Where(ft => ft.Frame.ShortName == frame.ShortName && ft.Frame.ID != frame.ID).Any())
                             {
-                                frameName = string.Join("_", frame.ShortName, frameTriggering.ExtendedAddressing_isSet ? frameTriggering.Identifier.ToString("X8") + "X" : frameTriggering.Identifier.ToString("X4"));
+                                frameName = string.Join("_", frame.ShortName, (frameTriggering.ExtendedAddressing_isSet && frameTriggering.ExtendedAddressing) ? frameTriggering.Identifier.ToString("X8") + "X" : frameTriggering.Identifier.ToString("X4"));
                             }    
                         }                              
                     }
@@ -207,7 +207,7 @@ namespace SynoBex
                 {                    
                     long messageIdentifer = cntR_messageIdentifier & 0x1FFFFFFF;
 
-                    string f_id_ = ((ICANFrameTriggering)usedFrameTriggering).ExtendedAddressing_isSet ? messageIdentifer.ToString("X8") + "X" : messageIdentifer.ToString("X4");
+                    string f_id_ = (((ICANFrameTriggering)usedFrameTriggering).ExtendedAddressing_isSet && ((ICANFrameTriggering)usedFrameTriggering).ExtendedAddressing) ? messageIdentifer.ToString("X8") + "X" : messageIdentifer.ToString("X4");
                     
                     // Für Cnt-Rx- und Cnt-Tx-Message ist im CBDIs containedIpdu.HeaderIdLongHeader = containedIpdu.HeaderIdShortHeader == 0 deshalb muss der SNT-Tx-Identifier verwendet werden
                     result = string.Join("_", new[] { pseudoMessageName, f_id_, cntD_messageIdentifer.ToString("X8") });
