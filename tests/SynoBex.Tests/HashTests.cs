@@ -25,6 +25,8 @@ namespace SynoBex.Tests
             Assert.Equal((int)ExceptionalExitCodes.ArtificialException, runner.Run("-hash", ProgramRunner.DataFile("can.arxml")));
             Assert.Contains("Please supply the following parameters:", runner.Output);
             Assert.Equal((int)ExceptionalExitCodes.ArtificialException, runner.Run("-hash", runner.PathOf("missing.arxml"), runner.PathOf("OUT.m")));
+            Assert.Equal((int)ExceptionalExitCodes.ArtificialException, runner.Run("-get", ProgramRunner.DataFile("can.arxml"), runner.PathOf("OUT.m")));
+            Assert.Contains("Please supply the following parameters:", runner.Output);
         }
     }
 }

@@ -263,6 +263,11 @@ namespace SynoBex
                                                     WriteParameterMessageToConsole();
                                                 }
                                             }
+                                            else
+                                            {
+                                                returnValue = (int)ExceptionalExitCodes.ArtificialException;
+                                                WriteParameterMessageToConsole();
+                                            }
                                         }
                                         else
                                         {
