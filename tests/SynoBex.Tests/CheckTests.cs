@@ -83,6 +83,9 @@ namespace SynoBex.Tests
             Assert.Equal((int)ExceptionalExitCodes.SomethingWentWrong, runner.Run("-check", runner.PathOf("broken.arxml"), runner.PathOf("Broken.m")));
             Assert.Contains("is not well-formed XML", runner.Output);
             Assert.Contains("XML: The ''AR-PACKAGES'' start tag", runner.Read("Broken.m"));
+            Assert.Equal((int)ExceptionalExitCodes.SomethingWentWrong, runner.Run("-get", runner.PathOf("broken.arxml"), runner.PathOf("BrokenBus.m"), "1"));
+            Assert.Contains("ErrorData.Error(1).ErrorType = 'error';", runner.Read("BrokenBus_AUX.m"));
+            Assert.Contains("is not well-formed XML: The AR-PACKAGES start tag", runner.Read("BrokenBus_AUX.m"));
         }
     }
 }

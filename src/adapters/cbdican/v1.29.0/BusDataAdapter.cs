@@ -209,6 +209,7 @@ namespace SynoBex
             catch (ImportFailedException importError)
             {
                 this.GetFormattedMessageText(importError.MessageData);
+                this.OnImportMessage(this, importError.MessageData);
                 if (importError.MessageData.MessageId == 303)
                 {
                     return true;
@@ -361,8 +362,9 @@ namespace SynoBex
                 {
                     formattedText = BusDataAdapter.NotEnoughParameter;
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    formattedText = BusDataAdapter.ErrorGettingFormattedText + exc.Message;
                 }
             }
             return formattedText;
