@@ -342,6 +342,7 @@ namespace SynoBex
                                                 {
                                                     minValue = compuScale.LowerLimit;
                                                     maxValue = compuScale.UpperLimit;
+                                                    minSet = true;
 
                                                     if (compuScale.CompuScaleType == ECompuScaleType.TEXT_TO_SCALE)
                                                     {

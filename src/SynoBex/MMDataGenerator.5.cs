@@ -25,8 +25,8 @@ namespace SynoBex
             }
             else if (sign == Sign.SIGNED)
             {
-                min = -1 * (Math.Pow(2, bitLength - 1) / 2d);
-                max = Math.Pow(2, bitLength - 1) / 2d - 1;
+                min = -1 * Math.Pow(2, bitLength - 1);
+                max = Math.Pow(2, bitLength - 1) - 1;
             }
         }
         private int GetBitlength(dSPACE.Common.BusData.Model.Interfaces.EDataType baseDataType)

@@ -53,6 +53,34 @@ namespace SynoBex.Tests
         }
 
         [Fact]
+        public void FramesOfTheSameNameOnTheChannelAreNamedByTheirIdentifiers()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+            string file = runner.Variant("can.arxml",
+                ("<CAN-FRAME>\n          <SHORT-NAME>DiagFd</SHORT-NAME>", "</ELEMENTS>\n    </AR-PACKAGE>\n    <AR-PACKAGE>\n      <SHORT-NAME>FdFrames</SHORT-NAME>\n      <ELEMENTS>\n        <CAN-FRAME>\n          <SHORT-NAME>EngineData</SHORT-NAME>"),
+                (">/Frames/DiagFd<", ">/FdFrames/EngineData<"));
+
+            runner.Run("-get", file, runner.PathOf("Bus.m"), "1");
+
+            string aux = runner.Read("Bus_AUX.m");
+            Assert.Contains("EVROLIAData.can.Message(1).Name = 'EngineData_0123';", aux);
+            Assert.Contains("EVROLIAData.can.Message(3).Name = 'EngineData_0700';", aux);
+        }
+
+        [Fact]
+        public void FloatSignalKeepsTheLimitsOfItsCompuScale()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+            string file = runner.Variant("can.arxml", ("<BASE-TYPE-SIZE>16</BASE-TYPE-SIZE><BASE-TYPE-ENCODING>NONE</BASE-TYPE-ENCODING>", "<BASE-TYPE-SIZE>32</BASE-TYPE-SIZE><BASE-TYPE-ENCODING>IEEE754</BASE-TYPE-ENCODING>"));
+
+            runner.Run("-get", file, runner.PathOf("Bus.m"), "1");
+
+            string aux = runner.Read("Bus_AUX.m");
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(1).MinValue = -500;", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(1).MaxValue = 15883.75;", aux);
+        }
+
+        [Fact]
         public void StartBitsKeepTheLsbOfIntelAndTheMsbOfMotorolaSignals()
         {
             using ProgramRunner runner = new ProgramRunner();
@@ -89,6 +117,7 @@ namespace SynoBex.Tests
             runner.Run("-get", file, runner.PathOf("Bus.m"), "1");
 
             Assert.Contains("ErrorData.Error(1).Desc = 'The signal Gear reaches past the length of its PDU EngineDataPdu.';", runner.Read("Bus_AUX.m"));
+            Assert.StartsWith("An error occurred when trying to get the formatted message text: ", new BusDataAdapter(file).FormatMessageText(999, 1, 1, new System.Globalization.CultureInfo("en-US")));
         }
 
         [Fact]
