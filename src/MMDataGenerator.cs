@@ -1,705 +1,503 @@
-using dSPACE.Common.BusData.Importer.Interfaces;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using dSPACE.Common.BusData.Importer;
+using dSPACE.Common.BusData.Importer.Interfaces;
 using dSPACE.Common.BusData.Model.Interfaces;
-using dSPACE.Common.MessageResourceHandler;
+using SynoBex.MStructure;
+using System.Security.Cryptography;
+using SynoBex.Properties;
 
 namespace SynoBex
 {
     internal partial class MMDataGenerator
     {
-        #region Message creation methods
+        private const int MAX_NAME_LENGTH = 56;
+        private const string UPDATE_BIT_SUFFIX = "_UB";
+        private const string MODE_SIGNAL_SUFFIX = "_Mode";
+        private const string SECURED_HEADER_SUFFIX = "_Header";
+        private const string FRESHNESS_SUFFIX = "_Freshness";
+        private const string AUTHENTICATOR_SUFFIX = "_Auth";
+        private const string MESSAGELINKER_SUFFIX = "_MessageLinker";
+        private const string GEN_SIGNAL_PREFIX = "Signal_";
+        private const string GEN_SIGNAL_SUFFIX = "";
+        private const string GEN_CNTR_SIGNAL_PREFIX = "Cntr_";
+        private const string GEN_CNTR_SIGNAL_SUFFIX = "sgn";
+        private const int SHA512_HASH_LENGTH = 8;
 
-        #region Create Attributes
+        private IModel dataModel;
+        private StructureFactory factory;
+        private IList<FrameToFrameTriggeringMapping> exportedMessages;
+        private IList<SignalDataStruct> exportedSignals;
+        private IList<Tuple<long, int>> exported_CANFD_BRS_Attributes;
+        private IList<IMStructElement> exported_ContainerIPdu_Attributes;
+        private IList<DefinedAttributeStruct> createdAttributes;
+        private IList<ChannelMetaInfo> channelMetaInfoList;
+        private int statusBarCount;
+        private string sourceFileName = string.Empty;
+        private IChannel currentChannelReference;
+        private EBitCountingPolicy clusterBitCountingPolicy;
+        private bool clusterIsHighLowBitOrder = true;
 
-        private IList<MStructure.IMStructElement> CreateMessageAttributes(FrameToFrameTriggeringMapping messageElement,
-            ChannelMetaInfo channelMetaInfo, int frameIndex)
+        private MMDataStructure _mmData = new MMDataStructure();
+
+        internal IList<ChannelMetaInfo> ChannelMetaInfoList
         {
-            IList<MStructure.IMStructElement> output = new List<MStructure.IMStructElement>();
+            get { return channelMetaInfoList; }
+            set { channelMetaInfoList = value; }
+        }
 
-            MStructure.Structure messageAttributes = null;
-            #region Timings
+        protected readonly System.Globalization.CultureInfo defaultCultureInfo = new("en-US");
 
-            IList<ICyclicControlledTiming> cyclicTimings = null;
-            IList<IEventControlledTiming> eventTimings = null;
+        public MMDataGenerator(IModel dataModel, string sourceFileName)
+        {
+            this.dataModel = dataModel;
+            this.sourceFileName = sourceFileName;
+            channelMetaInfoList = new List<ChannelMetaInfo>();
+            factory = new StructureFactory();
+        }
 
-            #endregion
+        private void InitializeExportLists()
+        {
+            exportedMessages = new List<FrameToFrameTriggeringMapping>();
+            exportedSignals = new List<SignalDataStruct>();
+            createdAttributes = new List<DefinedAttributeStruct>();
+            exported_CANFD_BRS_Attributes = new List<Tuple<long, int>>();
+            exported_ContainerIPdu_Attributes = new List<IMStructElement>();
+        }
 
-            #region CAN ID
-            bool usedStandardId = false;
+        public void CreateMFile(FileInfo mFile)
+        {
+            string innerFileName = Path.GetFileNameWithoutExtension(mFile.FullName);
+            string innerDirectoryName = Path.GetDirectoryName(mFile.FullName);
+            string innerExtension = Path.GetExtension(mFile.FullName);
+            string auxFileName = $"{innerDirectoryName}{Path.DirectorySeparatorChar}{innerFileName}_AUX{innerExtension}";
+            FileInfo auxFile = new FileInfo(auxFileName);
 
-            long usedCanId = GetCanMessageIdentifier(messageElement.Frame, 
-                   messageElement.FrameTriggering, out usedStandardId, channelMetaInfo);
-            #endregion
+            MFile file = new MFile();
 
-            #region VFrameFormat
-            string tempFrameFormat = "StandardCAN";
-            string messageFrameFormat = tempFrameFormat;
+            Structure mm = new Structure("EVROLIAData");
+            file.AddElement(mm);
 
-            messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
+            MStructure.IMStructElement info = CreateFileInfo();
+            mm.AddElement(info);
 
-            string attributeName = Attributes.VFrameFormat.ToString();
-            channelMetaInfo.AttributeAdded(attributeName);
-
-            if (messageElement.FrameTriggering.ExtendedAddressing_isSet)
+            foreach (ICANCluster cluster in dataModel.GetCANClusters())
             {
-                if (messageElement.FrameTriggering.ExtendedAddressing)
+                IList<IChannel> channels = cluster.Channels;
+                IChannel channel = channels.FirstOrDefault();
+                bool multipleChannels = false;
+                if (channels.Count > 1)
                 {
-                    messageFrameFormat = "ExtendedCAN";
+                    multipleChannels = true;
+                }
+                currentChannelReference = channel;
+                MStructure.IMStructElement canNode = CreateCanBusStruct(channel, multipleChannels);
+                mm.AddListElement(canNode);
+            }
+            //add errorlog as last element
+            ResetStatusBarCount();
+
+            StreamWriter sWaux = new StreamWriter((new StreamWriter(auxFile.ToString())).BaseStream, System.Text.Encoding.Default);
+            StreamWriter sW = new StreamWriter((new StreamWriter(mFile.ToString())).BaseStream, System.Text.Encoding.Default);
+            file.Write(sWaux);
+            sWaux.Write(ChannelMetaInfoList.Last().GenerateErrorData());
+            sWaux.Flush();
+            sWaux.Close();
+            WriteHeader(sW, innerFileName, mFile.FullName, auxFileName);
+            WriteFooter(sW);
+            sW.Flush();
+            sW.Close();
+        }
+
+        private MStructure.IMStructElement CreateCanBusStruct(IChannel channel, bool multipleChannels)
+        {
+            InitializeExportLists();
+
+            if (channelMetaInfoList.Count == 0)
+            {
+                // Create empty log handler, so that errors during initialization can be reported
+                ChannelMetaInfo channelMetaInfoTemp = new ChannelMetaInfo();
+                channelMetaInfoList.Add(channelMetaInfoTemp);
+            }
+
+            ChannelMetaInfo channelMetaInfo = channelMetaInfoList.Last();
+
+            if (multipleChannels)
+            {
+                string channelShortName = "the first";
+                if (channel.ShortName_isSet)
+                {
+                    channelShortName = channel.ShortName;
+                };
+                channelMetaInfo.AddGlobalError(string.Format(ErrorMessages.MultipleChannelsPerClusterNotSupported, channelShortName), ErrorSeverity.Error);
+            }
+
+            IList<IFrame> frames = new List<IFrame>();
+            Structure structure = new Structure("can");
+
+            string busName = string.Empty;
+            if (channel.Cluster.ShortName_isSet)
+            {
+                busName = channel.Cluster.ShortName;
+                structure.AddElement(new StringAttribute("BusName", busName));
+            }
+            if (channel.ShortName_isSet)
+            {
+                string busChannelName = channel.ShortName;
+                structure.AddElement(new StringAttribute("BusChannelName", busChannelName));
+            }
+            if (channel.Cluster.BitCountingPolicy_isSet)
+            {
+                clusterBitCountingPolicy = channel.Cluster.BitCountingPolicy;
+            }
+
+            if (channel.Cluster.IsHighLowBitOrder_isSet)
+            {
+                clusterIsHighLowBitOrder = channel.Cluster.IsHighLowBitOrder;
+            }
+
+            try
+            {
+                if (channel.Cluster.Speed_isSet)
+                {
+                    int busSpeed = Convert.ToInt32(channel.Cluster.Speed);
+                    structure.AddElement(new IntAttribute("BusSpeed", busSpeed));
                 }
                 else
                 {
-                    messageFrameFormat = "StandardCAN";
+                    structure.AddElement(new IntAttribute("BusSpeed", 0));
+
+                    if (!string.IsNullOrEmpty(busName))
+                    {
+                        channelMetaInfo.AddGlobalError(string.Format(ErrorMessages.BusSpeedNoEcu, busName), ErrorSeverity.Warning);
+                    }
+                    else
+                    {
+                        channelMetaInfo.AddGlobalError(ErrorMessages.BusSpeed, ErrorSeverity.Warning);
+                    }
                 }
+            }
+            catch (Exception) // Maybe value is outside the range of an int for speed
+            {
+                structure.AddElement(new IntAttribute("BusSpeed", 0));
+
+                if (!string.IsNullOrEmpty(busName))
+                {
+                    channelMetaInfo.AddGlobalError(string.Format(ErrorMessages.BusSpeedNoEcu, busName), ErrorSeverity.Warning);
+                }
+                else
+                {
+                    channelMetaInfo.AddGlobalError(ErrorMessages.BusSpeed, ErrorSeverity.Warning);
+                }
+            }
+
+            if (((ICANCluster)channel.Cluster).CanFdBaudrate_isSet)
+            {
+                structure.AddElement(new IntAttribute("CanFdBaudrate", ((ICANCluster)channel.Cluster).CanFdBaudrate));
             }
             else
             {
-                messageFrameFormat = tempFrameFormat;
-                if (messageElement.Frame.ShortName_isSet)
-                {
-
-                    channelMetaInfo.AddFrameError(usedCanId,
-                        string.Format(Properties.ErrorMessages.FrameFormatDefaultSet,
-                        Attributes.VFrameFormat.ToString(), messageElement.MessageName, messageFrameFormat),
-                        ErrorSeverity.Warning);
-                }
+                structure.AddElement(new IntAttribute("CanFdBaudrate", 0));
             }
 
-            if (messageElement.FrameTriggering.CanFrameBehavior == ECanFrameTxBehavior.CANFDMessage)
+            IList<IECU> currentChannelEcus = new List<IECU>();
+            Structure nodeStruct = null;
+            structure.AddListElement(nodeStruct);
+
+            if (channel.EcuConnectors.Count == 0)
             {
-                messageFrameFormat += "_FD";
+                //if there exists no ECUConnector for the current channel - Vector_XXX have to be created manually 
+                channelMetaInfo.AddGlobalError(string.Format(ErrorMessages.ChannelDoesNotContainAnyEcuConnector, channel.ShortName), ErrorSeverity.Warning);
+                string nodeName = "Vector__XXX";
+                nodeStruct = factory.CreateStructure(StructureTypes.Node);
+                channelMetaInfo.NodeAdded(nodeName);
+                nodeStruct.AddElement(new StringAttribute("NodeName", nodeName));
+                nodeStruct.AddElement(new StringAttribute("comment", "DEFAULT ECU"));
+                structure.AddListElement(nodeStruct);
             }
 
-            messageAttributes.AddElement(new MStructure.StringAttribute("DefaultValString", messageFrameFormat));
-            messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
-            messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-            messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-            messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 3));
-
-            createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.VFrameFormat));
-
-            output.Add(messageAttributes);
-
-            AdvanceStatusBar(messageAttributes);
-            #endregion
-
-            #region Unused Bit Pattern
-
-            IIPDUInstance ipdu = messageElement.IpduInstance;
-
-            IStandardIPDU standardIPDU = null;
-
-            if (ipdu != null)
+            IModel model = BusDataImporterFactory.CreateEmptyDataModel();
+            IImportControl ic = BusDataImporterFactory.CreateBusDataImporter(model, EProtocol.can);
+            if (Environment.GetEnvironmentVariable("RTIMMSU_EVROLIA_DISABLE_SCHEMA_CHECK") == "1")
             {
-                if (ipdu.IPDU is IStandardIPDU)
+                // the schema check is deactivated: list the clusters without validation, as the import did
+                ((IBusDataImporter)ic).Configuration.IsValidationEnabled = false;
+            }
+            ic.ImportClustersAndRelatedChannels(sourceFileName);
+
+            ICollection<ICANCluster> modelCanClusters = model.GetCANClusters();
+
+            if ((modelCanClusters is not null) && modelCanClusters.Count > 0)
+            {
+                Structure clusterCountStructure = null;
+                structure.AddListElement(clusterCountStructure);
+                clusterCountStructure = factory.CreateStructure(StructureTypes.Clusters);
+
+                clusterCountStructure.AddElement(new IntAttribute("Count", modelCanClusters.Count));
+                StringCellArrayAttribute stringCellArrayAttribute = new StringCellArrayAttribute("ClusterList");
+
+                foreach (ICluster modelCluster in modelCanClusters)
                 {
-                    standardIPDU = (IStandardIPDU)ipdu.IPDU;
+                    stringCellArrayAttribute.AddValue(modelCluster.ShortName);
                 }
-                else if (ipdu.IPDU is ISecuredIPDU)
+
+                clusterCountStructure.AddElement(stringCellArrayAttribute);
+
+                structure.AddListElement(clusterCountStructure);
+            }
+
+            //go through all ECUConnectors
+            foreach (IECUConnector ecuConn in channel.EcuConnectors)
+            {
+                if (ecuConn.CommunicationController != null && ecuConn.CommunicationController.ECU != null && !currentChannelEcus.Contains(ecuConn.CommunicationController.ECU))
                 {
-                    ISecuredIPDU secIPDU = (ISecuredIPDU)ipdu.IPDU;
-
-                    if (secIPDU.Payload != null && secIPDU.Payload.IPDU is IStandardIPDU)
+                    currentChannelEcus.Add(ecuConn.CommunicationController.ECU);
+                    nodeStruct = factory.CreateStructure(StructureTypes.Node);
+                    IECU ecu = ecuConn.CommunicationController.ECU;
+                    if (ecu.ShortName_isSet)
                     {
-                        standardIPDU = (IStandardIPDU)secIPDU.Payload.IPDU;
-                    }
-                }
+                        bool commentFound = false;
+                        string commentString = string.Empty;
+                        channelMetaInfo.NodeAdded(ecu.ShortName);
+                        nodeStruct.AddElement(new StringAttribute("NodeName", ecu.ShortName));
 
-                #region GenMsgCycleTimeActive
-                if (standardIPDU != null && standardIPDU.IPDUTriggerings != null)
-                {
-                    foreach (IIPDUTriggering ipduTriggering in standardIPDU.IPDUTriggerings)
-                    {
-                        cyclicTimings = ipduTriggering.CyclicControlledTimings;
-                        eventTimings = ipduTriggering.EventControlledTimings;
-
-                        break;
-                    }
-                }
-                #endregion
-
-                if (ipdu.IPDU != null)
-                {
-                    IIPDU ipdu_used = null;
-
-                    if (ipdu.IPDU is IStandardIPDU || ipdu.IPDU is IContainerIPDU)
-                    {
-                        ipdu_used = ipdu.IPDU;
-                    }
-                    else if (ipdu.IPDU is ISecuredIPDU securedPDU)
-                    {
-                        if (securedPDU.Payload != null)
+                        if (ecu.Description_isSet)
                         {
-                            ipdu_used = securedPDU.Payload.IPDU;
-                        }
-                    }
+                            DescriptionStruct[] descriptions = ecu.Description;
 
-                    if (ipdu_used != null && messageElement.FrameTriggering != null)
-                    {
-                        messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
-
-                        attributeName = Attributes.GenMsgStartValue.ToString();
-                        channelMetaInfo.AttributeAdded(attributeName);
-                        int unusedBitPatternHex = 0;
-                        string unusedBitPatternHexString = "0x";
-
-                        string startValueCANAPE = "0x";
-
-                        if (ipdu_used.UnusedBitPattern_isSet)
-                        {
-                            try
+                            if (descriptions.Length != 0)
                             {
-                                unusedBitPatternHex = ipdu_used.UnusedBitPattern;
-
-                                if (unusedBitPatternHex > 255)
+                                for (int i = 0; i < descriptions.Length; i++)
                                 {
-                                    unusedBitPatternHex %= 255;
-                                }
-
-                                unusedBitPatternHexString = String.Format("{0:x}", Convert.ToUInt32(unusedBitPatternHex.ToString()));
-
-                                if (unusedBitPatternHex < 16)
-                                {
-                                    unusedBitPatternHexString = "0" + unusedBitPatternHexString;
-                                }
-
-                                if (ipdu_used.PayloadLength_isSet)
-                                {
-                                    startValueCANAPE = "";
-                                    for (int i = 0; i < ipdu_used.PayloadLength/8; i++)
+                                    if (descriptions[i].Language_isSet && descriptions[i].Language.ToUpper().StartsWith("EN"))
                                     {
-                                        startValueCANAPE += unusedBitPatternHexString;
+                                        commentString = descriptions[i].Description;
+                                        commentFound = true;
                                     }
                                 }
 
-                                startValueCANAPE += "h";
-
-                            }
-                            catch (Exception)
-                            {
-                                channelMetaInfo.AddFrameError(usedCanId, String.Format(Properties.ErrorMessages.HexConversionError, Attributes.GenMsgStartValue.ToString(), messageElement.MessageName), ErrorSeverity.Warning);
-                            }
-                        }
-                        else
-                        {
-                            channelMetaInfo.AddFrameError(usedCanId, String.Format(Properties.ErrorMessages.AttributeDefaultSet, Attributes.GenMsgStartValue.ToString(), messageElement.MessageName, startValueCANAPE), ErrorSeverity.Warning);
-                        }
-
-                        messageAttributes.AddElement(new MStructure.StringAttribute("DefaultValString", startValueCANAPE));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
-                        messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 3));
-
-                        createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgStartValue));
-
-                        output.Add(messageAttributes);
-
-                        AdvanceStatusBar(messageAttributes);
-                    }
-                }
-            }
-            #endregion
-
-            #region Message cyclic attributes   
-            if (messageElement.FrameTriggering != null)
-            {
-                if (cyclicTimings != null && cyclicTimings.Count > 0)
-                {
-                    messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
-
-                    int idxDuplTiming = 1;
-                    attributeName = Attributes.GenMsgSendType.ToString();
-                    channelMetaInfo.AttributeAdded(attributeName);
-
-                    messageAttributes.AddElement(new MStructure.StringAttribute("DefaultValString", "cyclic"));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
-                    messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 3));
-
-                    createdAttributes.Add(new DefinedAttributeStruct( attributeName, Attributes.GenMsgSendType ));
-
-                    output.Add(messageAttributes);
-
-                    AdvanceStatusBar(messageAttributes);
-
-                    bool hasTiming = false;
-
-                    foreach (ICyclicControlledTiming timing in cyclicTimings)
-                    {
-                        if (timing.RepeatingTime_isSet)
-                        {
-                            TimeRangeStruct repeatingTiming = timing.RepeatingTime;
-
-                            if (repeatingTiming.Value_isSet)
-                            {
-                                hasTiming = true;
-
-                                messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
-
-                                attributeName = Attributes.GenMsgCycleTime.ToString() + GetTimingIndex(idxDuplTiming);
-                                channelMetaInfo.AttributeAdded(attributeName);
-                                messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", repeatingTiming.Value * 1000));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
-                                messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
-
-                                createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgCycleTime));
-
-                                output.Add(messageAttributes);
-
-                                AdvanceStatusBar(messageAttributes);
-
-                                messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
-
-
-                                attributeName = Attributes.GenMsgBaseTime.ToString() + GetTimingIndex(idxDuplTiming);
-                                channelMetaInfo.AttributeAdded(attributeName);
-                                messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", repeatingTiming.Value * 1000));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
-                                messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
-
-                                createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgBaseTime));
-
-                                output.Add(messageAttributes);
-
-                                AdvanceStatusBar(messageAttributes);
-                            }
-                        }
-                        else
-                        {
-                            string messageName = messageElement.MessageName;
-
-                            channelMetaInfo.AddFrameError(usedCanId, string.Format(Properties.ErrorMessages.AttributeCyclingTime_RepeatingTimeMissing, messageName), ErrorSeverity.Warning);
-
-                            continue;
-                        }
-
-                        if (timing.StartingTime_isSet)
-                        {
-                            TimeRangeStruct startTiming = timing.StartingTime;
-
-                            if (startTiming.Value_isSet)
-                            {
-                                messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
-
-                                attributeName = Attributes.GenMsgDelayTime.ToString();
-                                channelMetaInfo.AttributeAdded(attributeName);
-                                messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", startTiming.Value * 1000));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
-                                messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
-
-                                createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgDelayTime));
-
-                                output.Add(messageAttributes);
-
-                                AdvanceStatusBar(messageAttributes);
-                            }
-                        }
-                    }
-
-                    messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
-                    if (hasTiming)
-                    {
-                        messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", 1));
-                    }
-                    else
-                    {
-                        messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", 0));
-                    }
-
-                    attributeName = Attributes.GenMsgCycleTimeActive.ToString();
-                    channelMetaInfo.AttributeAdded(attributeName);
-                    messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
-                    messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
-
-                    createdAttributes.Add(new DefinedAttributeStruct( attributeName, Attributes.GenMsgCycleTimeActive));
-
-                    output.Add(messageAttributes);
-
-                    AdvanceStatusBar(messageAttributes);
-
-                }
-                else if (messageElement.FrameTriggering != null)
-                {
-                    messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
-
-                    attributeName = Attributes.GenMsgSendType.ToString();
-                    channelMetaInfo.AttributeAdded(attributeName);
-
-                    messageAttributes.AddElement(new MStructure.StringAttribute("DefaultValString", "triggered"));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", GetCanMessageIdentifier(messageElement.Frame,
-                         messageElement.FrameTriggering ,out usedStandardId, channelMetaInfo)));
-                    messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 3));
-
-                    createdAttributes.Add(new DefinedAttributeStruct( attributeName, Attributes.GenMsgSendType));
-
-                    output.Add(messageAttributes);
-
-                    AdvanceStatusBar(messageAttributes);
-                }
-                #endregion
-
-                #region Message attributes event
-                if (eventTimings != null && eventTimings.Count > 0)
-                {
-                    foreach (IEventControlledTiming eventTiming in eventTimings)
-                    {
-                        bool hasFrameDelay = false;
-                        double frameDelay = 0;
-
-                        messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
-
-                        attributeName = Attributes.GenMsgUpdateTime.ToString();
-                        channelMetaInfo.AttributeAdded(attributeName);
-
-                        if (eventTiming.MinimumDelay_isSet)
-                        {
-                            TimeRangeStruct timeRange = eventTiming.MinimumDelay;
-
-                            if (timeRange.Value_isSet)
-                            {
-                                frameDelay = timeRange.Value;
-                                hasFrameDelay = true;
-                            }
-                        }
-
-                        if (!hasFrameDelay)
-                        {
-                            channelMetaInfo.AddFrameError(usedCanId,
-               String.Format(Properties.ErrorMessages.AttributeDefaultSet, Attributes.GenMsgUpdateTime.ToString(),
-                             messageElement.MessageName, frameDelay.ToString()),
-               ErrorSeverity.Warning);
-                        }
-
-                        messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", frameDelay * 1000));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
-                        messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
-
-                        createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgUpdateTime));
-
-                        output.Add(messageAttributes);
-
-                        AdvanceStatusBar(messageAttributes);
-
-
-                        bool hasFrameRepeat = false;
-                        int frameRepeat = 1;
-
-                        messageAttributes = factory.CreateStructure(StructureTypes.Attributes);
-
-                        attributeName = Attributes.GenMsgUpdateNum.ToString();
-                        channelMetaInfo.AttributeAdded(attributeName);
-
-                        if (eventTiming.NumberOfRepeats_isSet)
-                        {
-                            frameRepeat = eventTiming.NumberOfRepeats;
-                            hasFrameRepeat = true;
-                        }
-
-                        if (!hasFrameRepeat)
-                        {
-                            channelMetaInfo.AddFrameError(usedCanId,
-               String.Format(Properties.ErrorMessages.AttributeDefaultSet, Attributes.GenMsgUpdateNum.ToString(),
-               messageElement.MessageName, frameRepeat.ToString()),
-               ErrorSeverity.Warning);
-                        }
-
-                        messageAttributes.AddElement(new MStructure.IntAttribute("DefaultValInt", frameRepeat));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
-                        messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 2));
-
-                        createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgUpdateNum));
-
-                        output.Add(messageAttributes);
-
-                        AdvanceStatusBar(messageAttributes);
-                    }
-                }
-
-                #endregion
-
-            }
-
-            return output;
-        }
-
-        private string GetTimingIndex(int timingIdx)
-        {
-            if (timingIdx == 1)
-            {
-                return string.Empty;
-            }
-
-            return timingIdx.ToString();
-        }
-
-        #endregion
-
-        #region Create Signals
-
-        /// <summary>
-        /// Creates signals which have an given Layout
-        /// </summary>
-        private MStructure.Structure AddStandardSignals(IFrame messageElement,
-            string usedMessageName,
-            IStandardIPDU standardIpdu,
-            MStructure.Structure message,
-            long usedCanID,
-            IFrameTriggering frameTriggering,
-            ChannelMetaInfo channelMetaInfo,
-            List<string> signalsAlreadyInMessage)
-        {
-
-            foreach (ISignalInstance signalInstance in standardIpdu.SignalInstances)
-            {
-                if (signalInstance.Signal is IISignal)
-                {
-                    if (signalInstance.Layout.Endianness_isSet)
-                    {
-                        if (signalInstance.Layout.Endianness == EEndianness.OPAQUE)
-                        {
-                            message.AddListElement(CreateSignalStructOpaque(messageElement, message,
-                                usedMessageName, signalInstance, usedCanID, frameTriggering, null,
-                                channelMetaInfo, signalsAlreadyInMessage, null, null));
-
-                            continue;
-                        }
-                    }
-
-                    message.AddListElement(CreateSignalStruct(messageElement, message, usedMessageName,
-                        signalInstance, usedCanID, frameTriggering, null, channelMetaInfo, signalsAlreadyInMessage, null, null));
-                }
-                else if (signalInstance.Signal is IISignalGroup && signalInstance.UpdateBitPosition_isSet)
-                {
-                    IISignalGroup signalGroup = (IISignalGroup)signalInstance.Signal;
-
-                    AddUpdateBitSignals_SignalGroup(messageElement, message, usedCanID, usedMessageName, 
-                        signalInstance,
-                        signalGroup, channelMetaInfo, signalsAlreadyInMessage);
-                }
-            }
-
-            return message;
-        }
-
-        private MStructure.Structure AddStandardSignals_NonMaskedLayout(IFrame messageElement,
-            string usedMessageName,
-            IStandardIPDU standardIpdu,
-            IStaticDataSegment staticDataSegment,
-            MStructure.Structure message,
-            long messageIdentfier,
-            IFrameTriggering frameTriggering,
-            ChannelMetaInfo channelMetaInfo,
-            List<string> signalsAlreadyInMessage)
-        {
-            foreach (ISignalInstance signalInstance in standardIpdu.SignalInstances)
-            {
-                if (signalInstance.Signal is IISignal)
-                {
-                    IISignal signal = (IISignal)signalInstance.Signal;
-
-                    List<IDataSegmentPosition> datasegmentPositions = staticDataSegment.DataSegmentPositions.OrderBy(x => x.Layout.StartBitPosition).ToList();
-
-                    // the position where pattern controlled masked signals position where layed out
-                    IDataSegmentPosition foundDsPosition = null;
-                    int? foundDSIndex = GetDataSegment(signalInstance, datasegmentPositions, out foundDsPosition);
-
-                    if (foundDSIndex == null)
-                    {
-                        channelMetaInfo.AddFrameError(messageIdentfier,
-                            string.Format(Properties.ErrorMessages.Signal_DataSegment_NotFound,
-                            signal.ShortName, messageElement.ShortName), ErrorSeverity.Warning);
-
-                        break;
-                    }
-
-                    int totalOffset = 0;
-
-                    for (int d = 0; d < foundDSIndex; d++)
-                    {
-                        totalOffset += (int)datasegmentPositions[d].BitLength;
-                    }
-
-                    int? signalDsStartBit = CalculateStartbit(foundDsPosition, signalInstance, totalOffset);
-
-                    if (signalInstance.Layout.Endianness_isSet)
-                    {
-                        if (signalInstance.Layout.Endianness == EEndianness.OPAQUE)
-                        {
-                            message.AddListElement(CreateSignalStructOpaque(messageElement, message,
-                                       usedMessageName, signalInstance, messageIdentfier, frameTriggering, null,
-                                       channelMetaInfo, signalsAlreadyInMessage, signalDsStartBit, datasegmentPositions));
-
-                            continue;
-                        }
-                    }
-
-                    message.AddListElement(CreateSignalStruct(messageElement, message, usedMessageName,
-                        signalInstance, messageIdentfier, frameTriggering, null, channelMetaInfo, 
-                        signalsAlreadyInMessage, signalDsStartBit, datasegmentPositions));
-                }
-                else if (signalInstance.Signal is IISignalGroup && signalInstance.UpdateBitPosition_isSet)
-                {
-                    IISignalGroup signalGroup = (IISignalGroup)signalInstance.Signal;
-
-                    AddUpdateBitSignals_SignalGroup(messageElement, message, messageIdentfier, usedMessageName, 
-                        signalInstance,
-                        signalGroup, channelMetaInfo, signalsAlreadyInMessage);
-                }
-            }
-
-            return message;
-        }
-
-        private List<Tuple<int, int, int, int>> GetDataSegmentDimensions(IList<IDataSegmentPosition> datasegmentPositions)
-        {
-            List<Tuple<int, int, int, int>> datasegmentPositionsDimensions = new List<Tuple<int, int, int, int>>();
-            int i = 0;
-
-            EConversionState convertedLayout = EConversionState.NoConversion;
-
-            foreach (IDataSegmentPosition idsx in datasegmentPositions)
-            {
-                int normalizedStartBit = (int)MuxSwitchChecker.NormalizeLayoutStartBitPositionInPdu(idsx.Layout,
-                clusterIsHighLowBitOrder, clusterBitCountingPolicy, out convertedLayout);
-
-                int endBit = normalizedStartBit + ((int)idsx.BitLength - 1);
-
-                datasegmentPositionsDimensions.Add(new Tuple<int, int, int, int>(normalizedStartBit, endBit, i, i + (int)idsx.BitLength - 1));
-
-                i += (int)idsx.BitLength;
-            }
-
-            return datasegmentPositionsDimensions;
-        }
-
-        #endregion
-
-        #region Create mode signal
-        /// <summary>
-        /// Creates the mode switch signal
-        /// </summary>
-        private MStructure.Structure AddModeSignals(IFrame messageElement,
-            string usedMessageName,
-            IMuxSwitch muxSwitch,
-            MStructure.Structure message,
-            long usedCanId,
-            ChannelMetaInfo channelMetaInfo,
-            List<string> signalsAlreadyInMessage)
-        {
-            MStructure.IMStructElement endianessAttribute = null;
-
-            string signalName = string.Empty;
-            string displayName = string.Empty;
-            long modeSignalLength = 0;
-
-            int modeStartBit = 0;
-            
-            if (muxSwitch != null)
-            {
-                if (muxSwitch.MultiplexedIPDU != null)
-                {
-                    if (muxSwitch.MultiplexedIPDU.ShortName_isSet)
-                    {
-                        MStructure.Structure signalAsList = factory.CreateStructure(StructureTypes.Signal);
-
-                        signalName = muxSwitch.MultiplexedIPDU.ShortName + MODE_SIGNAL_SUFFIX;
-
-                        displayName = signalName;
-
-                        string nameChangedWarning = string.Empty;
-
-                        if (signalName.Length > MAX_NAME_LENGTH)
-                        {
-                            signalName = ShortenName(muxSwitch.MultiplexedIPDU.ShortName, string.Empty, MODE_SIGNAL_SUFFIX, MAX_NAME_LENGTH);
-                            nameChangedWarning = string.Format("To prevent names longer than " + MAX_NAME_LENGTH + " characters the signal name was changed from {0} to {1}",
-                            muxSwitch.MultiplexedIPDU.ShortName + MODE_SIGNAL_SUFFIX, signalName);
-                        }
-
-                        signalName = MakeSignalNameUnique(signalName, signalsAlreadyInMessage, channelMetaInfo);
-
-                        channelMetaInfo.SignalAdded(signalName);
-
-                        if (nameChangedWarning != string.Empty)
-                        {
-                            channelMetaInfo.AddSignalError(nameChangedWarning, ErrorSeverity.Warning);
-                        }
-
-                        if (muxSwitch.BitLength_isSet)
-                        {
-                            modeSignalLength = muxSwitch.BitLength;
-                        }
-
-                        if (muxSwitch.Layout_isSet)
-                        {
-                            if (muxSwitch.Layout.Endianness_isSet)
-                            {
-                                if (muxSwitch.Layout.Endianness == EEndianness.OPAQUE)
+                                if (!commentFound)
                                 {
-                                    channelMetaInfo.AddFrameError(usedCanId,
-                                        string.Format(Properties.ErrorMessages.ModeSignal_Endianness, signalName, usedMessageName),
-                                        ErrorSeverity.Warning);
+                                    commentString = descriptions[0].Description;
                                 }
-
-                                endianessAttribute = GetEndianessAttribute(muxSwitch.Layout.Endianness);
-                            }
-
-                            if (muxSwitch.Layout.StartBitPosition_isSet)
-                            {
-                                modeStartBit = muxSwitch.Layout.StartBitPosition;
                             }
                         }
-
-
-                        signalAsList.AddElement(endianessAttribute);
-                        signalAsList.AddElement(new MStructure.StringAttribute("Mode", "M"));
-                        signalAsList.AddElement(new MStructure.StringAttribute("Name", signalName));
-                        signalAsList.AddElement(new MStructure.StringAttribute("DisplayName", displayName));
-                        signalAsList.AddElement(new MStructure.DoubleAttribute("MinValue", 0));
-                        signalAsList.AddElement(new MStructure.DoubleAttribute("MaxValue", Math.Pow(2, (double)modeSignalLength) - 1));
-                        signalAsList.AddElement(new MStructure.DoubleAttribute("Offset", 0));
-                        signalAsList.AddElement(new MStructure.DoubleAttribute("Scale", 1));
-                        signalAsList.AddElement(new MStructure.IntAttribute("Sign", 1));
-                        signalAsList.AddElement(new MStructure.IntAttribute("Length", (int)modeSignalLength));
-                        signalAsList.AddElement(new MStructure.IntAttribute("StartBit", modeStartBit));
-
-                        message.AddListElement(signalAsList);
+                        nodeStruct.AddElement(new StringAttribute("comment", commentString));
+                        if (nodeStruct != null)
+                        {
+                            structure.AddListElement(nodeStruct);
+                        }
                     }
                     else
                     {
-                        channelMetaInfo.AddFrameError(usedCanId,
-                            string.Format(Properties.ErrorMessages.ModeSignalError, usedMessageName),
-                            ErrorSeverity.Warning);
+                        channelMetaInfo.AddGlobalError(string.Format(ErrorMessages.NodeNameMissing), ErrorSeverity.Warning);
                     }
                 }
-                else
+            }
+            foreach (IFrameTriggering frameTriggering in channel.FrameTriggerings)
+            {
+                if (frameTriggering is ICANFrameTriggering)
                 {
-                    channelMetaInfo.AddFrameError(usedCanId,
-                        string.Format(Properties.ErrorMessages.ModeSignalError, usedMessageName),
-                        ErrorSeverity.Warning);
+                    IFrame frame = frameTriggering.Frame;
+                    if (!frames.Contains(frame))
+                    {
+                        frames.Add(frame);
+                    }
                 }
             }
 
-            return message;
-        }
-        #endregion
+            Initialize_mmData(frames, currentChannelReference, channelMetaInfo, _mmData);
 
-        #endregion
+            foreach (IFrame frame in frames)
+            {
+                if (frame != null)
+                {
+                    List<MStructure.IMStructElement> msgStructs = CreateMessageStruct(frame, channelMetaInfo);
+                    if (msgStructs != null)
+                    {
+                        foreach (MStructure.IMStructElement structElement in msgStructs)
+                        {
+                            structure.AddListElement(structElement);
+                        }
+                    }
+                }
+            }
+
+            foreach (SignalDataStruct sigDataStruct in exportedSignals)
+            {
+                MStructure.IMStructElement structElement = CreateSignalDataStruct(sigDataStruct, channelMetaInfo);
+                if (structElement != null)
+                {
+                    structure.AddListElement(structElement);
+                }
+            }
+
+            // Create Message Attributes
+            ResetStatusBarCount();
+            int i2 = 0;
+            foreach (var message in exportedMessages)
+            {
+                structure.AddListElements(CreateMessageAttributes(message, channelMetaInfo, i2));
+                i2++;
+            }
+
+            // Create Signal Attributes
+            foreach (SignalDataStruct sigDataStruct in exportedSignals)
+            {
+                structure.AddListElements(CreateSignalAttributes(sigDataStruct, channelMetaInfo));
+            }
+            foreach (Tuple<long, int> tupel in exported_CANFD_BRS_Attributes)
+            {
+                Structure attModStruct = factory.CreateStructure(StructureTypes.Attributes);
+                string attModName = Attributes.CANFD_BRS.ToString();
+                channelMetaInfo.AttributeAdded(attModName);
+                attModStruct.AddElement(new IntAttribute("DefaultValInt", tupel.Item2));
+                attModStruct.AddElement(new IntAttribute("MsgId", tupel.Item1));
+                attModStruct.AddElement(new StringAttribute("Name", attModName));
+                attModStruct.AddElement(new IntAttribute("Type", 2));
+                attModStruct.AddElement(new IntAttribute("VarType", 2));
+                createdAttributes.Add(new DefinedAttributeStruct(attModName, Attributes.CANFD_BRS));
+                structure.AddListElement(attModStruct);
+            }
+
+            // create standard container IPDU defined attributes
+            if (CheckForExistingContainerIPdus())
+            {
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.ContainerTimeout));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.ContainerIPduTrigger));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.ContainerIPduHeaderType));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.ContainerIPduThresholdSize));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.ContainedIPduCollectionSemantics));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.ContainedIPduTimeout));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.PduCollectionTrigger));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.dSPACEIsContainedIPdu));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.dSPACEIsContainerIPdu));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.IPduContainerFrameMapping));
+                createdAttributes.Add(new DefinedAttributeStruct(Attributes.ContainerIPduHeaderByteOrder));
+            }
+
+            foreach (IMStructElement structElement in exported_ContainerIPdu_Attributes)
+            {
+                structure.AddListElement(structElement);
+            }
+
+            // get all defined attributes
+            Dictionary<DefinedAttributeStruct, int> duplicationCheckAttributes = new Dictionary<DefinedAttributeStruct, int>();
+            List<DefinedAttributeStruct> chekedAttributes = new List<DefinedAttributeStruct>();
+
+            foreach (var attribute in createdAttributes)
+            {
+                if (!duplicationCheckAttributes.ContainsKey(attribute))
+                {
+                    duplicationCheckAttributes.Add(attribute, 0);
+                    chekedAttributes.Add(attribute);
+                }
+            }
+
+            //create all attribute definitions and defaults
+            foreach (DefinedAttributeStruct attribute in chekedAttributes)
+            {
+                //AttributeDefinition
+                structure.AddListElement(CreateAttributeDefinition(attribute));
+                structure.AddListElement(CreateAttributeDefault(attribute));
+            }
+
+            return structure;
+        }
+
+        public void Initialize_mmData(
+            IList<IFrame> frames,
+            IChannel currentChannelReference,
+            ChannelMetaInfo channelMetaInfo,
+            MMDataStructure mmData)
+        {
+            mmData.SetChannel(currentChannelReference);
+            foreach (IFrame frame in frames)
+            {
+                if (frame != null)
+                {
+                    IEnumerable<IFrameTriggering> triggeringsReferencesChannel = frame.FrameTriggerings.Where(f => f.Channel == currentChannelReference);
+                    foreach (var frameTriggering in triggeringsReferencesChannel)
+                    {
+                        mmData.AddFrame(frame);
+
+                        bool identifierIsExtended = false;
+                        long messageIdentifier = GetCanMessageIdentifier(frame, (ICANFrameTriggering)frameTriggering, frame.ShortName, out identifierIsExtended, channelMetaInfo);
+
+                        string frameShortName = frame.ShortName;
+                        if (identifierIsExtended)
+                        {
+                            IIPDUInstance iPDUInstance = null;
+                            if (frame.IPDUInstances.Count != 0)
+                            {
+                                if (frameTriggering.IPDUTriggerings.Count != 0)
+                                {
+                                    if (frameTriggering.IPDUTriggerings.FirstOrDefault().IPDU != null)
+                                    {
+                                        string ipduId = frameTriggering.IPDUTriggerings.FirstOrDefault().IPDU.ID;
+                                        var refEn = frame.IPDUInstances.Where(instance => instance.IPDU.ID == ipduId);
+                                        if (refEn.Count() > 0)
+                                        {
+                                            iPDUInstance = refEn.FirstOrDefault();
+                                        }
+                                        else
+                                        {
+                                            iPDUInstance = frame.IPDUInstances.FirstOrDefault();
+                                        }
+                                    }
+                                    else
+                                    {
+                                        iPDUInstance = frame.IPDUInstances.FirstOrDefault();
+                                    }
+                                }
+                                else
+                                {
+                                    iPDUInstance = frame.IPDUInstances.FirstOrDefault();
+                                }
+                            }
+                            if (iPDUInstance != null)
+                            {
+                                if (iPDUInstance.IPDU is IContainerIPDU)
+                                {
+                                    IContainerIPDU containerIPDU = (IContainerIPDU)iPDUInstance.IPDU;
+                                    mmData.AddContainer(containerIPDU);
+
+                                    foreach (IIPDUTriggering iPDUTriggering in containerIPDU.ContainedPDUTriggerings)
+                                    {
+                                        mmData.AddContained(frames, frame, (ICANFrameTriggering)frameTriggering, iPDUInstance, frameShortName, messageIdentifier, containerIPDU, iPDUTriggering);
+                                    }
+                                }
+                                else
+                                {
+                                    if (iPDUInstance.IPDU is ISecuredIPDU)
+                                    {
+                                        ISecuredIPDU securedIPDU = (ISecuredIPDU)iPDUInstance.IPDU;
+                                        if (!(securedIPDU.UseAsCryptographicIPdu_isSet && securedIPDU.UseAsCryptographicIPdu))
+                                        {
+                                            if (securedIPDU.Payload != null)
+                                            {
+                                                IIPDU payload = securedIPDU.Payload.IPDU;
+                                                if (payload is IContainerIPDU)
+                                                {
+                                                    IContainerIPDU innerContainerIPDU = (IContainerIPDU)payload;
+                                                    foreach (IIPDUTriggering innerIPDUTriggering in innerContainerIPDU.ContainedPDUTriggerings)
+                                                    {
+                                                        mmData.AddContained(frames, frame, (ICANFrameTriggering)frameTriggering, iPDUInstance, frameShortName, messageIdentifier, innerContainerIPDU, innerIPDUTriggering);
+                                                    };
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+
+                    }
+
+                }
+            }
+        }
     }
 }
