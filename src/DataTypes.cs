@@ -11,9 +11,6 @@ namespace SynoBex
         INT = 2,
         STRING = 3,
         HEX = 4,
-        ENUM = 5,
-        T_double = FLOAT,
-        T_int = INT,
-        T_string = STRING
+        ENUM = 5  
     }
 }

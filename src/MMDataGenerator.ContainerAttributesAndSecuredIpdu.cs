@@ -33,8 +33,8 @@ namespace SynoBex
                 newStructElement.AddElement(new IntAttribute("DefaultValInt", offset));
                 newStructElement.AddElement(new IntAttribute("MsgId", usedheaderId));
                 newStructElement.AddElement(new StringAttribute("Name", name));
-                newStructElement.AddElement(new IntAttribute("Type", (long)AttributeType._interface));
-                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.T_int));
+                newStructElement.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
                 exported_ContainerIPdu_Attributes.Add(newStructElement);
                 createdAttributes.Add(new DefinedAttributeStruct(name, Attributes.ContainedIPduOffset));
             }
@@ -47,8 +47,8 @@ namespace SynoBex
                 newStructElement2.AddElement(new IntAttribute("DefaultValInt", value));
                 newStructElement2.AddElement(new IntAttribute("MsgId", usedheaderId));
                 newStructElement2.AddElement(new StringAttribute("Name", name));
-                newStructElement2.AddElement(new IntAttribute("Type", (long)AttributeType._interface));
-                newStructElement2.AddElement(new IntAttribute("VarType", (long)DataTypes.T_int));
+                newStructElement2.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                newStructElement2.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
                 exported_ContainerIPdu_Attributes.Add(newStructElement2);
                 createdAttributes.Add(new DefinedAttributeStruct(name, Attributes.ContainedIPduUpdateIndicationBitPosition));
             }
@@ -64,8 +64,8 @@ namespace SynoBex
                 newStructElement.AddElement(new DoubleAttribute("DefaultValDouble", (double)containerIpdu.ContainerTimeout * 1e3));
                 newStructElement.AddElement(new IntAttribute("MsgId", messageIdentifier));
                 newStructElement.AddElement(new StringAttribute("Name", name));
-                newStructElement.AddElement(new IntAttribute("Type", (long)AttributeType._interface));
-                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.T_double));
+                newStructElement.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.FLOAT));
                 exported_ContainerIPdu_Attributes.Add(newStructElement);
 
             }
@@ -77,8 +77,8 @@ namespace SynoBex
                 newStructElement.AddElement(new StringAttribute("DefaultValString", containerIpdu.ContainerTrigger.ToString()));
                 newStructElement.AddElement(new IntAttribute("MsgId", messageIdentifier));
                 newStructElement.AddElement(new StringAttribute("Name", name));
-                newStructElement.AddElement(new IntAttribute("Type", (long)AttributeType._interface));
-                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.T_string));
+                newStructElement.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.STRING));
                 exported_ContainerIPdu_Attributes.Add(newStructElement);
             }
             {
@@ -88,8 +88,8 @@ namespace SynoBex
                 newStructElement.AddElement(new IntAttribute("DefaultValInt", 1));
                 newStructElement.AddElement(new IntAttribute("MsgId", messageIdentifier));
                 newStructElement.AddElement(new StringAttribute("Name", name));
-                newStructElement.AddElement(new IntAttribute("Type", (long)AttributeType._interface));
-                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.T_int));
+                newStructElement.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
                 exported_ContainerIPdu_Attributes.Add(newStructElement);
             }
             if (containerIpdu.HeaderType_isSet)
@@ -100,8 +100,8 @@ namespace SynoBex
                 newStructElement.AddElement(new StringAttribute("DefaultValString", containerIpdu.HeaderType.ToString()));
                 newStructElement.AddElement(new IntAttribute("MsgId", messageIdentifier));
                 newStructElement.AddElement(new StringAttribute("Name", name));
-                newStructElement.AddElement(new IntAttribute("Type", (long)AttributeType._interface));
-                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.T_string));
+                newStructElement.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.STRING));
                 exported_ContainerIPdu_Attributes.Add(newStructElement);
             }
             if (containerIpdu.ThresholdSize_isSet)
@@ -112,8 +112,8 @@ namespace SynoBex
                 newStructElement.AddElement(new IntAttribute("DefaultValInt", (long)containerIpdu.ThresholdSize));
                 newStructElement.AddElement(new IntAttribute("MsgId", messageIdentifier));
                 newStructElement.AddElement(new StringAttribute("Name", name));
-                newStructElement.AddElement(new IntAttribute("Type", (long)AttributeType._interface));
-                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.T_int));
+                newStructElement.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
                 exported_ContainerIPdu_Attributes.Add(newStructElement);
             }
             ICollection<ISystem> systems = dataModel.GetSystems();
@@ -135,8 +135,8 @@ namespace SynoBex
             newStructElement2.AddElement(new StringAttribute("DefaultValString", byteOrderUsed));
             newStructElement2.AddElement(new IntAttribute("MsgId", messageIdentifier));
             newStructElement2.AddElement(new StringAttribute("Name", name2));
-            newStructElement2.AddElement(new IntAttribute("Type", (long)AttributeType._interface));
-            newStructElement2.AddElement(new IntAttribute("VarType", (long)DataTypes.T_string));
+            newStructElement2.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+            newStructElement2.AddElement(new IntAttribute("VarType", (long)DataTypes.STRING));
             exported_ContainerIPdu_Attributes.Add(newStructElement2);
         }
 
@@ -151,8 +151,8 @@ namespace SynoBex
                 newStructElement.AddElement(new IntAttribute("DefaultValInt", value));
                 newStructElement.AddElement(new IntAttribute("MsgId", messageIdentifier));
                 newStructElement.AddElement(new StringAttribute("Name", name));
-                newStructElement.AddElement(new IntAttribute("Type", (long)AttributeType._interface));
-                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.T_int));
+                newStructElement.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                newStructElement.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
                 exported_ContainerIPdu_Attributes.Add(newStructElement);
                 createdAttributes.Add(new DefinedAttributeStruct(name, Attributes.ContainerUnusedBitPattern));
             }

@@ -267,8 +267,8 @@ namespace SynoBex
 
                 message.AddElement(new IntAttribute("MsgId", usedheaderId));
                 message.AddElement(new StringAttribute("Name", name));
-                message.AddElement(new IntAttribute("Type", 2));
-                message.AddElement(new IntAttribute("VarType", 3));
+                message.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                message.AddElement(new IntAttribute("VarType", (long)DataTypes.STRING));
                 exported_ContainerIPdu_Attributes.Add(message);
 
                 createdAttributes.Add(new DefinedAttributeStruct(name, Attributes.GenMsgStartValue));
@@ -291,8 +291,8 @@ namespace SynoBex
                 message.AddElement(new StringAttribute("DefaultValString", containedPduTriggering.IPDU.CollectionSemantics.ToString()));
                 message.AddElement(new IntAttribute("MsgId", usedheaderId));
                 message.AddElement(new StringAttribute("Name", name));
-                message.AddElement(new IntAttribute("Type", 2));
-                message.AddElement(new IntAttribute("VarType", 3));
+                message.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                message.AddElement(new IntAttribute("VarType", (long)DataTypes.STRING));
                 exported_ContainerIPdu_Attributes.Add(message);
             }
 
@@ -313,8 +313,8 @@ namespace SynoBex
                 message.AddElement(new DoubleAttribute("DefaultValDouble", containedPduTriggering.IPDU.Timeout * 1000));
                 message.AddElement(new IntAttribute("MsgId", usedheaderId));
                 message.AddElement(new StringAttribute("Name", name));
-                message.AddElement(new IntAttribute("Type", 2));
-                message.AddElement(new IntAttribute("VarType", 1));
+                message.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                message.AddElement(new IntAttribute("VarType", (long)DataTypes.FLOAT));
                 exported_ContainerIPdu_Attributes.Add(message);
 
                 createdAttributes.Add(new DefinedAttributeStruct(name, Attributes.ContainedIPduTimeout));
@@ -337,8 +337,8 @@ namespace SynoBex
                 message.AddElement(new StringAttribute("DefaultValString", "TRIGGER_" + containedPduTriggering.IPDU.Trigger.ToString()));
                 message.AddElement(new IntAttribute("MsgId", usedheaderId));
                 message.AddElement(new StringAttribute("Name", name));
-                message.AddElement(new IntAttribute("Type", 2));
-                message.AddElement(new IntAttribute("VarType", 3));
+                message.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                message.AddElement(new IntAttribute("VarType", (long)DataTypes.STRING));
                 exported_ContainerIPdu_Attributes.Add(message);
 
                 createdAttributes.Add(new DefinedAttributeStruct(name, Attributes.PduCollectionTrigger));
@@ -359,8 +359,8 @@ namespace SynoBex
             isContainedMessage.AddElement(new IntAttribute("DefaultValInt", 1));
             isContainedMessage.AddElement(new IntAttribute("MsgId", usedheaderId));
             isContainedMessage.AddElement(new StringAttribute("Name", isContainedName));
-            isContainedMessage.AddElement(new IntAttribute("Type", 2));
-            isContainedMessage.AddElement(new IntAttribute("VarType", 2));
+            isContainedMessage.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+            isContainedMessage.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
             this.exported_ContainerIPdu_Attributes.Add(isContainedMessage);
             createdAttributes.Add(new DefinedAttributeStruct(isContainedName, Attributes.dSPACEIsContainedIPdu));
             #endregion
@@ -374,8 +374,8 @@ namespace SynoBex
             mappingMessage.AddElement(new IntAttribute("DefaultValInt", messageIdentifier));
             mappingMessage.AddElement(new IntAttribute("MsgId", usedheaderId));
             mappingMessage.AddElement(new StringAttribute("Name", mappingName));
-            mappingMessage.AddElement(new IntAttribute("Type", 2));
-            mappingMessage.AddElement(new IntAttribute("VarType", 2));
+            mappingMessage.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+            mappingMessage.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
             this.exported_ContainerIPdu_Attributes.Add(mappingMessage);
 
             createdAttributes.Add(new DefinedAttributeStruct(mappingName, Attributes.IPduContainerFrameMapping));
@@ -393,8 +393,8 @@ namespace SynoBex
                 message.AddElement(new StringAttribute("DefaultValString", "cyclic"));
                 message.AddElement(new IntAttribute("MsgId", usedheaderId));
                 message.AddElement(new StringAttribute("Name", name));
-                message.AddElement(new IntAttribute("Type", 2));
-                message.AddElement(new IntAttribute("VarType", 3));
+                message.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                message.AddElement(new IntAttribute("VarType", (long)DataTypes.STRING));
                 exported_ContainerIPdu_Attributes.Add(message);
 
                 createdAttributes.Add(new DefinedAttributeStruct(name, Attributes.GenMsgSendType));
@@ -416,8 +416,8 @@ namespace SynoBex
                             message1.AddElement(new DoubleAttribute("DefaultValDouble", cyclicTimingRepeatingTime * 1000));
                             message1.AddElement(new IntAttribute("MsgId", usedheaderId));
                             message1.AddElement(new StringAttribute("Name", name1));
-                            message1.AddElement(new IntAttribute("Type", 2));
-                            message1.AddElement(new IntAttribute("VarType", 1));
+                            message1.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                            message1.AddElement(new IntAttribute("VarType", (long)DataTypes.FLOAT));
                             this.exported_ContainerIPdu_Attributes.Add(message1);
                             createdAttributes.Add(new DefinedAttributeStruct(name1, Attributes.GenMsgCycleTime));
 
@@ -429,8 +429,8 @@ namespace SynoBex
                             message2.AddElement(new DoubleAttribute("DefaultValDouble", cyclicTimingRepeatingTime * 1000));
                             message2.AddElement(new IntAttribute("MsgId", usedheaderId));
                             message2.AddElement(new StringAttribute("Name", name2));
-                            message2.AddElement(new IntAttribute("Type", 2));
-                            message2.AddElement(new IntAttribute("VarType", 1));
+                            message2.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                            message2.AddElement(new IntAttribute("VarType", (long)DataTypes.FLOAT));
                             this.exported_ContainerIPdu_Attributes.Add(message2);
                             createdAttributes.Add(new DefinedAttributeStruct(name2, Attributes.GenMsgBaseTime));
 
@@ -446,8 +446,8 @@ namespace SynoBex
                                 message3.AddElement(new DoubleAttribute("DefaultValDouble", cyclicStartTime.Value * 1000));
                                 message3.AddElement(new IntAttribute("MsgId", usedheaderId));
                                 message3.AddElement(new StringAttribute("Name", name3));
-                                message3.AddElement(new IntAttribute("Type", 2));
-                                message3.AddElement(new IntAttribute("VarType", 1));
+                                message3.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                                message3.AddElement(new IntAttribute("VarType", (long)DataTypes.FLOAT));
                                 this.exported_ContainerIPdu_Attributes.Add(message3);
                                 createdAttributes.Add(new DefinedAttributeStruct(name3, Attributes.GenMsgDelayTime));
                             }
@@ -487,8 +487,8 @@ namespace SynoBex
                         message1.AddElement(new DoubleAttribute("DefaultValDouble", eventTimingMinimumDelayValue * 1000));
                         message1.AddElement(new IntAttribute("MsgId", usedheaderId));
                         message1.AddElement(new StringAttribute("Name", name1));
-                        message1.AddElement(new IntAttribute("Type", 2));
-                        message1.AddElement(new IntAttribute("VarType", 1));
+                        message1.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                        message1.AddElement(new IntAttribute("VarType", (long)DataTypes.FLOAT));
                         this.exported_ContainerIPdu_Attributes.Add(message1);
 
                         createdAttributes.Add(new DefinedAttributeStruct(name1, Attributes.GenMsgUpdateTime));
@@ -506,8 +506,8 @@ namespace SynoBex
                         message2.AddElement(new IntAttribute("DefaultValInt", updateNumberValue));
                         message2.AddElement(new IntAttribute("MsgId", usedheaderId));
                         message2.AddElement(new StringAttribute("Name", name2));
-                        message2.AddElement(new IntAttribute("Type", 2));
-                        message2.AddElement(new IntAttribute("VarType", 2));
+                        message2.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                        message2.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
                         this.exported_ContainerIPdu_Attributes.Add(message2);
                         createdAttributes.Add(new DefinedAttributeStruct(name2, Attributes.GenMsgUpdateNum));
 

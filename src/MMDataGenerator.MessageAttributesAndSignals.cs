@@ -74,8 +74,8 @@ namespace SynoBex
             messageAttributes.AddElement(new MStructure.StringAttribute("DefaultValString", messageFrameFormat));
             messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
             messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-            messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-            messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 3));
+            messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+            messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.STRING));
 
             createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.VFrameFormat));
 
@@ -189,8 +189,8 @@ namespace SynoBex
                         messageAttributes.AddElement(new MStructure.StringAttribute("DefaultValString", startValueCANAPE));
                         messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
                         messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 3));
+                        messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+                        messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.STRING));
 
                         createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgStartValue));
 
@@ -216,8 +216,8 @@ namespace SynoBex
                     messageAttributes.AddElement(new MStructure.StringAttribute("DefaultValString", "cyclic"));
                     messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
                     messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 3));
+                    messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+                    messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.STRING));
 
                     createdAttributes.Add(new DefinedAttributeStruct( attributeName, Attributes.GenMsgSendType ));
 
@@ -244,8 +244,8 @@ namespace SynoBex
                                 messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", repeatingTiming.Value * 1000));
                                 messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
                                 messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
+                                messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+                                messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.FLOAT));
 
                                 createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgCycleTime));
 
@@ -261,8 +261,8 @@ namespace SynoBex
                                 messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", repeatingTiming.Value * 1000));
                                 messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
                                 messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
+                                messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+                                messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.FLOAT));
 
                                 createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgBaseTime));
 
@@ -293,8 +293,8 @@ namespace SynoBex
                                 messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", startTiming.Value * 1000));
                                 messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
                                 messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                                messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
+                                messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+                                messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.FLOAT));
 
                                 createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgDelayTime));
 
@@ -319,8 +319,8 @@ namespace SynoBex
                     channelMetaInfo.AttributeAdded(attributeName);
                     messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
                     messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
+                    messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+                    messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.FLOAT));
 
                     createdAttributes.Add(new DefinedAttributeStruct( attributeName, Attributes.GenMsgCycleTimeActive));
 
@@ -340,8 +340,8 @@ namespace SynoBex
                     messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", GetCanMessageIdentifier(messageElement.Frame,
                          messageElement.FrameTriggering ,out usedStandardId, channelMetaInfo)));
                     messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                    messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 3));
+                    messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+                    messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.STRING));
 
                     createdAttributes.Add(new DefinedAttributeStruct( attributeName, Attributes.GenMsgSendType));
 
@@ -386,8 +386,8 @@ namespace SynoBex
                         messageAttributes.AddElement(new MStructure.DoubleAttribute("DefaultValDouble", frameDelay * 1000));
                         messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
                         messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 1));
+                        messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+                        messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.FLOAT));
 
                         createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgUpdateTime));
 
@@ -421,8 +421,8 @@ namespace SynoBex
                         messageAttributes.AddElement(new MStructure.IntAttribute("DefaultValInt", frameRepeat));
                         messageAttributes.AddElement(new MStructure.IntAttribute("MsgId", usedCanId));
                         messageAttributes.AddElement(new MStructure.StringAttribute("Name", attributeName));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("Type", 2));
-                        messageAttributes.AddElement(new MStructure.IntAttribute("VarType", 2));
+                        messageAttributes.AddElement(new MStructure.IntAttribute("Type", (long)StructureTypes.Message));
+                        messageAttributes.AddElement(new MStructure.IntAttribute("VarType", (long)DataTypes.INT));
 
                         createdAttributes.Add(new DefinedAttributeStruct(attributeName, Attributes.GenMsgUpdateNum));
 

@@ -76,8 +76,8 @@ namespace SynoBex
                     signalAttributes.AddElement(new DoubleAttribute("DefaultValDouble", getValue));
                     signalAttributes.AddElement(new IntAttribute("MsgId", signalData.messageId));
                     signalAttributes.AddElement(new StringAttribute("Name", attributeName));
-                    signalAttributes.AddElement(new IntAttribute("Type", 3));
-                    signalAttributes.AddElement(new IntAttribute("VarType", 1));
+                    signalAttributes.AddElement(new IntAttribute("Type", (long)StructureTypes.Signal));
+                    signalAttributes.AddElement(new IntAttribute("VarType", (long)DataTypes.FLOAT));
                     signalAttributes.AddElement(new StringAttribute("SignalName", signalData.signalName));
 
 

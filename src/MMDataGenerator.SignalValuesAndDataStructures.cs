@@ -153,10 +153,10 @@ namespace SynoBex
             // Message Id
             attributes.AddElement(new IntAttribute("MsgId", signalData.messageId));
             attributes.AddElement(new StringAttribute("Name", errorValueStr));
-            // Attribute Type INT
-            attributes.AddElement(new IntAttribute("Type", (long)AttributeType.INT));
-            // Attribute variable-like desc variable
-            attributes.AddElement(new IntAttribute("VarType", (long)AttributeType.MESSAGE_MEMBER_VAR));
+            // Attribute Type: signal attribute
+            attributes.AddElement(new IntAttribute("Type", (long)StructureTypes.Signal));
+            // Attribute variable type: string
+            attributes.AddElement(new IntAttribute("VarType", (long)DataTypes.STRING));
             // Attribute "SignalName" saves name of signal
             attributes.AddElement(new StringAttribute("SignalName", signalData.signal.ShortName));
             return attributes;

@@ -356,8 +356,8 @@ namespace SynoBex
                 attModStruct.AddElement(new IntAttribute("DefaultValInt", tupel.Item2));
                 attModStruct.AddElement(new IntAttribute("MsgId", tupel.Item1));
                 attModStruct.AddElement(new StringAttribute("Name", attModName));
-                attModStruct.AddElement(new IntAttribute("Type", 2));
-                attModStruct.AddElement(new IntAttribute("VarType", 2));
+                attModStruct.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
+                attModStruct.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
                 createdAttributes.Add(new DefinedAttributeStruct(attModName, Attributes.CANFD_BRS));
                 structure.AddListElement(attModStruct);
             }
