@@ -20,9 +20,9 @@ namespace SynoBex
             StringBuilder sb = new();
             sb.AppendLine("busDataSize(" + busDataIdx.ToString() + ").NodeCount = " + m_Nodes.Count.ToString() + ";");
             sb.AppendLine("busDataSize(" + busDataIdx.ToString() + ").FrameCount = " + m_Frames.Count.ToString() + ";");
-            for (int signalIndex = 0; signalIndex < m_Frames.Count; ++signalIndex)
+            for (int frameIndex = 0; frameIndex < m_Frames.Count; ++frameIndex)
             {
-                sb.AppendLine("busDataSize(" + busDataIdx.ToString() + ").Frame(" + (signalIndex + 1).ToString() + ").SignalCount = " + m_Frames[signalIndex].Signals.Count.ToString() + ";");
+                sb.AppendLine("busDataSize(" + busDataIdx.ToString() + ").Frame(" + (frameIndex + 1).ToString() + ").SignalCount = " + m_Frames[frameIndex].Signals.Count.ToString() + ";");
             }
             sb.AppendLine("busDataSize(" + busDataIdx.ToString() + ").AttrCount = " + m_Attributes.Count.ToString() + ";");
             sb.AppendLine("busDataSize(" + busDataIdx.ToString() + ").SgnDataCount = " + m_SignalDataList.Count.ToString() + ";");
@@ -111,9 +111,9 @@ namespace SynoBex
             };
             m_Frames[frameIndex].Errors.Add(errorObj);
         }
-        internal void AddFrameError(long messageId, string text, ErrorSeverity serverity)
+        internal void AddFrameError(long messageId, string text, ErrorSeverity severity)
         {
-            if (CheckDiscardError(serverity))
+            if (CheckDiscardError(severity))
             {
                 return;
             }
@@ -123,7 +123,7 @@ namespace SynoBex
                 ErrorObject errorObj = new()
                 {
                     Description = ToMatlabString(text),
-                    ErrorSeverity = serverity
+                    ErrorSeverity = severity
                 };
                 frameMeta.Errors.Add(errorObj);
             }
@@ -142,9 +142,9 @@ namespace SynoBex
             };
             m_Frames.Last().Signals.Last().Errors.Add(errorObj);
         }
-        internal void AddSignalError(long messageId, string signalName, string text, ErrorSeverity serverity)
+        internal void AddSignalError(long messageId, string signalName, string text, ErrorSeverity severity)
         {
-            if (CheckDiscardError(serverity))
+            if (CheckDiscardError(severity))
             {
                 return;
             }
@@ -157,7 +157,7 @@ namespace SynoBex
                     ErrorObject errorObj = new()
                     {
                         Description = ToMatlabString(text),
-                        ErrorSeverity = serverity
+                        ErrorSeverity = severity
                     };
                     signalMeta.Errors.Add(errorObj);
                 }
@@ -465,8 +465,8 @@ namespace SynoBex
             int messageErrorCount = 1;
             foreach (ErrorObject errorObj in Errors)
             {
-                string messageErrorCountter = baseString + "Error(" + messageErrorCount.ToString() + ").";
-                sb.Append(errorObj.GenerateErrorString(messageErrorCountter));
+                string messageErrorCounter = baseString + "Error(" + messageErrorCount.ToString() + ").";
+                sb.Append(errorObj.GenerateErrorString(messageErrorCounter));
                 messageErrorCount++;
             }
             if (!Errors.Any())

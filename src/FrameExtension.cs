@@ -53,10 +53,10 @@ namespace SynoBex
         /// <param name="containedIpdu">containedIpdu</param>
         /// <param name="channel">channel</param>
         /// <param name="cntR_messageIdentifier">cntR_messageIdentifier</param>
-        /// <param name="cntD_messageIdentifer">cntD_messageIdentifer</param>
+        /// <param name="cntD_messageIdentifier">cntD_messageIdentifier</param>
         /// <param name="containedsData">Liste von ContainedData Strukturen</param>
         /// <returns>String mit gültigen Attributen</returns>
-        internal static string GetUniquePseudoFrameName(IList<IFrame> frames, string pseudoMessageName, IFrameTriggering usedFrameTriggering, long usedheaderId, IContainerIPDU containerIpdu, IIPDU containedIpdu, IChannel channel, long cntR_messageIdentifier, long cntD_messageIdentifer, List<MMDataGenerator.ContainedDataStruct> containedsData )
+        internal static string GetUniquePseudoFrameName(IList<IFrame> frames, string pseudoMessageName, IFrameTriggering usedFrameTriggering, long usedheaderId, IContainerIPDU containerIpdu, IIPDU containedIpdu, IChannel channel, long cntR_messageIdentifier, long cntD_messageIdentifier, List<MMDataGenerator.ContainedDataStruct> containedsData )
         {            
             string result = pseudoMessageName;
             bool containedIpduIsContainerIpdu = false;
@@ -118,32 +118,32 @@ namespace SynoBex
                         {
                             if (instance.IPDU is IContainerIPDU)
                             {
-                                IContainerIPDU tmp1 = (IContainerIPDU)instance.IPDU;
-                                foreach (var IPDUTriggering in tmp1.ContainedPDUTriggerings)
+                                IContainerIPDU instanceContainerIpdu = (IContainerIPDU)instance.IPDU;
+                                foreach (var IPDUTriggering in instanceContainerIpdu.ContainedPDUTriggerings)
                                 {
-                                    IIPDU tmp2 = IPDUTriggering.IPDU;
-                                    if (frameTriggering != usedFrameTriggering || tmp1 != containerIpdu || tmp2 != containedIpdu)
+                                    IIPDU instanceContainedIpdu = IPDUTriggering.IPDU;
+                                    if (frameTriggering != usedFrameTriggering || instanceContainerIpdu != containerIpdu || instanceContainedIpdu != containedIpdu)
                                     {
-                                        string sName = string.Empty;
+                                        string containedName = string.Empty;
                                         if (IPDUTriggering.IPDU is ISecuredIPDU)
                                         {
                                             ISecuredIPDU secPdu = (ISecuredIPDU)IPDUTriggering.IPDU;                                            
                                             if (!secPdu.UseAsCryptographicIPdu_isSet || !secPdu.UseAsCryptographicIPdu)
                                             {
-                                                sName = secPdu.Payload.IPDU.ShortName;
+                                                containedName = secPdu.Payload.IPDU.ShortName;
                                             }
                                             else
                                             {
-                                                sName = secPdu.ShortName;
+                                                containedName = secPdu.ShortName;
                                             }
                                                
                                         }
                                         else
                                         {
-                                            sName = tmp2.ShortName;
+                                            containedName = instanceContainedIpdu.ShortName;
                                         }
 
-                                        if (sName == pseudoMessageName)
+                                        if (containedName == pseudoMessageName)
                                         {
                                             containedIpduIsContainerIpdu = true;
                                         }
@@ -152,31 +152,31 @@ namespace SynoBex
                             }
                             else if (instance.IPDU is ISecuredIPDU)
                             {
-                                ISecuredIPDU tmp1 = (ISecuredIPDU)instance.IPDU;                                
-                                if (!tmp1.UseAsCryptographicIPdu_isSet || !tmp1.UseAsCryptographicIPdu)
+                                ISecuredIPDU instanceSecuredIpdu = (ISecuredIPDU)instance.IPDU;                                
+                                if (!instanceSecuredIpdu.UseAsCryptographicIPdu_isSet || !instanceSecuredIpdu.UseAsCryptographicIPdu)
                                 {
-                                    if (tmp1.Payload != null)
+                                    if (instanceSecuredIpdu.Payload != null)
                                     {
-                                        IIPDU tmp2 = tmp1.Payload.IPDU;
-                                        if (tmp2 is IContainerIPDU)
+                                        IIPDU payloadIpdu = instanceSecuredIpdu.Payload.IPDU;
+                                        if (payloadIpdu is IContainerIPDU)
                                         {
-                                            IContainerIPDU tmp1b = (IContainerIPDU)tmp2;
-                                            foreach (var IPDUTriggering in tmp1b.ContainedPDUTriggerings)
+                                            IContainerIPDU payloadContainerIpdu = (IContainerIPDU)payloadIpdu;
+                                            foreach (var IPDUTriggering in payloadContainerIpdu.ContainedPDUTriggerings)
                                             {
-                                                IIPDU tmp2b = IPDUTriggering.IPDU;
-                                                if (frameTriggering != usedFrameTriggering || tmp1b != containerIpdu || tmp2b != containedIpdu)
+                                                IIPDU payloadContainedIpdu = IPDUTriggering.IPDU;
+                                                if (frameTriggering != usedFrameTriggering || payloadContainerIpdu != containerIpdu || payloadContainedIpdu != containedIpdu)
                                                 {
-                                                    string sName = string.Empty;
+                                                    string containedName = string.Empty;
                                                     if (IPDUTriggering.IPDU is ISecuredIPDU)
                                                     {
-                                                        sName = ((ISecuredIPDU)IPDUTriggering.IPDU).Payload.IPDU.ShortName;
+                                                        containedName = ((ISecuredIPDU)IPDUTriggering.IPDU).Payload.IPDU.ShortName;
                                                     }
                                                     else
                                                     {
-                                                        sName = tmp2b.ShortName;
+                                                        containedName = payloadContainedIpdu.ShortName;
                                                     }
 
-                                                    if (sName == pseudoMessageName)
+                                                    if (containedName == pseudoMessageName)
                                                     {
                                                         containedIpduIsContainerIpdu = true;
                                                     }
@@ -201,25 +201,25 @@ namespace SynoBex
             
             if (containedIpduIsContainerIpdu)
             {
-                EContainerIPDUHeaderType evtHeaderType = EContainerIPDUHeaderType.Short;
+                EContainerIPDUHeaderType headerType = EContainerIPDUHeaderType.Short;
                 
                 if (containerIpdu.HeaderType_isSet)
                 {                    
-                    long messageIdentifer = cntR_messageIdentifier & 0x1FFFFFFF;
+                    long messageIdentifier = cntR_messageIdentifier & 0x1FFFFFFF;
 
-                    string f_id_ = (((ICANFrameTriggering)usedFrameTriggering).ExtendedAddressing_isSet && ((ICANFrameTriggering)usedFrameTriggering).ExtendedAddressing) ? messageIdentifer.ToString("X8") + "X" : messageIdentifer.ToString("X4");
+                    string frameId = (((ICANFrameTriggering)usedFrameTriggering).ExtendedAddressing_isSet && ((ICANFrameTriggering)usedFrameTriggering).ExtendedAddressing) ? messageIdentifier.ToString("X8") + "X" : messageIdentifier.ToString("X4");
                     
                     // Für Cnt-Rx- und Cnt-Tx-Message ist im CBDIs containedIpdu.HeaderIdLongHeader = containedIpdu.HeaderIdShortHeader == 0 deshalb muss der SNT-Tx-Identifier verwendet werden
-                    result = string.Join("_", new[] { pseudoMessageName, f_id_, cntD_messageIdentifer.ToString("X8") });
+                    result = string.Join("_", new[] { pseudoMessageName, frameId, cntD_messageIdentifier.ToString("X8") });
                 }
                 else
                 {
                     if (containedIpdu.HeaderIdLongHeader_isSet && !containedIpdu.HeaderIdShortHeader_isSet)
                     {
-                        evtHeaderType = EContainerIPDUHeaderType.Long;
+                        headerType = EContainerIPDUHeaderType.Long;
                     }
 
-                    result = string.Join("_", new[] { pseudoMessageName, evtHeaderType == EContainerIPDUHeaderType.Long ? containedIpdu.HeaderIdLongHeader.ToString("X8") : containedIpdu.HeaderIdShortHeader.ToString("X6") });
+                    result = string.Join("_", new[] { pseudoMessageName, headerType == EContainerIPDUHeaderType.Long ? containedIpdu.HeaderIdLongHeader.ToString("X8") : containedIpdu.HeaderIdShortHeader.ToString("X6") });
                 }
             }
 

@@ -41,26 +41,26 @@ namespace SynoBex
                 // 1. what the other authentic and crypto frameTriggerings have in common in port level (Id) -> use this combination of frameTriggerings
                 // 2. if 1. fails: find the other authentic and crypto frameTriggerings which are on the same channel (i.e. same ecuconnector) -> use this combination (authentic->secured frameTriggering)
 
-                foreach (IIPDUTriggering authIpduTrigging in authenticIpdu.IPDUTriggerings)
+                foreach (IIPDUTriggering authIpduTriggering in authenticIpdu.IPDUTriggerings)
                 {
-                    if (authIpduTrigging.FrameTriggerings.Count > 0)
+                    if (authIpduTriggering.FrameTriggerings.Count > 0)
                     {
                         //Frame triggerings of the authentic PDU
-                        foreach (IFrameTriggering authFrameTriging in authIpduTrigging.FrameTriggerings)
+                        foreach (IFrameTriggering authFrameTriggering in authIpduTriggering.FrameTriggerings)
                         {
-                            IFrame authFrame = authFrameTriging.Frame;
+                            IFrame authFrame = authFrameTriggering.Frame;
                             IFrame securedFrame = usedFrameTriggering.Frame;
 
                             //Search in OutputPorts
                             #region OutPort
                             foreach (IOutPort inPort in usedFrameTriggering.OutPorts)
                             {
-                                foreach (IOutPort authinPort in authFrameTriging.OutPorts)
+                                foreach (IOutPort authinPort in authFrameTriggering.OutPorts)
                                 {
 
                                     if (inPort.ID == authinPort.ID && !tempResultOutPorts)
                                     {
-                                        usedCanId = GetCanMessageIdentifier(authFrame, (ICANFrameTriggering)authFrameTriging, authFrame.ShortName, out isExtended, channelMetaInfo);
+                                        usedCanId = GetCanMessageIdentifier(authFrame, (ICANFrameTriggering)authFrameTriggering, authFrame.ShortName, out isExtended, channelMetaInfo);
 
                                         tempResultOutPorts = true;
                                         sameSenderPortsAndEcuConnector = true;
@@ -75,7 +75,7 @@ namespace SynoBex
                                     }
                                     else if (inPort.ECUConnector.ID == authinPort.ECUConnector.ID && !tempResultOutPorts)
                                     {
-                                        usedCanId = GetCanMessageIdentifier(authFrame, (ICANFrameTriggering)authFrameTriging, authFrame.ShortName, out isExtended, channelMetaInfo);
+                                        usedCanId = GetCanMessageIdentifier(authFrame, (ICANFrameTriggering)authFrameTriggering, authFrame.ShortName, out isExtended, channelMetaInfo);
                                         sameSenderPortsAndEcuConnector = true;
                                         // Do not use "tempResultOutPorts" here since we assume that a port is a better way than an ECU connector to identify the right path. Take this value as the backup if there is no matching port
                                     }
@@ -90,12 +90,12 @@ namespace SynoBex
                             { 
                                 foreach (IInPort inPort in usedFrameTriggering.InPorts)
                                 {
-                                    foreach (IInPort authinPort in authFrameTriging.InPorts)
+                                    foreach (IInPort authinPort in authFrameTriggering.InPorts)
                                     {
                                         
                                         if (inPort.ID == authinPort.ID && !tempResult)
                                         {
-                                            usedCanId = GetCanMessageIdentifier(authFrame, (ICANFrameTriggering)authFrameTriging, authFrame.ShortName, out isExtended, channelMetaInfo);
+                                            usedCanId = GetCanMessageIdentifier(authFrame, (ICANFrameTriggering)authFrameTriggering, authFrame.ShortName, out isExtended, channelMetaInfo);
 
                                             tempResult = true;
                                             sameInputPortsAndEcuConnector = true;
@@ -110,7 +110,7 @@ namespace SynoBex
                                         }
                                         else if (inPort.ECUConnector.ID == authinPort.ECUConnector.ID && !tempResult)
                                         {
-                                            usedCanId = GetCanMessageIdentifier(authFrame, (ICANFrameTriggering)authFrameTriging, authFrame.ShortName, out isExtended, channelMetaInfo);
+                                            usedCanId = GetCanMessageIdentifier(authFrame, (ICANFrameTriggering)authFrameTriggering, authFrame.ShortName, out isExtended, channelMetaInfo);
                                             sameInputPortsAndEcuConnector = true;
                                         }
                                     }
@@ -163,9 +163,9 @@ namespace SynoBex
                 //the secured PDU. All Frame triggerings of the authentic Pdu must occur only once per signal in the 
                 //C - Structure. Otherwise, the identifier cannot be assigned.
 
-                foreach (IIPDUTriggering atut in authenticIpdu.IPDUTriggerings)
+                foreach (IIPDUTriggering authIpduTriggering in authenticIpdu.IPDUTriggerings)
                 {
-                    usedCanId = _mmData.GetContainedMessageIdentifier(atut, canFrameTriggering, ipduInstance);
+                    usedCanId = _mmData.GetContainedMessageIdentifier(authIpduTriggering, canFrameTriggering, ipduInstance);
                     if (usedCanId > 0)
                     {
                         return usedCanId;
@@ -174,25 +174,25 @@ namespace SynoBex
 
                 if (authenticIpdu.IPDUTriggerings.FirstOrDefault()?.ContainerIPDUs.Count() == 1)
                 {
-                    foreach (IIPDUTriggering apdut in authenticIpdu.IPDUTriggerings)
+                    foreach (IIPDUTriggering authIpduTriggering in authenticIpdu.IPDUTriggerings)
                     {
-                        foreach (IContainerIPDU container in apdut.ContainerIPDUs)
+                        foreach (IContainerIPDU container in authIpduTriggering.ContainerIPDUs)
                         {
                             if (container.IPDUTriggerings != null)
                             {
                                 IIPDUTriggering containerTriggering = container.IPDUTriggerings.FirstOrDefault();
                                 if (containerTriggering != null)
                                 {
-                                    foreach (IFrameTriggering fte in containerTriggering.FrameTriggerings)
+                                    foreach (IFrameTriggering containedFrameTriggering in containerTriggering.FrameTriggerings)
                                     {
-                                        IFrame fte_frame = fte.Frame;
-                                        if (fte.IPDUTriggerings != null)
+                                        IFrame containedFrame = containedFrameTriggering.Frame;
+                                        if (containedFrameTriggering.IPDUTriggerings != null)
                                         {
-                                            foreach (IIPDUInstance ipduinstance in fte_frame.IPDUInstances)
+                                            foreach (IIPDUInstance ipduinstance in containedFrame.IPDUInstances)
                                             {
                                                 if (ipduinstance.IPDU != null && ipduinstance.IPDU.ID == container.ID)
                                                 {
-                                                    usedCanId = _mmData.GetContainedMessageIdentifier(apdut, fte, ipduinstance);
+                                                    usedCanId = _mmData.GetContainedMessageIdentifier(authIpduTriggering, containedFrameTriggering, ipduinstance);
                                                     if (usedCanId > 0)
                                                     {
                                                         return usedCanId;
@@ -298,15 +298,15 @@ namespace SynoBex
 
                 IList<IGlobalTimeSlave> slaves = glTimeDomain.Slaves;
 
-                IEnumerable<double> quary = from slave in slaves
+                IEnumerable<double> query = from slave in slaves
                                             where slave.FollowUpTimeoutValue_isSet
                                             select slave.FollowUpTimeoutValue;
 
                 double fupTimeout;
 
-                if (quary.Any())
+                if (query.Any())
                 {
-                    fupTimeout = quary.Max();
+                    fupTimeout = query.Max();
                 }
                 else
                 {

@@ -228,21 +228,21 @@ namespace SynoBex
                         channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecureHeaderOnNonDynamicContainerIPDU, securedIpdu.ShortName), ErrorSeverity.Warning);
                     }
                     //Put all signals in one struct and add security signals
-                    IMultiplexedIPDU cmplxIpdu = (IMultiplexedIPDU)containedIpdu;
-                    if (ProcessMultiplexedIPDU(cmplxIpdu, securedIpduInstance, messageElement, messageName, message, messageIdentifier, usedFrameTriggering,
+                    IMultiplexedIPDU multiplexedIpdu = (IMultiplexedIPDU)containedIpdu;
+                    if (ProcessMultiplexedIPDU(multiplexedIpdu, securedIpduInstance, messageElement, messageName, message, messageIdentifier, usedFrameTriggering,
                         channelMetaInfo, signalsInFrame, receivingNodes))
                     {
                         if (securingAllowed == true)
                         {
                             int countSignalsBeforeAddingSecOCSignals = signalsInFrame.Count();
-                            message.AddListElement(CreateSecOCSignals(message, cmplxIpdu, securedIpdu, securedIpduInstance, messageIdentifier, receivingNodes, channelMetaInfo, signalsInFrame, false));
+                            message.AddListElement(CreateSecOCSignals(message, multiplexedIpdu, securedIpdu, securedIpduInstance, messageIdentifier, receivingNodes, channelMetaInfo, signalsInFrame, false));
 
-                            AddSecOcDataForIPDU(message, messageName, cmplxIpdu, securedIpdu, securedIpduInstance, usedFrameTriggering, null, channelMetaInfo, signalsInFrame, countSignalsBeforeAddingSecOCSignals, 0, _mmData);
+                            AddSecOcDataForIPDU(message, messageName, multiplexedIpdu, securedIpdu, securedIpduInstance, usedFrameTriggering, null, channelMetaInfo, signalsInFrame, countSignalsBeforeAddingSecOCSignals, 0, _mmData);
                         }
                     }
                     else
                     {
-                        channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.Multiplexed_IPDU_Incomplete, cmplxIpdu.ShortName), ErrorSeverity.Error);
+                        channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.Multiplexed_IPDU_Incomplete, multiplexedIpdu.ShortName), ErrorSeverity.Error);
                     }
                     #endregion ########### ENDE MULTIPLEXED IPDU ########################
                 }
@@ -338,12 +338,12 @@ namespace SynoBex
                             // ensure space for authInfoTx & triplet
                             if (messageElement.PayloadLength * 8 < securedIPDUHeaderLength + cIpdu.PayloadLength + securedIpdu.FreshnessValueTxLength + securedIpdu.AuthInfoTxLength)
                             {
-                                foreach (CANFD_DLCs ctDlc in Enum.GetValues(typeof(CANFD_DLCs)))
+                                foreach (CANFD_DLCs canFdDlc in Enum.GetValues(typeof(CANFD_DLCs)))
                                 {
-                                    if ((int)ctDlc >= secondStructStartBit)
+                                    if ((int)canFdDlc >= secondStructStartBit)
                                     {
-                                        messageElement.PayloadLength = (int)ctDlc;
-                                        message.AddElement(new IntAttribute("Size", (int)ctDlc));
+                                        messageElement.PayloadLength = (int)canFdDlc;
+                                        message.AddElement(new IntAttribute("Size", (int)canFdDlc));
                                         break;
                                     }
                                 }
@@ -352,12 +352,12 @@ namespace SynoBex
 
                             if (!Enum.IsDefined(typeof(CANFD_DLCs), (CANFD_DLCs)(int)messageElement.PayloadLength))
                             {
-                                foreach (CANFD_DLCs ctDlc in Enum.GetValues(typeof(CANFD_DLCs)))
+                                foreach (CANFD_DLCs canFdDlc in Enum.GetValues(typeof(CANFD_DLCs)))
                                 {
-                                    if ((int)ctDlc >= messageElement.PayloadLength)
+                                    if ((int)canFdDlc >= messageElement.PayloadLength)
                                     {
-                                        messageElement.PayloadLength = (int)ctDlc;
-                                        message.AddElement(new IntAttribute("Size", (int)ctDlc));
+                                        messageElement.PayloadLength = (int)canFdDlc;
+                                        message.AddElement(new IntAttribute("Size", (int)canFdDlc));
                                         break;
                                     }
                                 }

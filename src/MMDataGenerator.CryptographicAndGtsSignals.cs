@@ -289,7 +289,7 @@ namespace SynoBex
 
             signal.mode = "M";
             signal.startBit = 7;  //In decimal
-            signal.lenght = 8;
+            signal.length = 8;
             signal.name = "Type";
             CreateGtsSignal(signal, message, gtsIpdu, messageId, receivingNodes, channelMetaInfo, signalsAlreadyInMessage);
             currentMode = "m16"; //In decimal
@@ -305,7 +305,7 @@ namespace SynoBex
                     signal.mode = upperMode;
                 }
                 signal.startBit = startBits[i];
-                signal.lenght = lengths[i];
+                signal.length = lengths[i];
                 signal.name = SignalNames[i];
                 CreateGtsSignal(signal, message, gtsIpdu, messageId, receivingNodes, channelMetaInfo, signalsAlreadyInMessage);
             }
@@ -322,7 +322,7 @@ namespace SynoBex
                     signal.mode = upperMode;
                 }
                 signal.startBit = startBits[i];
-                signal.lenght = lengths[i];
+                signal.length = lengths[i];
                 signal.name = SecprefixedSignalNames[i];
                 CreateGtsSignal(signal, message, gtsIpdu, messageId, receivingNodes, channelMetaInfo, signalsAlreadyInMessage);
             }
@@ -338,7 +338,7 @@ namespace SynoBex
 
             signalsAlreadyInMessage.Add(signalData.name);
 
-            CalculateMinMaxValues(signalData.lenght, sign, out minValue, out maxValue);
+            CalculateMinMaxValues(signalData.length, sign, out minValue, out maxValue);
 
             Structure signalStruct = factory.CreateStructure(StructureTypes.Signal);
             channelMetaInfo.SignalAdded(signalData.name);
@@ -348,7 +348,7 @@ namespace SynoBex
             signalStruct.AddElement(rNodes);
             signalStruct.AddElement(this.GetEndianessAttribute(EEndianness.BigEndian));
             signalStruct.AddElement(new StringAttribute("Mode", signalData.mode));
-            signalStruct.AddElement(new IntAttribute("Length", signalData.lenght));
+            signalStruct.AddElement(new IntAttribute("Length", signalData.length));
             signalStruct.AddElement(new DoubleAttribute("MinValue", minValue));
             signalStruct.AddElement(new DoubleAttribute("MaxValue", maxValue));
             signalStruct.AddElement(new DoubleAttribute("Offset", 0.0));
@@ -360,7 +360,7 @@ namespace SynoBex
             message.AddListElement(signalStruct);
 
             // add Signal info to the Exported Signals list
-            GeneratedSignal gSignal = new GeneratedSignal() { ShortName = signalData.name, BitLength = signalData.lenght };
+            GeneratedSignal gSignal = new GeneratedSignal() { ShortName = signalData.name, BitLength = signalData.length };
             exportedSignals.Add(new SignalDataStruct(signalData.name, gSignal, messageId));
 
             // progress bar is used to show progress of data import (need to call, cross-platform support)

@@ -166,16 +166,16 @@ namespace SynoBex
                     {
                         ISecuredIPDU securedIpdu = (ISecuredIPDU)containedPduTriggering.IPDU;
                         bool containerSecuredIpdu = true;
-                        List<IMStructElement> opMap = null;
+                        List<IMStructElement> containedIPduMessageStructs = null;
                         if (securedIpdu.UseSecuredPduHeader == ESecuredPduHeader.securedPduHeader_HEADER_AUTHINFO)
                         {
                             if (securedIpdu.UseAsCryptographicIPdu_isSet && securedIpdu.UseAsCryptographicIPdu)
                             {
-                                ProcessCryptographicIpdu(messageElement, ref containedName, securedIpdu, containedMessage, containedHeaderId, messageName, messageIdentifier, usedFrameTriggering, channelMetaInfo, signalsInFrame, ipduInstance, singleMessageReceiver, opMap, false, containerSecuredIpdu, containerIpdu);
+                                ProcessCryptographicIpdu(messageElement, ref containedName, securedIpdu, containedMessage, containedHeaderId, messageName, messageIdentifier, usedFrameTriggering, channelMetaInfo, signalsInFrame, ipduInstance, singleMessageReceiver, containedIPduMessageStructs, false, containerSecuredIpdu, containerIpdu);
                             }
                             else
                             {
-                                ProcessSecuredIpdu(messageElement, ref containedName, securedIpdu, containedMessage, containedHeaderId, usedFrameTriggering, channelMetaInfo, signalsInFrame, ipduInstance, singleMessageReceiver, opMap, false, containerSecuredIpdu);
+                                ProcessSecuredIpdu(messageElement, ref containedName, securedIpdu, containedMessage, containedHeaderId, usedFrameTriggering, channelMetaInfo, signalsInFrame, ipduInstance, singleMessageReceiver, containedIPduMessageStructs, false, containerSecuredIpdu);
                             }
                         }
                         else
@@ -232,7 +232,7 @@ namespace SynoBex
 
                 int startValue = 0;
                 string defaultValue = "0x";
-                string defaultValSing = "0x";
+                string defaultValString = "0x";
                 if (containedPdu.UnusedBitPattern_isSet)
                 {
                     try
@@ -249,21 +249,21 @@ namespace SynoBex
                         }
                         if (containedPdu.PayloadLength_isSet)
                         {
-                            defaultValSing = "";
+                            defaultValString = "";
 
                             for (int i = 0; i < containedPdu.PayloadLength / 8; i++)
                             {
-                                defaultValSing += defaultValue;
+                                defaultValString += defaultValue;
                             }
                         }
-                        defaultValSing += "h";
+                        defaultValString += "h";
                     }
                     catch (Exception)
                     {
                     }
                 }
 
-                message.AddElement(new StringAttribute("DefaultValString", defaultValSing));
+                message.AddElement(new StringAttribute("DefaultValString", defaultValString));
 
                 message.AddElement(new IntAttribute("MsgId", usedheaderId));
                 message.AddElement(new StringAttribute("Name", name));

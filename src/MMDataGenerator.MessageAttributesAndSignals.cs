@@ -503,7 +503,7 @@ namespace SynoBex
             IStandardIPDU standardIpdu,
             IStaticDataSegment staticDataSegment,
             MStructure.Structure message,
-            long messageIdentfier,
+            long messageIdentifier,
             IFrameTriggering frameTriggering,
             ChannelMetaInfo channelMetaInfo,
             List<string> signalsAlreadyInMessage)
@@ -522,7 +522,7 @@ namespace SynoBex
 
                     if (foundDSIndex == null)
                     {
-                        channelMetaInfo.AddFrameError(messageIdentfier,
+                        channelMetaInfo.AddFrameError(messageIdentifier,
                             string.Format(Properties.ErrorMessages.Signal_DataSegment_NotFound,
                             signal.ShortName, messageElement.ShortName), ErrorSeverity.Warning);
 
@@ -543,7 +543,7 @@ namespace SynoBex
                         if (signalInstance.Layout.Endianness == EEndianness.OPAQUE)
                         {
                             message.AddListElement(CreateSignalStructOpaque(messageElement, message,
-                                       usedMessageName, signalInstance, messageIdentfier, frameTriggering, null,
+                                       usedMessageName, signalInstance, messageIdentifier, frameTriggering, null,
                                        channelMetaInfo, signalsAlreadyInMessage, signalDsStartBit, datasegmentPositions));
 
                             continue;
@@ -551,14 +551,14 @@ namespace SynoBex
                     }
 
                     message.AddListElement(CreateSignalStruct(messageElement, message, usedMessageName,
-                        signalInstance, messageIdentfier, frameTriggering, null, channelMetaInfo, 
+                        signalInstance, messageIdentifier, frameTriggering, null, channelMetaInfo, 
                         signalsAlreadyInMessage, signalDsStartBit, datasegmentPositions));
                 }
                 else if (signalInstance.Signal is IISignalGroup && signalInstance.UpdateBitPosition_isSet)
                 {
                     IISignalGroup signalGroup = (IISignalGroup)signalInstance.Signal;
 
-                    AddUpdateBitSignals_SignalGroup(messageElement, message, messageIdentfier, usedMessageName, 
+                    AddUpdateBitSignals_SignalGroup(messageElement, message, messageIdentifier, usedMessageName, 
                         signalInstance,
                         signalGroup, channelMetaInfo, signalsAlreadyInMessage);
                 }
@@ -574,16 +574,16 @@ namespace SynoBex
 
             EConversionState convertedLayout = EConversionState.NoConversion;
 
-            foreach (IDataSegmentPosition idsx in datasegmentPositions)
+            foreach (IDataSegmentPosition dataSegmentPosition in datasegmentPositions)
             {
-                int normalizedStartBit = (int)MuxSwitchChecker.NormalizeLayoutStartBitPositionInPdu(idsx.Layout,
+                int normalizedStartBit = (int)MuxSwitchChecker.NormalizeLayoutStartBitPositionInPdu(dataSegmentPosition.Layout,
                 clusterIsHighLowBitOrder, clusterBitCountingPolicy, out convertedLayout);
 
-                int endBit = normalizedStartBit + ((int)idsx.BitLength - 1);
+                int endBit = normalizedStartBit + ((int)dataSegmentPosition.BitLength - 1);
 
-                datasegmentPositionsDimensions.Add(new Tuple<int, int, int, int>(normalizedStartBit, endBit, i, i + (int)idsx.BitLength - 1));
+                datasegmentPositionsDimensions.Add(new Tuple<int, int, int, int>(normalizedStartBit, endBit, i, i + (int)dataSegmentPosition.BitLength - 1));
 
-                i += (int)idsx.BitLength;
+                i += (int)dataSegmentPosition.BitLength;
             }
 
             return datasegmentPositionsDimensions;

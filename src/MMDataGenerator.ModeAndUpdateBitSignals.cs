@@ -456,10 +456,10 @@ namespace SynoBex
                 message.AddListElement(updateBitSignal);
 
                 // export signal exporter information
-                UpdateBitSignal ubs = new UpdateBitSignal();
-                ubs.ShortName = signalName;
-                ubs.BitLength = 1;
-                this.exportedSignals.Add(new SignalDataStruct(signalName, ubs, messageId));
+                UpdateBitSignal exportedUpdateBitSignal = new UpdateBitSignal();
+                exportedUpdateBitSignal.ShortName = signalName;
+                exportedUpdateBitSignal.BitLength = 1;
+                this.exportedSignals.Add(new SignalDataStruct(signalName, exportedUpdateBitSignal, messageId));
 
                 AdvanceStatusBar(updateBitSignal);
             }
@@ -541,10 +541,10 @@ namespace SynoBex
                 message.AddListElement(updateBitSignal);
 
                 // export signal exporter information
-                UpdateBitSignal ubs = new UpdateBitSignal();
-                ubs.ShortName = signalName;
-                ubs.BitLength = 1;
-                this.exportedSignals.Add(new SignalDataStruct(signalName, ubs, messageId));
+                UpdateBitSignal exportedUpdateBitSignal = new UpdateBitSignal();
+                exportedUpdateBitSignal.ShortName = signalName;
+                exportedUpdateBitSignal.BitLength = 1;
+                this.exportedSignals.Add(new SignalDataStruct(signalName, exportedUpdateBitSignal, messageId));
 
                 AdvanceStatusBar(updateBitSignal);
             }

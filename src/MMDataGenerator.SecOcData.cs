@@ -68,7 +68,7 @@ namespace SynoBex
                     }
                 }
                 string authSgnName = "";
-                string freshnesSgnName = "";
+                string freshnessSgnName = "";
                 string messageLinkerSgnName = "";
                 string dataHeaderSgnName = "";
                 int headerLengthTxFresBitLength = 0;
@@ -81,7 +81,7 @@ namespace SynoBex
                 string? headerSgn = signalsInFrame.Where(signal => signal.EndsWith(SECURED_HEADER_SUFFIX)).ToList().LastOrDefault(); //last signal with header suffix
                 if (securedIpdu.FreshnessValueTxLength_isSet && securedIpdu.FreshnessValueTxLength > 0 && freshSgnName != null)
                 {
-                    freshnesSgnName = freshSgnName;
+                    freshnessSgnName = freshSgnName;
                 }
                 if (authSgn != null)
                 {
@@ -150,7 +150,7 @@ namespace SynoBex
                 secOCDataStruct.AddElement(new IntAttribute("TimestampRxAcceptanceWindow_isSet", Convert.ToInt64(RxTimestampAcceptanceWindow_isSet)));
 
                 secOCDataStruct.AddElement(new StringAttribute("AuthSgnName", authSgnName));
-                secOCDataStruct.AddElement(new StringAttribute("FreshnessSgnName", freshnesSgnName));
+                secOCDataStruct.AddElement(new StringAttribute("FreshnessSgnName", freshnessSgnName));
 
                 secOCDataStruct.AddElement(new IntAttribute("UseSecuredPduHeader_isSet", Convert.ToInt64(securedIpdu.UseSecuredPduHeader_isSet)));
                 if (securedIpdu.UseSecuredPduHeader_isSet)

@@ -592,9 +592,9 @@ namespace SynoBex
                 {
                     uint offsetContainedBits = item.IPDU.Offset * 8;
                     uint containedLength = (uint)item.IPDU.PayloadLength;
-                    uint containerLenth = (uint)(((IIPDU)containerIpdu).PayloadLength);
-                    if ((offsetContainedBits > containerLenth ||
-                        offsetContainedBits + containedLength > containerLenth))
+                    uint containerLength = (uint)(((IIPDU)containerIpdu).PayloadLength);
+                    if ((offsetContainedBits > containerLength ||
+                        offsetContainedBits + containedLength > containerLength))
                     {
                         channelMetaInfo.AddFrameError(contMessageIdentifier,
                             string.Format(ErrorMessages.ContainedOffsetAndSizeGEContainerSize, contName, messageName), ErrorSeverity.Error);

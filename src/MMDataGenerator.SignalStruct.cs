@@ -33,7 +33,7 @@ namespace SynoBex
             double offset = 0;
             double scale = 1;
             bool startBitPositionIsSet = false;
-            EDataType bisigneddatatype = default(EDataType);
+            EDataType baseDataType = default(EDataType);
             signalStruct.AddElement(new StringAttribute("Mode", mode));
 
             if (signalInstance.Signal is IISignal)
@@ -156,15 +156,15 @@ namespace SynoBex
                 // set receiver
                 StringCellArrayAttribute receiver = new StringCellArrayAttribute("Receiver");
 
-                IList<IInPort> ipl = null;
+                IList<IInPort> inPorts = null;
                 if (signalInstance.InPorts.Count > 0)
                 {
-                    ipl = signalInstance.InPorts;
+                    inPorts = signalInstance.InPorts;
                 }
 
-                if (ipl != null && ipl.Count > 0)
+                if (inPorts != null && inPorts.Count > 0)
                 {
-                    foreach (IInPort ip in ipl)
+                    foreach (IInPort ip in inPorts)
                     {
                         if (ip.ECUConnector != null)
                         {
@@ -199,8 +199,8 @@ namespace SynoBex
                     {
                         if (iSignal.Coding.CodedType.BaseDataType_isSet)
                         {
-                            bisigneddatatype = iSignal.Coding.CodedType.BaseDataType;
-                            sign = GetSignInformationForSignal(bisigneddatatype, iSignal.Coding);
+                            baseDataType = iSignal.Coding.CodedType.BaseDataType;
+                            sign = GetSignInformationForSignal(baseDataType, iSignal.Coding);
                         }
                         else
                         {
@@ -711,7 +711,7 @@ namespace SynoBex
                 signalStruct.AddElement(new StringAttribute("Unit", string.Empty));
             }
 
-            if (!minSet && bisigneddatatype == EDataType.IEEE754_SINGLE)
+            if (!minSet && baseDataType == EDataType.IEEE754_SINGLE)
             {
                 minValue = 0;
                 maxValue = +1;

@@ -253,7 +253,7 @@ namespace SynoBex
             public dSPACE.Common.BusData.Model.Interfaces.IIPDUInstance m_cntR_IPDUInstance;
 
             //Contained
-            public long m_cntD_messageIdentifer;
+            public long m_cntD_messageIdentifier;
             public long m_cntD_messageIdentifier_low;
             public long m_cntD_messageIdentifier_high;
             public long m_cntD_canID;
@@ -267,7 +267,7 @@ namespace SynoBex
 
             public long GetMessageIdentifier()
             {
-                return m_cntD_messageIdentifer;
+                return m_cntD_messageIdentifier;
             }
 
             public void SetMessageIdentifierHigh(long cntD_messageIdentifierHigh)
@@ -275,8 +275,8 @@ namespace SynoBex
                 m_cntD_messageIdentifier_high = cntD_messageIdentifierHigh;
                 long sq = m_cntD_messageIdentifier_high << 33;
 
-                m_cntD_messageIdentifer = sq + m_cntD_messageIdentifier_low;
-                m_cntD_messageIdentifer = m_cntD_messageIdentifer & 0x1FFFFFFFFFFFF;
+                m_cntD_messageIdentifier = sq + m_cntD_messageIdentifier_low;
+                m_cntD_messageIdentifier = m_cntD_messageIdentifier & 0x1FFFFFFFFFFFF;
             }
 
             public void SetMessageIdentifierLow(long cntD_canID)
@@ -292,7 +292,7 @@ namespace SynoBex
 
 
             public void SetContained(long cntR_messageIdentifier, string cntR_messageName, dSPACE.Common.BusData.Model.Interfaces.IFrame cntR_Frame, dSPACE.Common.BusData.Model.Interfaces.IFrameTriggering cntR_FrameTriggering, dSPACE.Common.BusData.Model.Interfaces.IIPDUInstance cntR_IPDUInstance, dSPACE.Common.BusData.Model.Interfaces.IContainerIPDU cntR_containerIPDU,
-                long cntD_canID, string cntD_messagName, dSPACE.Common.BusData.Model.Interfaces.IIPDUTriggering cntD_IPDUTriggering)
+                long cntD_canID, string cntD_messageName, dSPACE.Common.BusData.Model.Interfaces.IIPDUTriggering cntD_IPDUTriggering)
             {
                 m_cntR_messageIdentifier = cntR_messageIdentifier;
                 m_cntR_messageName = cntR_messageName;
@@ -305,7 +305,7 @@ namespace SynoBex
 
                 m_cntD_IIPDUTriggering = cntD_IPDUTriggering;
 
-                m_cntD_messageName = cntD_messagName;
+                m_cntD_messageName = cntD_messageName;
                 m_cntD_ID = cntD_IPDUTriggering.ID;
                 m_cntD_IPDU = cntD_IPDUTriggering.IPDU;
 
@@ -349,11 +349,11 @@ namespace SynoBex
             }
 
             public void AddContained(long cntR_messageIdentifier, string cntR_messageName, IList<dSPACE.Common.BusData.Model.Interfaces.IFrame> frames, dSPACE.Common.BusData.Model.Interfaces.IFrame cntR_Frame, dSPACE.Common.BusData.Model.Interfaces.IFrameTriggering cntR_FrameTriggering, dSPACE.Common.BusData.Model.Interfaces.IIPDUInstance cntR_IPDUInstance, dSPACE.Common.BusData.Model.Interfaces.IContainerIPDU cntR_containerIpdu,
-                long cntD_canID, string cntD_messagName, dSPACE.Common.BusData.Model.Interfaces.IIPDUTriggering cntD_IPduTriggering)
+                long cntD_canID, string cntD_messageName, dSPACE.Common.BusData.Model.Interfaces.IIPDUTriggering cntD_IPduTriggering)
             {
 
                 ContainedDataStruct cntD = new ContainedDataStruct();
-                cntD.SetContained(cntR_messageIdentifier, cntR_messageName, cntR_Frame, cntR_FrameTriggering, cntR_IPDUInstance, cntR_containerIpdu, cntD_canID, cntD_messagName, cntD_IPduTriggering);
+                cntD.SetContained(cntR_messageIdentifier, cntR_messageName, cntR_Frame, cntR_FrameTriggering, cntR_IPDUInstance, cntR_containerIpdu, cntD_canID, cntD_messageName, cntD_IPduTriggering);
 
                 long pseudoMessageIdentifier = 0;
                 long higherWord = 0;
@@ -367,7 +367,7 @@ namespace SynoBex
                 }
                 cntD.SetMessageIdentifierHigh(pseudoMessageIdentifier + higherWord);
 
-                string containedPseudoMessageName = FrameExtension.GetUniquePseudoFrameName(frames, cntD_messagName, cntR_FrameTriggering, cntD_canID, cntR_containerIpdu, cntD_IPduTriggering.IPDU, m_currentChannelReference, cntR_messageIdentifier, cntD.m_cntD_messageIdentifier_high, m_containedsData);
+                string containedPseudoMessageName = FrameExtension.GetUniquePseudoFrameName(frames, cntD_messageName, cntR_FrameTriggering, cntD_canID, cntR_containerIpdu, cntD_IPduTriggering.IPDU, m_currentChannelReference, cntR_messageIdentifier, cntD.m_cntD_messageIdentifier_high, m_containedsData);
                 containedPseudoMessageName = MESSAGENAME_CNTD_PREFIX + containedPseudoMessageName;
                 cntD.m_cntD_DisplayName = containedPseudoMessageName;
 
@@ -431,7 +431,7 @@ namespace SynoBex
                 {
                     if (cntD.m_cntD_IIPDUTriggering == cntD_IIPDUTriggering && cntD.m_cntR_FrameTriggering == cntR_FrameTriggering && cntD.m_cntR_IPDUInstance == cntR_IPDUInstance)
                     {
-                        cntD_messageIdentifier = cntD.m_cntD_messageIdentifer;
+                        cntD_messageIdentifier = cntD.m_cntD_messageIdentifier;
                     }
                 }
                 return cntD_messageIdentifier;
@@ -443,7 +443,7 @@ namespace SynoBex
 
                 foreach (ContainedDataStruct cntD in m_containedsData)
                 {
-                    if (cntD.m_cntD_messageIdentifer == cntD_messageIdentifier)
+                    if (cntD.m_cntD_messageIdentifier == cntD_messageIdentifier)
                     {
                         cntD_messageName = cntD.m_cntD_messageName;
                     }
@@ -465,12 +465,12 @@ namespace SynoBex
                 return cntD_messageName;
             }
 
-            public string GetContainedMessageName(dSPACE.Common.BusData.Model.Interfaces.IIPDUTriggering cntD_IIPDUTriggering, dSPACE.Common.BusData.Model.Interfaces.IContainerIPDU cntD_containderIPDU, dSPACE.Common.BusData.Model.Interfaces.IFrameTriggering cntR_FrameTriggering, dSPACE.Common.BusData.Model.Interfaces.IIPDUInstance cntR_IPDUInstance)
+            public string GetContainedMessageName(dSPACE.Common.BusData.Model.Interfaces.IIPDUTriggering cntD_IIPDUTriggering, dSPACE.Common.BusData.Model.Interfaces.IContainerIPDU cntD_containerIPDU, dSPACE.Common.BusData.Model.Interfaces.IFrameTriggering cntR_FrameTriggering, dSPACE.Common.BusData.Model.Interfaces.IIPDUInstance cntR_IPDUInstance)
             {
                 string cntD_messageName = String.Empty;
 
                 ContainedDataStruct cntDStruct = m_containedsData.Where(cntD => cntD.m_cntD_IIPDUTriggering == cntD_IIPDUTriggering
-                    && cntD.m_cntR_containerIPDU == cntD_containderIPDU && cntD.m_cntR_FrameTriggering == cntR_FrameTriggering && cntD.m_cntR_IPDUInstance == cntR_IPDUInstance).FirstOrDefault();
+                    && cntD.m_cntR_containerIPDU == cntD_containerIPDU && cntD.m_cntR_FrameTriggering == cntR_FrameTriggering && cntD.m_cntR_IPDUInstance == cntR_IPDUInstance).FirstOrDefault();
                 if (cntDStruct != null)
                 {
                     cntD_messageName = cntDStruct.m_cntD_messageName;
@@ -478,13 +478,13 @@ namespace SynoBex
                 return cntD_messageName;
             }
 
-            public ContainedDataStruct GetContainedMessageStruct(dSPACE.Common.BusData.Model.Interfaces.IIPDUTriggering cntD_IIPDUTriggering, dSPACE.Common.BusData.Model.Interfaces.IContainerIPDU cntD_containderIPDU, dSPACE.Common.BusData.Model.Interfaces.IFrameTriggering cntR_FrameTriggering, dSPACE.Common.BusData.Model.Interfaces.IIPDUInstance cntR_IPDUInstance)
+            public ContainedDataStruct GetContainedMessageStruct(dSPACE.Common.BusData.Model.Interfaces.IIPDUTriggering cntD_IIPDUTriggering, dSPACE.Common.BusData.Model.Interfaces.IContainerIPDU cntD_containerIPDU, dSPACE.Common.BusData.Model.Interfaces.IFrameTriggering cntR_FrameTriggering, dSPACE.Common.BusData.Model.Interfaces.IIPDUInstance cntR_IPDUInstance)
             {
                 return m_containedsData.Where(cntD => cntD.m_cntD_IIPDUTriggering == cntD_IIPDUTriggering
-                    && cntD.m_cntR_containerIPDU == cntD_containderIPDU && cntD.m_cntR_FrameTriggering == cntR_FrameTriggering && cntD.m_cntR_IPDUInstance == cntR_IPDUInstance).FirstOrDefault();
+                    && cntD.m_cntR_containerIPDU == cntD_containerIPDU && cntD.m_cntR_FrameTriggering == cntR_FrameTriggering && cntD.m_cntR_IPDUInstance == cntR_IPDUInstance).FirstOrDefault();
             }
 
-            public bool CheckContainedsConsistencyOnMessageIndetifier()
+            public bool CheckContainedsConsistencyOnMessageIdentifier()
             {
                 bool returnValue = true;
 
@@ -530,7 +530,7 @@ namespace SynoBex
             public string name;
             public string mode;
             public long startBit;
-            public long lenght;
+            public long length;
         }
 
     }

@@ -219,13 +219,13 @@ namespace SynoBex
             }
 
             IModel model = BusDataImporterFactory.CreateEmptyDataModel();
-            IImportControl ic = BusDataImporterFactory.CreateBusDataImporter(model, EProtocol.can);
+            IImportControl importer = BusDataImporterFactory.CreateBusDataImporter(model, EProtocol.can);
             if (Environment.GetEnvironmentVariable("RTIMMSU_EVROLIA_DISABLE_SCHEMA_CHECK") == "1")
             {
                 // the schema check is deactivated: list the clusters without validation, as the import did
-                ((IBusDataImporter)ic).Configuration.IsValidationEnabled = false;
+                ((IBusDataImporter)importer).Configuration.IsValidationEnabled = false;
             }
-            ic.ImportClustersAndRelatedChannels(sourceFileName);
+            importer.ImportClustersAndRelatedChannels(sourceFileName);
 
             ICollection<ICANCluster> modelCanClusters = model.GetCANClusters();
 
@@ -336,11 +336,11 @@ namespace SynoBex
 
             // Create Message Attributes
             ResetStatusBarCount();
-            int i2 = 0;
+            int messageIndex = 0;
             foreach (var message in exportedMessages)
             {
-                structure.AddListElements(CreateMessageAttributes(message, channelMetaInfo, i2));
-                i2++;
+                structure.AddListElements(CreateMessageAttributes(message, channelMetaInfo, messageIndex));
+                messageIndex++;
             }
 
             // Create Signal Attributes
@@ -348,13 +348,13 @@ namespace SynoBex
             {
                 structure.AddListElements(CreateSignalAttributes(sigDataStruct, channelMetaInfo));
             }
-            foreach (Tuple<long, int> tupel in exported_CANFD_BRS_Attributes)
+            foreach (Tuple<long, int> brsAttribute in exported_CANFD_BRS_Attributes)
             {
                 Structure attModStruct = factory.CreateStructure(StructureTypes.Attributes);
                 string attModName = Attributes.CANFD_BRS.ToString();
                 channelMetaInfo.AttributeAdded(attModName);
-                attModStruct.AddElement(new IntAttribute("DefaultValInt", tupel.Item2));
-                attModStruct.AddElement(new IntAttribute("MsgId", tupel.Item1));
+                attModStruct.AddElement(new IntAttribute("DefaultValInt", brsAttribute.Item2));
+                attModStruct.AddElement(new IntAttribute("MsgId", brsAttribute.Item1));
                 attModStruct.AddElement(new StringAttribute("Name", attModName));
                 attModStruct.AddElement(new IntAttribute("Type", (long)StructureTypes.Message));
                 attModStruct.AddElement(new IntAttribute("VarType", (long)DataTypes.INT));
@@ -385,19 +385,19 @@ namespace SynoBex
 
             // get all defined attributes
             Dictionary<DefinedAttributeStruct, int> duplicationCheckAttributes = new Dictionary<DefinedAttributeStruct, int>();
-            List<DefinedAttributeStruct> chekedAttributes = new List<DefinedAttributeStruct>();
+            List<DefinedAttributeStruct> checkedAttributes = new List<DefinedAttributeStruct>();
 
             foreach (var attribute in createdAttributes)
             {
                 if (!duplicationCheckAttributes.ContainsKey(attribute))
                 {
                     duplicationCheckAttributes.Add(attribute, 0);
-                    chekedAttributes.Add(attribute);
+                    checkedAttributes.Add(attribute);
                 }
             }
 
             //create all attribute definitions and defaults
-            foreach (DefinedAttributeStruct attribute in chekedAttributes)
+            foreach (DefinedAttributeStruct attribute in checkedAttributes)
             {
                 //AttributeDefinition
                 structure.AddListElement(CreateAttributeDefinition(attribute));
@@ -437,10 +437,10 @@ namespace SynoBex
                                     if (frameTriggering.IPDUTriggerings.FirstOrDefault().IPDU != null)
                                     {
                                         string ipduId = frameTriggering.IPDUTriggerings.FirstOrDefault().IPDU.ID;
-                                        var refEn = frame.IPDUInstances.Where(instance => instance.IPDU.ID == ipduId);
-                                        if (refEn.Count() > 0)
+                                        var matchingInstances = frame.IPDUInstances.Where(instance => instance.IPDU.ID == ipduId);
+                                        if (matchingInstances.Count() > 0)
                                         {
-                                            iPDUInstance = refEn.FirstOrDefault();
+                                            iPDUInstance = matchingInstances.FirstOrDefault();
                                         }
                                         else
                                         {

@@ -22,7 +22,7 @@ namespace SynoBex
     {
         Success = 0,
         SomethingWentWrong = 1,
-        SomeEchuAssignmentsAreMissing = 2,
+        SomeEcuAssignmentsAreMissing = 2,
         ArtificialException = 3
     }
 
@@ -33,8 +33,8 @@ namespace SynoBex
             int returnValue = (int)ExceptionalExitCodes.ArtificialException;
             try
             {
-                Program Prog = new Program();
-                returnValue = Prog.CallAdapter(args);
+                Program program = new Program();
+                returnValue = program.CallAdapter(args);
             }
             catch (Exception exception)
             {
@@ -134,7 +134,7 @@ namespace SynoBex
                                                 clusters = model.GetClusters();
                                                 IModel initModel = busDataAdapter.InitializeImport(clusterIndex);
                                                 returnValue = (CheckChannelControllersConfig(initModel) == true) ?
-                                                    (int) ExceptionalExitCodes.Success : (int) ExceptionalExitCodes.SomeEchuAssignmentsAreMissing;
+                                                    (int) ExceptionalExitCodes.Success : (int) ExceptionalExitCodes.SomeEcuAssignmentsAreMissing;
                                             }
                                             catch (ImportFailedException ife)
                                             {
@@ -223,13 +223,13 @@ namespace SynoBex
                                                             if (model.GetClusters().Count > 0)
                                                             {
                                                                 importStartTime = DateTime.Now;
-                                                                MMDataGenerator MMGeneratorMat = new MMDataGenerator(model, sourceFile);
+                                                                MMDataGenerator mmDataGenerator = new MMDataGenerator(model, sourceFile);
                                                                 if (busDataAdapter.ChannelMetaInfo == null)
                                                                 {
                                                                     busDataAdapter.ChannelMetaInfo = new ChannelMetaInfo(); // fallback since we actually only have one cluster here - Needs to be added to all clusters of *.m file for matrix assist to show them correct in Matlab!
                                                                 }
-                                                                MMGeneratorMat.ChannelMetaInfoList.Add(busDataAdapter.ChannelMetaInfo);
-                                                                MMGeneratorMat.CreateMFile(new FileInfo(destinationFile));
+                                                                mmDataGenerator.ChannelMetaInfoList.Add(busDataAdapter.ChannelMetaInfo);
+                                                                mmDataGenerator.CreateMFile(new FileInfo(destinationFile));
                                                                 TimeSpan writingMDuration = DateTime.Now - importStartTime;
                                                                 returnValue = (int)ExceptionalExitCodes.Success;
                                                             }
@@ -237,11 +237,11 @@ namespace SynoBex
                                                             {
                                                                 returnValue = (int)ExceptionalExitCodes.SomethingWentWrong;
 
-                                                                MMDataGenerator MMGeneratorMat = new MMDataGenerator(model, sourceFile);
+                                                                MMDataGenerator mmDataGenerator = new MMDataGenerator(model, sourceFile);
                                                                 if (busDataAdapter.ChannelMetaInfo != null)
                                                                 {
-                                                                    MMGeneratorMat.ChannelMetaInfoList.Add(busDataAdapter.ChannelMetaInfo); // fallback since we actually only have one cluster here - Needs to be added to all clusters of *.m file for matrix assist to show them correct in Matlab!
-                                                                    MMGeneratorMat.CreateMFile(new FileInfo(destinationFile));
+                                                                    mmDataGenerator.ChannelMetaInfoList.Add(busDataAdapter.ChannelMetaInfo); // fallback since we actually only have one cluster here - Needs to be added to all clusters of *.m file for matrix assist to show them correct in Matlab!
+                                                                    mmDataGenerator.CreateMFile(new FileInfo(destinationFile));
                                                                 }
                                                             }
                                                         }
@@ -413,9 +413,9 @@ namespace SynoBex
         private bool CheckChannelControllersConfig(IModel dataModel)
         {
             bool returnValue = false;
-            foreach (ICANCluster cnaCluster in dataModel.GetCANClusters())
+            foreach (ICANCluster canCluster in dataModel.GetCANClusters())
             {
-                foreach (IECUConnector currEcuConn in cnaCluster.Channels.FirstOrDefault().EcuConnectors)
+                foreach (IECUConnector currEcuConn in canCluster.Channels.FirstOrDefault().EcuConnectors)
                 {
                     if (currEcuConn.CommunicationController != null) // we need at least on communication controller
                     {

@@ -22,7 +22,7 @@ namespace SynoBex.Tests
         }
 
         [Fact]
-        public void ChannelWithoutControllersGivesSomeEchuAssignmentsAreMissing()
+        public void ChannelWithoutControllersGivesSomeEcuAssignmentsAreMissing()
         {
             using ProgramRunner runner = new ProgramRunner();
             string file = runner.Variant("can.arxml",
@@ -30,7 +30,7 @@ namespace SynoBex.Tests
                 ("<COMM-CONTROLLER-REF DEST=\"CAN-COMMUNICATION-CONTROLLER\">/ECUs/Brake/BrakeCtrl</COMM-CONTROLLER-REF>", string.Empty),
                 ("<COMM-CONTROLLER-REF DEST=\"CAN-COMMUNICATION-CONTROLLER\">/ECUs/Gateway/GatewayCtrl</COMM-CONTROLLER-REF>", string.Empty));
 
-            Assert.Equal((int)ExceptionalExitCodes.SomeEchuAssignmentsAreMissing, runner.Run("-check", file, runner.PathOf("Info.m"), "1"));
+            Assert.Equal((int)ExceptionalExitCodes.SomeEcuAssignmentsAreMissing, runner.Run("-check", file, runner.PathOf("Info.m"), "1"));
         }
 
         [Fact]
