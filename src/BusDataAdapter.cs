@@ -142,12 +142,6 @@ namespace SynoBex
                 autosarCoreSDGconfig?.ImportForEntity(ESpecialDataGroupEntity.EntityCluster, ECompareOptions.None, null, null);
                 autosarCoreSDGconfig?.ImportForEntity(ESpecialDataGroupEntity.EntityChannel, ECompareOptions.None, null, null);
                 autosarCoreSDGconfig?.ImportForEntity(ESpecialDataGroupEntity.EntityAutosarNode, ECompareOptions.None, null, null);
-                EFileSupportInfo fileSupportInfo;
-                EBusFileFormat busFileFormat;
-                string busFileVersion;
-                fileSupportInfo = this.GetFileSupportInfo();
-                busFileFormat = this.GetBusFileFormat();
-                busFileVersion = this.GetBusFileVersion();
                 importer.ImportMessage += this.OnImportMessage;
                 importer.Configuration.IsValidationEnabled = schemaValidation;
                 IModel importModel = BusDataImporterFactory.CreateEmptyDataModel();

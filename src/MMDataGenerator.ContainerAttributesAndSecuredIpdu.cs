@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using dSPACE.Common.BusData.Importer.Interfaces;
-using Ipdu = dSPACE.Common.BusData.Model.Interfaces.IIPDU;
 using System.Reflection.Metadata;
 
 using dSPACE.Common.BusData.Model.Interfaces;
@@ -142,9 +141,9 @@ namespace SynoBex
 
         private void AttachStaticContainerIpduAttributes(IContainerIPDU containerIpdu, long messageIdentifier, ChannelMetaInfo channelMetaInfo)
         {
-            if (((Ipdu)containerIpdu).UnusedBitPattern_isSet)
+            if (containerIpdu.UnusedBitPattern_isSet)
             {
-                int value = ((Ipdu)containerIpdu).UnusedBitPattern;
+                int value = containerIpdu.UnusedBitPattern;
                 Structure newStructElement = factory.CreateStructure(StructureTypes.Attributes);
                 var name = Attributes.ContainerUnusedBitPattern.ToString();
                 channelMetaInfo.AttributeAdded(name);
@@ -282,9 +281,9 @@ namespace SynoBex
                             long secondStructStartBit = normalizeIPDUStartBitPosition(securedIpduInstance.Layout.StartBitPosition, securedIpduInstance.Layout.IsStartBitLsb, securedIpduInstance.Layout.Endianness, (int)securedIpduInstance.IPDU.PayloadLength);
                             secondStructStartBit += cIpdu.PayloadLength + securedIpdu.FreshnessValueTxLength + securedIpdu.AuthInfoTxLength;
 
-                            if (((IIPDU)securedIpdu).PayloadLength < secondStructStartBit)
+                            if (securedIpdu.PayloadLength < secondStructStartBit)
                             {
-                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecuredIPDUPayloadTooSmall, cIpdu.PayloadLength, securedIpdu.FreshnessValueTxLength, securedIpdu.AuthInfoTxLength, ((IIPDU)securedIpdu).PayloadLength), ErrorSeverity.Warning);
+                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.SecuredIPDUPayloadTooSmall, cIpdu.PayloadLength, securedIpdu.FreshnessValueTxLength, securedIpdu.AuthInfoTxLength, securedIpdu.PayloadLength), ErrorSeverity.Warning);
                                 securingAllowed = false;
                             }
 

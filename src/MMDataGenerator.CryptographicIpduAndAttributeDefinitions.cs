@@ -239,7 +239,6 @@ namespace SynoBex
                 string footer = new StreamReader(GetType().Assembly.GetManifestResourceStream(
                     "SynoBex.MFileStubs.evrolia4CanMM_footer.m")).ReadToEnd();
                 // Create Busdata Meta Info
-                GetBusDataMetaInfo();
                 footer = footer.Replace("%--BUSDATA_SIZE--", GetBusDataMetaInfo());
                 writer.Write(footer);
             }

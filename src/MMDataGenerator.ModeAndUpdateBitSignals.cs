@@ -25,20 +25,20 @@ namespace SynoBex
             int startbit = 0;
 
 
-            if (muxSwitch != null && muxSwitch.MultiplexedIPDU != null && ((INamedElement)muxSwitch.MultiplexedIPDU).ShortName_isSet)
+            if (muxSwitch != null && muxSwitch.MultiplexedIPDU != null && muxSwitch.MultiplexedIPDU.ShortName_isSet)
             {
                 Structure switchSignal = factory.CreateStructure(StructureTypes.Signal);
 
-                modeSignalName = ((INamedElement)muxSwitch.MultiplexedIPDU).ShortName + MODE_SIGNAL_SUFFIX;
+                modeSignalName = muxSwitch.MultiplexedIPDU.ShortName + MODE_SIGNAL_SUFFIX;
                 modeSignalDisplayName = modeSignalName;
 
                 string addError = string.Empty;
                 if (modeSignalName.Length > MAX_NAME_LENGTH)
                 {
-                    modeSignalName = ShortenName(((INamedElement)muxSwitch.MultiplexedIPDU).ShortName, string.Empty, MODE_SIGNAL_SUFFIX, MAX_NAME_LENGTH);
+                    modeSignalName = ShortenName(muxSwitch.MultiplexedIPDU.ShortName, string.Empty, MODE_SIGNAL_SUFFIX, MAX_NAME_LENGTH);
                     
                     addError = string.Format("To prevent names longer than " + MAX_NAME_LENGTH.ToString() + " characters the signal name was changed from {0} to {1}", 
-                        ((INamedElement)muxSwitch.MultiplexedIPDU).ShortName + MODE_SIGNAL_SUFFIX, modeSignalName);
+                        muxSwitch.MultiplexedIPDU.ShortName + MODE_SIGNAL_SUFFIX, modeSignalName);
                 }
                 modeSignalName = MakeSignalNameUnique(modeSignalName, signalsAlreadyInMessage, channelMetaInfo);
                 
@@ -171,7 +171,7 @@ namespace SynoBex
                     int? segmentPosition = GetDataSegment(inst, dataSegment_pos, out usedDataSegment);
                     if (!segmentPosition.HasValue)
                     {
-                        channelMetaInfo.AddFrameError(usedCanId, string.Format(SynoBex.Properties.ErrorMessages.Signal_DataSegment_NotFound, ((INamedElement)signal).ShortName, ((INamedElement)messageElement).ShortName), ErrorSeverity.Warning);
+                        channelMetaInfo.AddFrameError(usedCanId, string.Format(SynoBex.Properties.ErrorMessages.Signal_DataSegment_NotFound, signal.ShortName, messageElement.ShortName), ErrorSeverity.Warning);
                         break;
                     }
                     
@@ -385,21 +385,21 @@ namespace SynoBex
         {
             Structure updateBitSignal = null;
 
-            if (((INamedElement)iSignal.SystemSignal).ShortName_isSet)
+            if (iSignal.SystemSignal.ShortName_isSet)
             {
                 // create the update bit signal
                 updateBitSignal = factory.CreateStructure(StructureTypes.Signal);
 
-                string signalName = ((INamedElement)iSignal.SystemSignal).ShortName + UPDATE_BIT_SUFFIX;
+                string signalName = iSignal.SystemSignal.ShortName + UPDATE_BIT_SUFFIX;
                 string signalDisplayName = signalName;
 
                 string addError = string.Empty;
                 if (signalName.Length > MAX_NAME_LENGTH)
                 {
-                    signalName = ShortenName(((INamedElement)iSignal.SystemSignal).ShortName, string.Empty, UPDATE_BIT_SUFFIX, MAX_NAME_LENGTH);
+                    signalName = ShortenName(iSignal.SystemSignal.ShortName, string.Empty, UPDATE_BIT_SUFFIX, MAX_NAME_LENGTH);
 
                     addError = string.Format("To prevent names longer than " + MAX_NAME_LENGTH.ToString() + " characters the signal name was changed from {0} to {1}",
-                                                ((INamedElement)iSignal.SystemSignal).ShortName + UPDATE_BIT_SUFFIX, signalName);
+                                                iSignal.SystemSignal.ShortName + UPDATE_BIT_SUFFIX, signalName);
                 }
 
                 signalName = MakeSignalNameUnique(signalName, signalsAlreadyInMessage, channelMetaInfo);
@@ -484,19 +484,19 @@ namespace SynoBex
             Structure updateBitSignal = null;
 
             // create the update bit signal
-            if (((INamedElement)iSignalGroup.SystemSignalGroup).ShortName_isSet)
+            if (iSignalGroup.SystemSignalGroup.ShortName_isSet)
             {
                 updateBitSignal = factory.CreateStructure(StructureTypes.Signal);
-                string signalName = ((INamedElement)iSignalGroup.SystemSignalGroup).ShortName + UPDATE_BIT_SUFFIX;
+                string signalName = iSignalGroup.SystemSignalGroup.ShortName + UPDATE_BIT_SUFFIX;
                 string signalDisplayName = signalName;
 
                 string addError = string.Empty;
                 if (signalName.Length > MAX_NAME_LENGTH)
                 {
-                    signalName = ShortenName(((INamedElement)iSignalGroup.SystemSignalGroup).ShortName, string.Empty, UPDATE_BIT_SUFFIX, MAX_NAME_LENGTH);
+                    signalName = ShortenName(iSignalGroup.SystemSignalGroup.ShortName, string.Empty, UPDATE_BIT_SUFFIX, MAX_NAME_LENGTH);
 
                     addError = string.Format("To prevent names longer than " + MAX_NAME_LENGTH.ToString() + " characters the signal name was changed from {0} to {1}",
-                                              ((INamedElement)iSignalGroup.SystemSignalGroup).ShortName + UPDATE_BIT_SUFFIX, signalName);
+                                              iSignalGroup.SystemSignalGroup.ShortName + UPDATE_BIT_SUFFIX, signalName);
                 }
 
                 signalName = MakeSignalNameUnique(signalName, signalsAlreadyInMessage, channelMetaInfo);

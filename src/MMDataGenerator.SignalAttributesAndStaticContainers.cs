@@ -48,7 +48,7 @@ namespace SynoBex
                             {
                                 getValue = 0;
 
-                                if (((INamedElement)signalData.signal).ShortName_isSet)
+                                if (signalData.signal.ShortName_isSet)
                                 {
                                     channelMetaInfo.AddSignalError(signalData.messageId, signalData.signalName,
                                                                    String.Format(ErrorMessages.
@@ -62,7 +62,7 @@ namespace SynoBex
                     else
                     {
                         getValue = 0;
-                        if (((INamedElement)signalData.signal).ShortName_isSet)
+                        if (signalData.signal.ShortName_isSet)
                         {
                             channelMetaInfo.AddSignalError(signalData.messageId, signalData.signalName,
                                                            String.Format(
@@ -87,10 +87,10 @@ namespace SynoBex
                 }
                 else
                 {
-                    channelMetaInfo.AddSignalError(signalData.messageId, ((INamedElement)signalData.signal).ShortName,
+                    channelMetaInfo.AddSignalError(signalData.messageId, signalData.signal.ShortName,
                                                    String.Format(
                                                         ErrorMessages.SignalStartValueDefaultSet,
-                                                                    ((INamedElement)signalData.signal).ShortName, 0),
+                                                                    signalData.signal.ShortName, 0),
                                                    ErrorSeverity.Warning);
                 }
 
@@ -182,7 +182,7 @@ namespace SynoBex
                     {
                         retValue = new Structure("SignalData");
                         retValue.AddElement(new IntAttribute("MesID", signalDataStruct.messageId));
-                        retValue.AddElement(new StringAttribute("SignalName", ((INamedElement)signalDataStruct.signal).ShortName));
+                        retValue.AddElement(new StringAttribute("SignalName", signalDataStruct.signal.ShortName));
                         double lLimit, uLimit;
                         string ll;
                         foreach (ICompuScale scale in method.CompuScales)
@@ -244,9 +244,9 @@ namespace SynoBex
                                 else
                                 {
                                     channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
-                                        ((INamedElement)signalDataStruct.signal).ShortName,
+                                        signalDataStruct.signal.ShortName,
                                         string.Format(ErrorMessages.CompuScaleMissingLowerLimit, ll,
-                                            ((INamedElement)signalDataStruct.signal).ShortName),
+                                            signalDataStruct.signal.ShortName),
                                         ErrorSeverity.Warning);
                                 }
                                 if (scale.UpperLimitIntervalType_isSet)
@@ -259,20 +259,20 @@ namespace SynoBex
                                     else
                                     {
                                         channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
-                                            ((INamedElement)signalDataStruct.signal).ShortName, string.Format
+                                            signalDataStruct.signal.ShortName, string.Format
                                             (ErrorMessages.CompuScaleNotSupportedUpperLimitIntervalType,
-                                                ((INamedElement)signalDataStruct.signal).ShortName,
+                                                signalDataStruct.signal.ShortName,
                                                 scale.UpperLimitIntervalType, ll,
-                                                ((INamedElement)signalDataStruct.signal).ShortName),
+                                                signalDataStruct.signal.ShortName),
                                             ErrorSeverity.Warning);
                                     }
                                 }
                                 else
                                 {
                                     channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
-                                        ((INamedElement)signalDataStruct.signal).ShortName, string.Format
+                                        signalDataStruct.signal.ShortName, string.Format
                                         (ErrorMessages.CompuscaleMissingUpperLimitIntervalType, ll,
-                                            ((INamedElement)signalDataStruct.signal).ShortName),
+                                            signalDataStruct.signal.ShortName),
                                         ErrorSeverity.Warning);
                                 }
                                 if (scale.UpperLimit_isSet)
@@ -283,8 +283,8 @@ namespace SynoBex
                                 {
                                     uLimit = lLimit;
                                     channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
-                                        ((INamedElement)signalDataStruct.signal).ShortName,
-                                        string.Format(ErrorMessages.CompuScaleMissingUpperLimit,ll,((INamedElement)signalDataStruct.signal).ShortName),ErrorSeverity.Warning);
+                                        signalDataStruct.signal.ShortName,
+                                        string.Format(ErrorMessages.CompuScaleMissingUpperLimit,ll,signalDataStruct.signal.ShortName),ErrorSeverity.Warning);
                                 }
                                 if (scale.LowerLimit_isSet == false && scale.UpperLimit_isSet == true)
                                 {
@@ -293,9 +293,9 @@ namespace SynoBex
                                 if (uLimit != lLimit)
                                 {
                                     channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
-                                        ((INamedElement)signalDataStruct.signal).ShortName, String.Format(
+                                        signalDataStruct.signal.ShortName, String.Format(
                                             ErrorMessages.CompuScaleUpperAndLowerLimitsAreDifferent,
-                                            ll, ((INamedElement)signalDataStruct.signal).ShortName),
+                                            ll, signalDataStruct.signal.ShortName),
                                         ErrorSeverity.Warning);
                                 }
                                 string valueName = string.Empty;
@@ -326,7 +326,7 @@ namespace SynoBex
                                             string error = string.Format(ErrorMessages.
                                                 Signal_Texttable_Element_not_unique, lLimit, valueName);
                                             channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
-                                                ((INamedElement)signalDataStruct.signal).ShortName, error,
+                                                signalDataStruct.signal.ShortName, error,
                                                 ErrorSeverity.Warning);
                                         }
                                     }
@@ -588,11 +588,11 @@ namespace SynoBex
                         item.IPDU.UpdateIndicationBitPosition = 9999;
                     }
                 }
-                if (((IIPDU)containerIpdu).PayloadLength_isSet)
+                if (containerIpdu.PayloadLength_isSet)
                 {
                     uint offsetContainedBits = item.IPDU.Offset * 8;
                     uint containedLength = (uint)item.IPDU.PayloadLength;
-                    uint containerLength = (uint)(((IIPDU)containerIpdu).PayloadLength);
+                    uint containerLength = (uint)containerIpdu.PayloadLength;
                     if ((offsetContainedBits > containerLength ||
                         offsetContainedBits + containedLength > containerLength))
                     {

@@ -33,8 +33,7 @@ namespace SynoBex
             int returnValue = (int)ExceptionalExitCodes.ArtificialException;
             try
             {
-                Program program = new Program();
-                returnValue = program.CallAdapter(args);
+                returnValue = new Program().CallAdapter(args);
             }
             catch (Exception exception)
             {
@@ -59,15 +58,15 @@ namespace SynoBex
                 EBusFileFormat busFileFormat = EBusFileFormat.Undefined;
                 string busFileVersion = string.Empty;
                 EFileSupportInfo fileSupportInfo = EFileSupportInfo.Undefined;
-                string action = args[0].ToString();
-                string sourceFile = args[1].ToString();
-                string destinationFile = args[2].ToString();
+                string action = args[0];
+                string sourceFile = args[1];
+                string destinationFile = args[2];
                 int clusterIndex = 1;
                 if ((args.Length > 3) && (args[3] != string.Empty))
                 {
                     try
                     {
-                        clusterIndex = Convert.ToInt32(args[3].ToString());
+                        clusterIndex = Convert.ToInt32(args[3]);
                         clusterIndex = Math.Max(clusterIndex, 1);
                     }
                     catch
@@ -75,8 +74,6 @@ namespace SynoBex
 
                     }
                 }
-
-                string destinationFileND = string.Empty;
 
                 if (action.Equals("-check") || action.Equals("-c") ||
                     action.Equals("-get") || action.Equals("-g") ||
@@ -193,7 +190,7 @@ namespace SynoBex
                                 {
                                     try
                                     {
-                                        destinationFile = args[2].ToString();
+                                        destinationFile = args[2];
                                         if (string.IsNullOrEmpty(destinationFile))
                                         {
                                             destinationFile = destinationFolder + defaultDestinationFileName;
@@ -202,11 +199,8 @@ namespace SynoBex
                                         {
                                             if (numArgs > 3)
                                             {
-                                                destinationFileND = args[3].ToString();
                                                 try
                                                 {
-                                                    DateTime importStartTime = DateTime.Now;
-
                                                     BusDataAdapter busDataAdapter = new BusDataAdapter(sourceFile);
                                                     busDataFileInformation = busDataAdapter.GetBusDataFileInformation();
                                                     
@@ -216,13 +210,10 @@ namespace SynoBex
                                                     {
                                                         IModel model = busDataAdapter.InitializeImport(clusterIndex);
 
-                                                        TimeSpan importDuration = DateTime.Now - importStartTime;
-
                                                         if (model != null)
                                                         {
                                                             if (model.GetClusters().Count > 0)
                                                             {
-                                                                importStartTime = DateTime.Now;
                                                                 MMDataGenerator mmDataGenerator = new MMDataGenerator(model, sourceFile);
                                                                 if (busDataAdapter.ChannelMetaInfo == null)
                                                                 {
@@ -230,7 +221,6 @@ namespace SynoBex
                                                                 }
                                                                 mmDataGenerator.ChannelMetaInfoList.Add(busDataAdapter.ChannelMetaInfo);
                                                                 mmDataGenerator.CreateMFile(new FileInfo(destinationFile));
-                                                                TimeSpan writingMDuration = DateTime.Now - importStartTime;
                                                                 returnValue = (int)ExceptionalExitCodes.Success;
                                                             }
                                                             else
@@ -440,10 +430,8 @@ namespace SynoBex
         public Program()
         {
             destinationFolder = Environment.CurrentDirectory;
-            sourceFolder = Environment.CurrentDirectory;
         }
 
         static string destinationFolder = string.Empty;
-        static string sourceFolder = string.Empty;
     }
 }

@@ -49,7 +49,7 @@ namespace SynoBex.MStructure
             if (isNull)
                 return -1;
 
-            return Convert.ToInt64(value);
+            return value;
         }
     }
 }
