@@ -1,4 +1,3 @@
-using dSPACE.Common.BusData.Model.Interfaces;
 using System.Text;
 
 namespace SynoBex

@@ -1,5 +1,4 @@
 using dSPACE.Common.BusData.Model.Interfaces;
-using dSPACE.Common.BusData.Importer;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using dSPACE.Common.BusData.Importer;
 using dSPACE.Common.BusData.Model.Interfaces;
 
 

@@ -1,5 +1,3 @@
-using dSPACE.Common.BusData.Importer;
-using dSPACE.Common.BusData.Importer.Interfaces;
 using dSPACE.Common.BusData.Model.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -1,21 +1,11 @@
 using System;
-using System.CodeDom.Compiler;
-using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using System.Reflection;
-using System.Security.Cryptography;
-using System.Xml.Serialization;
-using dSPACE.Common.BusData.Importer.Interfaces;
-using System.Reflection.Metadata;
 
 using dSPACE.Common.BusData.Model.Interfaces;
 using SynoBex.Properties;
 using SynoBex.MStructure;
-using System.Xml.Schema;
-using System.Security.AccessControl;
 
 namespace SynoBex
 {

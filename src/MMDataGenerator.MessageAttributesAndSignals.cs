@@ -1,9 +1,7 @@
-using dSPACE.Common.BusData.Importer.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using dSPACE.Common.BusData.Model.Interfaces;
-using dSPACE.Common.MessageResourceHandler;
 
 namespace SynoBex
 {

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using dSPACE.Common.BusData.Model.Interfaces;
-using dSPACE.Common.BusData.Importer.Interfaces;
-using SynoBex.Properties;
 using SynoBex.MStructure;
-using System.Security.Cryptography;
 
 using ErrorMessages = SynoBex.Properties.ErrorMessages;
 

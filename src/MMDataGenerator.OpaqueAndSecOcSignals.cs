@@ -1,11 +1,8 @@
 using SynoBex.MStructure;
 using dSPACE.Common.BusData.Model.Interfaces;
-using dSPACE.Common.BusData.Importer.Interfaces;
-using dSPACE.Common.MessageResourceHandler;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SynoBex.Properties;
 
 namespace SynoBex
 {

@@ -1,6 +1,4 @@
-using System.Security.Cryptography;
 using dSPACE.Common.BusData.Model.Interfaces;
-using dSPACE.Common.BusData.Importer;
 using SynoBex.MStructure;
 using SynoBex.Properties;
 

@@ -1,9 +1,6 @@
-using dSPACE.Common.BusData.Importer;
 using dSPACE.Common.BusData.Model.Interfaces;
 using SynoBex.MStructure;
-using dSPACE.Common.MessageResourceHandler;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SynoBex.Properties;

@@ -4,8 +4,6 @@ using System.Linq;
 using SynoBex.MStructure;
 using SynoBex.Properties;
 using dSPACE.Common.BusData.Model.Interfaces;
-using dSPACE.Common.BusData.Importer.Interfaces;
-using dSPACE.Common.BusData.Importer;
 
 
 namespace SynoBex

@@ -6,7 +6,6 @@ using dSPACE.Common.BusData.Importer;
 using dSPACE.Common.BusData.Importer.Interfaces;
 using dSPACE.Common.BusData.Model.Interfaces;
 using SynoBex.MStructure;
-using System.Security.Cryptography;
 using SynoBex.Properties;
 
 namespace SynoBex
