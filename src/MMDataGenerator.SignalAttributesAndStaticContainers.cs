@@ -181,7 +181,6 @@ namespace SynoBex
                         retValue.AddElement(new IntAttribute("MesID", signalDataStruct.messageId));
                         retValue.AddElement(new StringAttribute("SignalName", signalDataStruct.signal.ShortName));
                         double lLimit, uLimit;
-                        string ll;
                         foreach (ICompuScale scale in method.CompuScales)
                         {
                             if (scale.CompuConst_VT_isSet || scale.CompuConst_V_isSet)
@@ -204,7 +203,6 @@ namespace SynoBex
                                 {
                                     sLabel = scale.ShortLabel;
                                 }
-                                ll = sLabel;
                                 if (scale.LowerLimitIntervalType_isSet)
                                 {
                                     if (scale.LowerLimitIntervalType == EIntervalType.INTERVAL_TYPE_INFINITE ||
@@ -220,7 +218,7 @@ namespace SynoBex
                                                 CompuScaleNotSupportedLowerLimitIntervalType,
                                                 signalDataStruct.signalName,
                                                 scale.LowerLimitIntervalType,
-                                                ll,
+                                                sLabel,
                                                 signalDataStruct.signalName),
                                             ErrorSeverity.Warning);
                                     }
@@ -231,7 +229,7 @@ namespace SynoBex
                                         signalDataStruct.signalName, string.
                                             Format(ErrorMessages.
                                                      CompuscaleMissingLowerLimitIntervalType,
-                                                     ll, signalDataStruct.signalName),
+                                                     sLabel, signalDataStruct.signalName),
                                         ErrorSeverity.Warning);
                                 }
                                 if (scale.LowerLimit_isSet)
@@ -242,7 +240,7 @@ namespace SynoBex
                                 {
                                     channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
                                         signalDataStruct.signal.ShortName,
-                                        string.Format(ErrorMessages.CompuScaleMissingLowerLimit, ll,
+                                        string.Format(ErrorMessages.CompuScaleMissingLowerLimit, sLabel,
                                             signalDataStruct.signal.ShortName),
                                         ErrorSeverity.Warning);
                                 }
@@ -259,7 +257,7 @@ namespace SynoBex
                                             signalDataStruct.signal.ShortName, string.Format
                                             (ErrorMessages.CompuScaleNotSupportedUpperLimitIntervalType,
                                                 signalDataStruct.signal.ShortName,
-                                                scale.UpperLimitIntervalType, ll,
+                                                scale.UpperLimitIntervalType, sLabel,
                                                 signalDataStruct.signal.ShortName),
                                             ErrorSeverity.Warning);
                                     }
@@ -268,7 +266,7 @@ namespace SynoBex
                                 {
                                     channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
                                         signalDataStruct.signal.ShortName, string.Format
-                                        (ErrorMessages.CompuscaleMissingUpperLimitIntervalType, ll,
+                                        (ErrorMessages.CompuscaleMissingUpperLimitIntervalType, sLabel,
                                             signalDataStruct.signal.ShortName),
                                         ErrorSeverity.Warning);
                                 }
@@ -281,7 +279,7 @@ namespace SynoBex
                                     uLimit = lLimit;
                                     channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
                                         signalDataStruct.signal.ShortName,
-                                        string.Format(ErrorMessages.CompuScaleMissingUpperLimit,ll,signalDataStruct.signal.ShortName),ErrorSeverity.Warning);
+                                        string.Format(ErrorMessages.CompuScaleMissingUpperLimit,sLabel,signalDataStruct.signal.ShortName),ErrorSeverity.Warning);
                                 }
                                 if (scale.LowerLimit_isSet == false && scale.UpperLimit_isSet == true)
                                 {
@@ -292,7 +290,7 @@ namespace SynoBex
                                     channelMetaInfo.AddSignalError((uint)signalDataStruct.messageId,
                                         signalDataStruct.signal.ShortName, String.Format(
                                             ErrorMessages.CompuScaleUpperAndLowerLimitsAreDifferent,
-                                            ll, signalDataStruct.signal.ShortName),
+                                            sLabel, signalDataStruct.signal.ShortName),
                                         ErrorSeverity.Warning);
                                 }
                                 string valueName = string.Empty;
