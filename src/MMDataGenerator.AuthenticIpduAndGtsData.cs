@@ -258,6 +258,10 @@ namespace SynoBex
                         channelMetaInfo.AddFrameError(messageIdentifier, String.Format(ErrorMessages.DebounceTimeNotDefined, domainId.ToString(), debounceTime.ToString()), ErrorSeverity.Warning);
                     }
                 }
+                else if (glTimeDomain.DebounceTime_isSet)
+                {
+                    debounceTime = glTimeDomain.DebounceTime;
+                }
 
                 gtsData.AddElement(new IntAttribute("DomainID", domainId));
                 gtsData.AddElement(new StringAttribute("MasterName", masterName));

@@ -234,7 +234,7 @@ namespace SynoBex
             else
             {
                 // show the warning that secured IPDU is null
-                channelMetaInfo.AddFrameError(messageId, string.Format(ErrorMessages.SecuredIPDUIsNull, message.GetName(), messageId.ToString()), ErrorSeverity.Warning);
+                channelMetaInfo.AddFrameError(messageId, string.Format(ErrorMessages.SecuredIPDUIsNull, message.GetName(), messageId.ToString(), message.GetName()), ErrorSeverity.Warning);
             }
             return null;
         }
@@ -525,7 +525,7 @@ namespace SynoBex
                 }
             }
 
-            channelMetaInfo.AddFrameError(messageId, string.Format(ErrorMessages.NoSignalsDefined, instanceIPDU.ShortName, (bitLengthOfLastSignal > 0 ? numberOfSignals + 1 : numberOfSignals)), ErrorSeverity.Warning);
+            channelMetaInfo.AddFrameError(messageId, string.Format(ErrorMessages.NoSignalsDefined, instanceIPDU?.ShortName, (bitLengthOfLastSignal > 0 ? numberOfSignals + 1 : numberOfSignals)), ErrorSeverity.Warning);
             return null;
         }
     }

@@ -751,7 +751,7 @@ namespace SynoBex
                 }
                 canIdFound = false;
             }
-            else if (canFrameTriggering.ExtendedAddressing_isSet && canFrameTriggering.ExtendedAddressing && identifier == 0)
+            else if (canFrameTriggering.ExtendedAddressing_isSet && canFrameTriggering.ExtendedAddressing && canFrameTriggering.Identifier == 0)
             {
                 if (!string.IsNullOrEmpty(messageName))
                 {

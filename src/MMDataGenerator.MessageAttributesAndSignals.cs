@@ -524,7 +524,7 @@ namespace SynoBex
                             string.Format(Properties.ErrorMessages.Signal_DataSegment_NotFound,
                             signal.ShortName, messageElement.ShortName), ErrorSeverity.Warning);
 
-                        break;
+                        continue;
                     }
 
                     int totalOffset = 0;

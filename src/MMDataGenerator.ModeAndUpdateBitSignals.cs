@@ -172,7 +172,7 @@ namespace SynoBex
                     if (!segmentPosition.HasValue)
                     {
                         channelMetaInfo.AddFrameError(usedCanId, string.Format(SynoBex.Properties.ErrorMessages.Signal_DataSegment_NotFound, signal.ShortName, messageElement.ShortName), ErrorSeverity.Warning);
-                        break;
+                        continue;
                     }
                     
                     // Usagebits in DataSegment
@@ -441,6 +441,12 @@ namespace SynoBex
                         if (updatebit_startbit.HasValue)
                         {
                             updateBitSignal.AddElement(new IntAttribute("StartBit", (long)updatebit_startbit));
+                        }
+                        else
+                        {
+                            channelMetaInfo.AddFrameError(messageId, string.Format(SynoBex.Properties.ErrorMessages.MissingStartBit, usedMessageName), ErrorSeverity.Warning);
+                            channelMetaInfo.CurrentSignalDiscarded();
+                            return null;
                         }
                     }
                     else

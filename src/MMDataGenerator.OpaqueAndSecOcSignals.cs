@@ -233,7 +233,7 @@ namespace SynoBex
         {
             if (!(authenticIpdu is IStandardIPDU) && !(authenticIpdu is IMultiplexedIPDU) && !(authenticIpdu is IContainerIPDU))
             {
-                channelMetaInfo.AddFrameError(messageId, string.Format(Properties.ErrorMessages.SecuredIPDUWithUnsupportedAuthIPDUFormat, securedIpdu.ShortName, authenticIpdu.ShortName), ErrorSeverity.Warning);
+                channelMetaInfo.AddFrameError(messageId, string.Format(Properties.ErrorMessages.SecuredIPDUWithUnsupportedAuthIPDUFormat, securedIpdu?.ShortName, authenticIpdu?.ShortName), ErrorSeverity.Warning);
                 return null;
             }
 
@@ -412,7 +412,7 @@ namespace SynoBex
             }
             else
             {
-                channelMetaInfo.AddFrameError(messageId, string.Format(Properties.ErrorMessages.SecuredIPDUIsNull, message.GetName(), messageId.ToString()), ErrorSeverity.Warning);
+                channelMetaInfo.AddFrameError(messageId, string.Format(Properties.ErrorMessages.SecuredIPDUIsNull, message.GetName(), messageId.ToString(), message.GetName()), ErrorSeverity.Warning);
             }
 
             return null;

@@ -689,6 +689,10 @@ namespace SynoBex
             {
                 channelMetaInfo.AddFrameError(messageId, string.Format(ErrorMessages.MissingStartBit, usedMessageName), ErrorSeverity.Warning);
                 channelMetaInfo.CurrentSignalDiscarded();
+                if (exportedSignals.Count > 0 && exportedSignals.Last().signal == signalInstance.Signal)
+                {
+                    exportedSignals.RemoveAt(exportedSignals.Count - 1);
+                }
                 return null;
             }
             

@@ -261,7 +261,7 @@ namespace SynoBex
 
             if(multiplexedIpdu.StaticDataSegment != null)
             {
-                if(multiplexedIpdu.StaticDataSegment.StaticIPDUInstance != null)
+                if(multiplexedIpdu.StaticDataSegment.StaticIPDUInstance != null && multiplexedIpdu.StaticDataSegment.StaticIPDUInstance.IPDU != null)
                 {
                     var maxLength = multiplexedIpdu.StaticDataSegment.StaticIPDUInstance.IPDU.PayloadLength;
                     var maxSegmentSize = multiplexedIpdu.StaticDataSegment.DataSegmentPositions.Select(x => x.BitLength).Sum();

@@ -60,6 +60,14 @@ namespace SynoBex.Tests
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.ECUSlave(2).SequenceCounterJumpWidth = 5;", aux);
             Assert.Contains("EVROLIAData.can.Message(2).GTSData.ECUSlave(2).TimeLeapPastThreshold = 1;", aux);
             Assert.Contains("supports only debouncing time, not repeating time. No settings for debounce time are available. Currently set to 3.';", aux);
+
+            string withoutMaster = runner.Variant("e2e_gts.arxml", ("<MASTER><GLOBAL-TIME-CAN-MASTER>\n            <COMMUNICATION-CONNECTOR-REF DEST=\"CAN-COMMUNICATION-CONNECTOR\">/Net/Master/MasterConn</COMMUNICATION-CONNECTOR-REF>\n            <SYNC-PERIOD>0.2</SYNC-PERIOD>\n            <CRC-SECURED>CRC-NOT-SUPPORTED</CRC-SECURED>\n          </GLOBAL-TIME-CAN-MASTER></MASTER>", string.Empty));
+
+            runner.Run("-get", withoutMaster, runner.PathOf("NoMaster.m"), "1");
+
+            aux = runner.Read("NoMaster_AUX.m");
+            Assert.Contains("EVROLIAData.can.Message(2).GTSData.MasterName = 'RTICANMM_dummy_master';", aux);
+            Assert.Contains("EVROLIAData.can.Message(2).GTSData.DebounceTime = 0.03;", aux);
         }
     }
 }

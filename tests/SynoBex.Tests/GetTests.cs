@@ -96,7 +96,7 @@ namespace SynoBex.Tests
         }
 
         [Fact]
-        public void FrameWithoutIdentifierIsLeftOutAndReported()
+        public void FrameWithoutIdentifierOrWithExtendedIdentifierZeroIsLeftOutAndReported()
         {
             using ProgramRunner runner = new ProgramRunner();
             string file = runner.Variant("can.arxml", ("<IDENTIFIER>1792</IDENTIFIER>", string.Empty));
@@ -106,6 +106,28 @@ namespace SynoBex.Tests
             string aux = runner.Read("Bus_AUX.m");
             Assert.DoesNotContain("Name = 'DiagFd';", aux);
             Assert.Contains("Error(1).Desc = 'Incorrect CAN Id 0 defined. The extended flag is False in frame DiagFd.';", aux);
+
+            string extendedZero = runner.Variant("can.arxml", ("<IDENTIFIER>74565</IDENTIFIER>", "<IDENTIFIER>0</IDENTIFIER>"));
+
+            Assert.Equal((int)ExceptionalExitCodes.Success, runner.Run("-get", extendedZero, runner.PathOf("Zero.m"), "1"));
+
+            aux = runner.Read("Zero_AUX.m");
+            Assert.DoesNotContain("Name = 'BrakeStatus';", aux);
+            Assert.Contains("Error(1).Desc = 'Incorrect CAN Id 2147483648 defined. The extended flag is True in frame BrakeStatus.';", aux);
+        }
+
+        [Fact]
+        public void SignalWithoutStartPositionIsLeftOutWithItsValueTableAndAttributes()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+            string file = runner.Variant("can.arxml", ("<PACKING-BYTE-ORDER>MOST-SIGNIFICANT-BYTE-FIRST</PACKING-BYTE-ORDER><START-POSITION>23</START-POSITION>", "<PACKING-BYTE-ORDER>MOST-SIGNIFICANT-BYTE-FIRST</PACKING-BYTE-ORDER>"));
+
+            runner.Run("-get", file, runner.PathOf("Bus.m"), "1");
+
+            string aux = runner.Read("Bus_AUX.m");
+            Assert.Contains("Message(1).Error(1).Desc = 'Missing Start Bit.';", aux);
+            Assert.DoesNotContain("'Gear'", aux);
+            Assert.DoesNotContain("ValueNamePairs", aux);
         }
 
         [Fact]

@@ -50,6 +50,31 @@ namespace SynoBex.Tests
         }
 
         [Fact]
+        public void SignalsAndUpdateBitsOutsideTheSegmentsAreReportedAndTheFollowingSignalsKept()
+        {
+            using ProgramRunner runner = new ProgramRunner();
+            string file = runner.Variant("mux.arxml",
+                ("<SHORT-NAME>ModeAPdu</SHORT-NAME><LENGTH>8</LENGTH>", "<SHORT-NAME>ModeAPdu</SHORT-NAME><LENGTH>1</LENGTH>"),
+                ("<SHORT-NAME>ModeBPdu</SHORT-NAME><LENGTH>8</LENGTH>", "<SHORT-NAME>ModeBPdu</SHORT-NAME><LENGTH>2</LENGTH>"),
+                ("<START-POSITION>16</START-POSITION>", "<START-POSITION>0</START-POSITION>"),
+                ("</START-POSITION></I-SIGNAL-TO-I-PDU-MAPPING></I-SIGNAL-TO-PDU-MAPPINGS>\n        </I-SIGNAL-I-PDU>\n        <I-SIGNAL-I-PDU>\n          <SHORT-NAME>ModeAPdu", "</START-POSITION></I-SIGNAL-TO-I-PDU-MAPPING><I-SIGNAL-TO-I-PDU-MAPPING><SHORT-NAME>CounterMap</SHORT-NAME><I-SIGNAL-REF DEST=\"I-SIGNAL\">/Net/Counter</I-SIGNAL-REF><PACKING-BYTE-ORDER>MOST-SIGNIFICANT-BYTE-LAST</PACKING-BYTE-ORDER><START-POSITION>0</START-POSITION></I-SIGNAL-TO-I-PDU-MAPPING></I-SIGNAL-TO-PDU-MAPPINGS>\n        </I-SIGNAL-I-PDU>\n        <I-SIGNAL-I-PDU>\n          <SHORT-NAME>ModeAPdu"),
+                ("<I-SIGNAL-TO-PDU-MAPPINGS><I-SIGNAL-TO-I-PDU-MAPPING><SHORT-NAME>TorqueMap</SHORT-NAME>", "<I-SIGNAL-TO-PDU-MAPPINGS><I-SIGNAL-TO-I-PDU-MAPPING><SHORT-NAME>ValidMap</SHORT-NAME><I-SIGNAL-REF DEST=\"I-SIGNAL\">/Net/Valid</I-SIGNAL-REF><PACKING-BYTE-ORDER>MOST-SIGNIFICANT-BYTE-LAST</PACKING-BYTE-ORDER><START-POSITION>20</START-POSITION></I-SIGNAL-TO-I-PDU-MAPPING><I-SIGNAL-TO-I-PDU-MAPPING><SHORT-NAME>TorqueMap</SHORT-NAME>"),
+                ("/Net/Torque</I-SIGNAL-REF><PACKING-BYTE-ORDER>MOST-SIGNIFICANT-BYTE-LAST</PACKING-BYTE-ORDER><START-POSITION>0</START-POSITION>", "/Net/Torque</I-SIGNAL-REF><PACKING-BYTE-ORDER>MOST-SIGNIFICANT-BYTE-LAST</PACKING-BYTE-ORDER><START-POSITION>0</START-POSITION><UPDATE-INDICATION-BIT-POSITION>20</UPDATE-INDICATION-BIT-POSITION>"));
+
+            runner.Run("-get", file, runner.PathOf("Mux.m"), "1");
+
+            string aux = runner.Read("Mux_AUX.m");
+            Assert.Contains("Message(1).Error(1).Desc = 'Position of signal ''Temperature'' cannot be determined (Data Segment not found) in I-Pdu ''MuxFrame''.';", aux);
+            Assert.Contains("Message(1).Error(2).Desc = 'Position of signal ''Valid'' cannot be determined (Data Segment not found) in I-Pdu ''MuxFrame''.';", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(1).Name = 'Counter';", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(3).Name = 'Torque';", aux);
+            Assert.Contains("EVROLIAData.can.Message(1).Signals(4).Name = 'Pressure';", aux);
+            // The update bit of Torque lies outside the segment too: it has no start bit and is left out.
+            Assert.Contains("Message(1).Error(3).Desc = 'Missing Start Bit.';", aux);
+            Assert.DoesNotContain("TorqueSys_UB", aux);
+        }
+
+        [Fact]
         public void AlternativeWithoutSwitchCodeIsReported()
         {
             using ProgramRunner runner = new ProgramRunner();
