@@ -47,7 +47,6 @@ namespace SynoBex
                         foreach (IFrameTriggering authFrameTriggering in authIpduTriggering.FrameTriggerings)
                         {
                             IFrame authFrame = authFrameTriggering.Frame;
-                            IFrame securedFrame = usedFrameTriggering.Frame;
 
                             //Search in OutputPorts
                             #region OutPort
@@ -71,7 +70,7 @@ namespace SynoBex
                                                                                         authenticIpdu.ShortName, inPort.ID),
                                                                                         ErrorSeverity.Warning);
                                     }
-                                    else if (inPort.ECUConnector.ID == authinPort.ECUConnector.ID && !tempResultOutPorts)
+                                    else if (inPort.ECUConnector.ID == authinPort.ECUConnector.ID && !tempResultOutPorts && !tempResult)
                                     {
                                         usedCanId = GetCanMessageIdentifier(authFrame, (ICANFrameTriggering)authFrameTriggering, authFrame.ShortName, out isExtended, channelMetaInfo);
                                         sameSenderPortsAndEcuConnector = true;
@@ -115,24 +114,24 @@ namespace SynoBex
                                 }
                             }
                             #endregion
-
-                            if (!tempResultOutPorts && !tempResult)
-                            {
-                                if (!sameSenderPortsAndEcuConnector && !sameInputPortsAndEcuConnector)
-                                {
-                                    channelMetaInfo.AddFrameError(String.Format(ErrorMessages.EcuConnectorsDoNotMatchForAuthenticAndCryptographicPDU,
-                                                                                            authenticIpdu.ShortName, securedIpdu.ShortName),
-                                                                                            ErrorSeverity.Error);
-                                }
-                                else
-                                {
-                                    channelMetaInfo.AddFrameError(String.Format(ErrorMessages.PortsDoNotMatchForAuthenticAndCryptographicPDU,
-                                                                                            authenticIpdu.ShortName, securedFrame.ShortName),
-                                                                                            ErrorSeverity.Warning);
-                                }
-                                
-                            }
                         }
+                    }
+                }
+
+                // report only after all frame triggerings of the authentic PDU were searched, since a later one may match
+                if (!tempResultOutPorts && !tempResult && authenticIpdu.IPDUTriggerings.Any(authIpduTriggering => authIpduTriggering.FrameTriggerings.Count > 0))
+                {
+                    if (!sameSenderPortsAndEcuConnector && !sameInputPortsAndEcuConnector)
+                    {
+                        channelMetaInfo.AddFrameError(String.Format(ErrorMessages.EcuConnectorsDoNotMatchForAuthenticAndCryptographicPDU,
+                                                                                authenticIpdu.ShortName, securedIpdu.ShortName),
+                                                                                ErrorSeverity.Error);
+                    }
+                    else
+                    {
+                        channelMetaInfo.AddFrameError(String.Format(ErrorMessages.PortsDoNotMatchForAuthenticAndCryptographicPDU,
+                                                                                authenticIpdu.ShortName, usedFrameTriggering.Frame.ShortName),
+                                                                                ErrorSeverity.Warning);
                     }
                 }
             }

@@ -341,6 +341,7 @@ namespace SynoBex
 
                             if (!Enum.IsDefined(typeof(CANFD_DLCs), (CANFD_DLCs)(int)messageElement.PayloadLength))
                             {
+                                long notAllowedPayloadLength = messageElement.PayloadLength;
                                 foreach (CANFD_DLCs canFdDlc in Enum.GetValues(typeof(CANFD_DLCs)))
                                 {
                                     if ((int)canFdDlc >= messageElement.PayloadLength)
@@ -350,7 +351,7 @@ namespace SynoBex
                                         break;
                                     }
                                 }
-                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.NotAllowedCANFDDLCValue, messageElement.PayloadLength, messageIdentifier, messageElement.PayloadLength), ErrorSeverity.Warning);
+                                channelMetaInfo.AddFrameError(messageIdentifier, string.Format(ErrorMessages.NotAllowedCANFDDLCValue, notAllowedPayloadLength, messageIdentifier, messageElement.PayloadLength), ErrorSeverity.Warning);
                             }
 
                             //remaining size for secoc signals should be byte aligned

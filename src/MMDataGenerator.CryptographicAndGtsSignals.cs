@@ -513,7 +513,7 @@ namespace SynoBex
                     signalStruct.AddElement(new DoubleAttribute("MinValue", 0));
                     signalStruct.AddElement(new DoubleAttribute("MaxValue", (Math.Pow(2, bitLengthOfLastSignal) - 1)));
                     signalStruct.AddElement(new IntAttribute("StartBit", (normStartBit + (numberOfSignals * 8))));
-                    signalStruct.AddElement(new StringCellArrayAttribute("Receiver"));
+                    signalStruct.AddElement(receivingNodes);
                     message.AddListElement(signalStruct);
 
                     // add Signal info to the Exported Signals list

@@ -206,7 +206,7 @@ namespace SynoBex
                                                         authenticIpdu1MessageName = frame.GetUniqueFrameName((ICANFrameTriggering)frameTriggering);
                                                         outportConnectionFound = true;
                                                     }
-                                                    else if (usedOutport.ECUConnector.ID == outport.ECUConnector.ID)
+                                                    else if (!outportConnectionFound && !inportConnectionFound && usedOutport.ECUConnector.ID == outport.ECUConnector.ID)
                                                     {
                                                         authenticIpdu1MessageName = frame.GetUniqueFrameName((ICANFrameTriggering)frameTriggering); // Case of ECU2ECU no directly connection
                                                     }
@@ -223,7 +223,7 @@ namespace SynoBex
                                                             authenticIpdu1MessageName = frame.GetUniqueFrameName((ICANFrameTriggering)frameTriggering);
                                                             inportConnectionFound = true;
                                                         }
-                                                        else if (usedInport.ECUConnector.ID == inport.ECUConnector.ID)
+                                                        else if (!inportConnectionFound && usedInport.ECUConnector.ID == inport.ECUConnector.ID)
                                                         {
                                                             authenticIpdu1MessageName = frame.GetUniqueFrameName((ICANFrameTriggering)frameTriggering);
                                                         }
