@@ -60,8 +60,9 @@ namespace SynoBex
                     }
                 }
             }
-            catch
+            catch (Exception exc)
             {
+                Console.WriteLine(exc.Message);
             }
         }
 
@@ -198,6 +199,16 @@ namespace SynoBex
                     ((dSPACE.Common.BusData.Model.Interfaces.IModelConsistency) this.dataModel).CheckConsistency();
                     var channel = channels[busID - 1];
                     importer.ImportBusInformationForClusters(sourceFileName, new string[] { channel.ID});
+                }
+                else
+                {
+                    string messageText = string.Format("The cluster index {0} exceeds the number of CAN clusters ({1}) in the file.", busID, channels.Count);
+                    Console.Error.WriteLine(messageText);
+                    if (this.channelMetaInfo == null)
+                    {
+                        channelMetaInfo = new ChannelMetaInfo();
+                    }
+                    this.channelMetaInfo.AddGlobalError(messageText, ErrorSeverity.Error);
                 }
             }
             catch (ImportFailedException importError)

@@ -160,7 +160,6 @@ namespace SynoBex
                     };
                     signalMeta.Errors.Add(errorObj);
                 }
-                return;
             }
         }
         internal void AddNodeError(string text, ErrorSeverity errorSeverity)

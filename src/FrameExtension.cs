@@ -23,7 +23,7 @@ namespace SynoBex
                 {
                     if (frame.FrameTriggerings != null && frame.FrameTriggerings[0] != null)
                     {
-                        IChannel channel = frame.FrameTriggerings[0].Channel;
+                        IChannel channel = frameTriggering.Channel;
                         if (channel != null)
                         {
                             if (channel.FrameTriggerings.Where(ft => ft.Frame.ShortName == frame.ShortName && ft.Frame.ID != frame.ID).Any())

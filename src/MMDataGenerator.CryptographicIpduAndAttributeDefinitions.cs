@@ -219,8 +219,9 @@ namespace SynoBex
         {
             try
             {
-                string header = new StreamReader(GetType().Assembly.GetManifestResourceStream(
-                    "SynoBex.MFileStubs.evrolia4CanMM_header.m")).ReadToEnd();
+                using StreamReader headerReader = new StreamReader(GetType().Assembly.GetManifestResourceStream(
+                    "SynoBex.MFileStubs.evrolia4CanMM_header.m"));
+                string header = headerReader.ReadToEnd();
                 header = header.Replace("%--FILE_NAME--", mFileName);
                 header = header.Replace("%--FILE_PATH--", mFilePath);
                 header = header.Replace("%--FILE_PATH_AUX--", mAuxFileName);
@@ -236,8 +237,9 @@ namespace SynoBex
         {
             try
             {
-                string footer = new StreamReader(GetType().Assembly.GetManifestResourceStream(
-                    "SynoBex.MFileStubs.evrolia4CanMM_footer.m")).ReadToEnd();
+                using StreamReader footerReader = new StreamReader(GetType().Assembly.GetManifestResourceStream(
+                    "SynoBex.MFileStubs.evrolia4CanMM_footer.m"));
+                string footer = footerReader.ReadToEnd();
                 // Create Busdata Meta Info
                 footer = footer.Replace("%--BUSDATA_SIZE--", GetBusDataMetaInfo());
                 writer.Write(footer);

@@ -98,8 +98,8 @@ namespace SynoBex
             //add errorlog as last element
             ResetStatusBarCount();
 
-            StreamWriter sWaux = new StreamWriter((new StreamWriter(auxFile.ToString())).BaseStream, System.Text.Encoding.Default);
-            StreamWriter sW = new StreamWriter((new StreamWriter(mFile.ToString())).BaseStream, System.Text.Encoding.Default);
+            using StreamWriter sWaux = new StreamWriter((new StreamWriter(auxFile.ToString())).BaseStream, System.Text.Encoding.Default);
+            using StreamWriter sW = new StreamWriter((new StreamWriter(mFile.ToString())).BaseStream, System.Text.Encoding.Default);
             file.Write(sWaux);
             sWaux.Write(ChannelMetaInfoList.Last().GenerateErrorData());
             sWaux.Flush();

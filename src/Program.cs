@@ -53,14 +53,14 @@ namespace SynoBex
         {
             int returnValue = (int) ExceptionalExitCodes.ArtificialException;
             int numArgs = args.Length;
-            if ((numArgs >= 3) && (numArgs <= 4))
+            if (((numArgs >= 3) || ((numArgs == 2) && (args[0].Equals("-hash") || args[0].Equals("-h")))) && (numArgs <= 4))
             {
                 EBusFileFormat busFileFormat = EBusFileFormat.Undefined;
                 string busFileVersion = string.Empty;
                 EFileSupportInfo fileSupportInfo = EFileSupportInfo.Undefined;
                 string action = args[0];
                 string sourceFile = args[1];
-                string destinationFile = args[2];
+                string destinationFile = (numArgs > 2) ? args[2] : string.Empty; // the hash needs no target file
                 int clusterIndex = 1;
                 if ((args.Length > 3) && (args[3] != string.Empty))
                 {

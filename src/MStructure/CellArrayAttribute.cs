@@ -46,7 +46,7 @@ namespace SynoBex.MStructure
             foreach (string value in this.values)
             {
                 builder.Append("'");
-                builder.Append(value);
+                builder.Append(value.Replace("'", "''"));
                 builder.Append("'");
                 if (index < this.values.Count)
                 {

@@ -14,6 +14,11 @@ namespace SynoBex.MStructure
         protected IDictionary<String, IList<IMStructElement>> children = new Dictionary<String, IList<IMStructElement>>();
 
         /// <summary>
+        /// The names of the children added using AddListElement.
+        /// </summary>
+        protected ISet<String> listChildNames = new HashSet<String>();
+
+        /// <summary>
         /// ComplexElement constructor.
         /// </summary>
         protected ComplexElement() { }
@@ -26,6 +31,7 @@ namespace SynoBex.MStructure
         {
             if(element != null)
             {
+                this.listChildNames.Add(element.GetName());
                 IList<IMStructElement> elList;
                 if(this.children.TryGetValue(element.GetName(), out elList))
                 {
@@ -52,16 +58,16 @@ namespace SynoBex.MStructure
                 IList<IMStructElement> elList;
                 if(this.children.TryGetValue(element.GetName(), out elList))
                 {
-                    if(elList.Count < 2)
+                    if(elList.Count < 2 && !this.listChildNames.Contains(element.GetName()))
                     {
                         // the element has been previously added with AddElement... so no exception
                         // but the old element has to be removed!
                         elList.Clear();
                         elList.Add(element);
                     }
-                    else if(elList.Count >= 2)
+                    else
                     {
-                        // usage of multiple AddElement ... should not happen!
+                        // usage of AddElement after AddListElement ... should not happen!
                         throw new ArgumentException("A list of elements with name '" + element.GetName() + "' already exists! Please use AddListElement(element) to add the gicen element to this list!");
                     }
                 }

@@ -28,6 +28,7 @@ namespace SynoBex.MStructure
 
         protected override string GetValueString()
         {
+            String value = this.value; // escape a copy, so that the attribute prints the same each time
             if(value!=null)
             { 
                 // The DBC file is read in (UTF-8) - so we a actually in UTF-8 encoding. 

@@ -88,6 +88,7 @@ namespace SynoBex.MStructure
         {
             Structure ret = (Structure)MemberwiseClone();
             ret.children = new Dictionary<string, IList<IMStructElement>>();
+            ret.listChildNames = new HashSet<String>(listChildNames);
             foreach (String key in children.Keys)
             {
                 IList<IMStructElement> list = new List<IMStructElement>();

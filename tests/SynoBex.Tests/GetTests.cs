@@ -148,6 +148,7 @@ namespace SynoBex.Tests
             using ProgramRunner runner = new ProgramRunner();
 
             Assert.Equal((int)ExceptionalExitCodes.SomethingWentWrong, runner.Run("-get", ProgramRunner.DataFile("can.arxml"), runner.PathOf("Bus.m"), "3"));
+            Assert.Contains("EVROLIAData.can.ErrorData.Error(1).Desc = 'The cluster index 3 exceeds the number of CAN clusters (2) in the file.';", runner.Read("Bus_AUX.m"));
         }
     }
 }

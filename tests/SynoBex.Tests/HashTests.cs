@@ -15,6 +15,8 @@ namespace SynoBex.Tests
 
             Assert.Equal(0, exitCode);
             Assert.Equal(Convert.ToHexString(SHA512.HashData(File.ReadAllBytes(file))).ToLowerInvariant(), runner.Output.Trim());
+            Assert.Equal(0, runner.Run("-hash", file));
+            Assert.Equal(Convert.ToHexString(SHA512.HashData(File.ReadAllBytes(file))).ToLowerInvariant(), runner.Output.Trim());
         }
 
         [Fact]
@@ -22,7 +24,7 @@ namespace SynoBex.Tests
         {
             using ProgramRunner runner = new ProgramRunner();
 
-            Assert.Equal((int)ExceptionalExitCodes.ArtificialException, runner.Run("-hash", ProgramRunner.DataFile("can.arxml")));
+            Assert.Equal((int)ExceptionalExitCodes.ArtificialException, runner.Run("-check", ProgramRunner.DataFile("can.arxml")));
             Assert.Contains("Please supply the following parameters:", runner.Output);
             Assert.Equal((int)ExceptionalExitCodes.ArtificialException, runner.Run("-hash", runner.PathOf("missing.arxml"), runner.PathOf("OUT.m")));
             Assert.Equal((int)ExceptionalExitCodes.ArtificialException, runner.Run("-get", ProgramRunner.DataFile("can.arxml"), runner.PathOf("OUT.m")));
